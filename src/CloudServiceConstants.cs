@@ -1,0 +1,21 @@
+/// <summary>
+/// Login providers. Temp is listed beside the named services.
+/// </summary>
+public enum AuthService {
+    Email,
+    FaceBook,
+    GooglePlay,
+    Temp
+}
+
+public enum AuthModeOption {
+    Auth,
+    AuthOnce,
+    AuthOnceWss
+}
+
+public enum ServerConnection {
+    MasterServer,
+    GameServer,
+    NameServer
+}

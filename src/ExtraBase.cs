@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Extra parts; placeableAsWeapon lets one take a weapon slot.
+/// </summary>
+public class ExtraBase : Additional
+{
+    [Header("Extra")]
+    public bool placeableAsWeapon;
+}
