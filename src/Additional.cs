@@ -608,6 +608,8 @@ public class Additional : MonoBehaviour, IClickable {
 		return damage;
 	}
 
+	public float ApplyDamage(float damage) { return ApplyDamage(damage, (Collider2D)null); }
+
 	public virtual float ApplyDamage(float damage, DamageType dType) {
 		if(dType == DamageType.Physical) {
 			damage = CalculateResistance(damage, null);

@@ -40,12 +40,12 @@ public class CarBuilds : MonoBehaviour, IAwakeable
 
     for (int i = 0; i < Hangar.currentCarBuilds.Count; i++)
     {
-      CarBuild i1 = Instantiate(self.itemPrefab, self.grid, true, true, true);
+      CarBuild i1 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
       i1.Init(i);
       self.items.Add(i1);
     }
 
-    CarBuild i2 = Instantiate(self.itemPrefab, self.grid, true, true, true);
+    CarBuild i2 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
     i2.Init(-1, true);
     self.items.Add(i2);
 
@@ -55,14 +55,14 @@ public class CarBuilds : MonoBehaviour, IAwakeable
     {
       for (int i = Hangar.currentCarBuilds.Count + 1; i < self.fillCount; i++)
       {
-        CarBuild i3 = Instantiate(self.itemPrefab, self.grid, true, true, true);
+        CarBuild i3 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
         i3.Init(-1);
         self.items.Add(i3);
       }
     }
     else if ((Hangar.currentCarBuilds.Count + 1) % 2 > 0)
     {
-      CarBuild i4 = Instantiate(self.itemPrefab, self.grid, true, true, true);
+      CarBuild i4 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
       i4.Init(-1);
       self.items.Add(i4);
     }

@@ -39,7 +39,7 @@ public class Gui : MonoBehaviour {
 	/// The text argument is not used. Both helpers do nothing when Gui has not awoken or the object
 	/// is unassigned.
 	/// </summary>
-	public static void Loading(bool state, string text = "loading") {
+	public static void Loading(bool state = true, string text = "loading") {
 		if(self && self.loading) {
             self.loading.SetActive(state);
 		}
@@ -162,7 +162,7 @@ public class Localization : MonoBehaviour {
     }
 
 	public static void ClearEmptyFields() {
-		fields.RemoveAll(CWUtils.IsValid);
+		fields.RemoveAll(CWUtils.ObjectPredicate);
 	}
 
 	/// <summary>

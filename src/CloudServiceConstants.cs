@@ -2,6 +2,7 @@
 /// Login providers. Temp is listed beside the named services.
 /// </summary>
 public enum AuthService {
+    None = -1,
     Email,
     FaceBook,
     GooglePlay,

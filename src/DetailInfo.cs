@@ -399,7 +399,7 @@ public class DetailInfo
         }
 
         var realCount = count;
-        if(type != DetailType.NULL) 
+        if(type != DetailType.None) 
         {
             var dpCount = 0;
             foreach(var detail in Hangar.currentDetails.Values) 

@@ -7,4 +7,6 @@ public class ExtraBase : Additional
 {
     [Header("Extra")]
     public bool placeableAsWeapon;
+
+    protected const byte RPC_USE = 0, RPC_HIT = 5;
 }

@@ -73,7 +73,8 @@ public enum PositionType {
 }
 
 public enum MatchState {
-    WaitingForPlayers,
+    Loading = 0,
+    WaitingForPlayers = 0,
     Initialization,
     InProgress,
     Ended,

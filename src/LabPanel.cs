@@ -10,7 +10,7 @@ public class LabPanel : MonoBehaviour, IPagination
 {
 	public enum Type
 	{
-		Available, Shop, Research,
+		Available, Shop, Research, Lab = Available,
 	}
 	
 	[HideInInspector] public int activeTab;

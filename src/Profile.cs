@@ -442,7 +442,7 @@ public class Profile : MonoBehaviour, IAwakeable
 		{
 			Core.authData = data;
 			Core.sessionID = data["i"].ToString();
-			Core.timeDiff = (double)CWUtils.GetTimeStamp() - (int)data["t"];
+			Core.timeDiff = CWUtils.GetTimeStamp() - (int)data["t"];
 
 			CWUtils.GetService(Core.user["service"].ToString(), out Core.service);
 			PlayerPrefs.SetInt("login_service", (int)Core.service);

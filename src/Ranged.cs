@@ -195,7 +195,7 @@ public class Ranged : Weapon {
 		}
 		
 		if (shotSound) {
-			SoundManager.Play(shotSound, animator ? finalAttackTime * shotSoundDelay : shotSoundDelay, false);
+			SoundManager.PlayDelayed(shotSound, animator ? finalAttackTime * shotSoundDelay : shotSoundDelay, 1f, false);
 		}
 		if (reloadSound) {
 			SoundManager.PlayDelayed(reloadSound, animator ? finalAttackTime * reloadSoundDelay : reloadSoundDelay, 1f, false);

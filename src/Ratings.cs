@@ -149,7 +149,7 @@ public class Ratings : MonoBehaviour, IAwakeable
         if (!this)
             return;
 
-        if (PHP.IsSuccess(responce, showErrors: true))
+        if (PHP.IsSuccess(responce, showError: true))
         {
             rating.text = Hangar.currentCar["mmr"].ToString();
             // A position of -1 means the car has no rating yet, which shows as 1 after the +1
