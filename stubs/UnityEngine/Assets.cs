@@ -14,7 +14,6 @@ namespace UnityEngine
         internal TextAsset(byte[] data) { this.data = data; }
         public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
         public byte[] bytes => data;
-        public override string ToString() => text;
     }
 
     public class ScriptableObject : Object

@@ -36,7 +36,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Find(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Find(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Find(type).ToArray();
 
         static IEnumerable<Object> Find(Type type) => Engine.Live().SelectMany<GameObject, Object>(g => typeof(GameObject) == type
             ? new Object[] { g } : g.components.Where(type.IsInstanceOfType));

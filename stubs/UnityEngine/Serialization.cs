@@ -47,10 +47,9 @@ namespace UnityEngine
             return IsStruct(t) || IsClass(t);
         }
 
-        static bool Custom(Type t) => t.Assembly != typeof(object).Assembly && !t.ContainsGenericParameters
-            && !typeof(Delegate).IsAssignableFrom(t) && (t.Assembly == engine || t.IsDefined(typeof(SerializableAttribute), false));
-        static bool IsStruct(Type t) => t.IsValueType && !t.IsPrimitive && !t.IsEnum && Custom(t);
-        static bool IsClass(Type t) => t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && Custom(t);
+        static bool Custom(Type t) => t.Assembly != typeof(object).Assembly && !t.ContainsGenericParameters && t.IsDefined(typeof(SerializableAttribute), false);
+        static bool IsStruct(Type t) => t.IsValueType && !t.IsPrimitive && !t.IsEnum && (t.Assembly == engine || Custom(t));
+        static bool IsClass(Type t) => t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && Custom(t);
 
         internal static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
             ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);

@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float deltaTime => (float)(Step * timeScale);
         public static float fixedDeltaTime => (float)Step;
         public static float unscaledTime => (float)unscaled;
-        public static float unscaledDeltaTime => (float)Step;
         public static float realtimeSinceStartup => (float)unscaled;
         public static float timeSinceLevelLoad => (float)(scaled - levelStart);
         public static int frameCount => frames;
