@@ -57,7 +57,7 @@ namespace UnityEngine
                 var ps = m.GetParameters();
                 return m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+            catch (Exception e) { Debug.LogException(e is TargetInvocationException t ? t.InnerException : e); return null; }
         }
 
         internal static bool Send(MonoBehaviour b, string name, object arg = null, bool hasArg = false)

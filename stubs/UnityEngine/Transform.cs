@@ -83,13 +83,6 @@ namespace UnityEngine
             return t;
         }
 
-        List<Transform> Siblings => parentT?.children ?? RootTransforms();
-        List<Transform> RootTransforms() => Engine.roots.ConvertAll(g => g.transform);
-
-        public int GetSiblingIndex() => Siblings.IndexOf(this);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public void SetSiblingIndex(int index)
         {
             if (parentT is null)
