@@ -108,7 +108,8 @@ namespace UnityEngine
                 t = all.FirstOrDefault(x => (x.FullName == name || x.Name == name) && typeof(Object).IsAssignableFrom(x));
                 if (t != null) break;
             }
-            return types[name] = t;
+            if (t != null) types[name] = t;
+            return t;
         }
 
         internal static Object Parse(string fileName, byte[] body)
