@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// The start: runs the game against the in-process backend stand-in. Each line typed on standard
+/// input is one tap (see README); after it the game runs for a second and the new screen lines print.
+/// </summary>
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        Host.Log = line => Console.WriteLine("log: " + line);
+        using var app = new GameApp(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "GameData"));
+        app.Boot();
+        Host.RunSeconds(1);
+        Print(app);
+        string line;
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit" && !Application.QuitRequested)
+        {
+            if (line.Trim() == "screen") { GameApp.Screen().ForEach(l => Console.WriteLine("  " + l)); continue; }
+            var error = app.Do(line);
+            if (error != null) Console.WriteLine("? " + error);
+            Host.RunSeconds(1);
+            Print(app);
+        }
+    }
+
+    static void Print(GameApp app)
+    {
+        foreach (var l in app.Changes()) Console.WriteLine("  " + l);
+    }
+}
