@@ -81,6 +81,7 @@ public class GlobalChat : MonoBehaviour, IAwakeable
 
     // An unknown saved room gives IndexOf -1, which Max turns into the first room.
     roomsDropdown.value = Mathf.Max(0, rooms.IndexOf(RoomFromPrefs));
+    ChangeRoom(roomsDropdown.value);
 
     Localization.OnLangChangedEvent += OnLangChanged;
   }

@@ -8,12 +8,13 @@ using UnityEngine.UI;
 /// The scenes' rosters in build order: the root objects and components each scene holds. Art and
 /// layout are missing; serialized references left unset get the engine's blank placeholders.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
     public static void Register()
     {
         Host.RegisterScene("Login", Login);
         Host.RegisterScene("Updates", Updates);
+        Host.RegisterScene("Main", MainMenu);
     }
 
     static void Login()

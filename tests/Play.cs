@@ -1,0 +1,92 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Server;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One game per test, driven as the player drives it: the start's GameApp with its backend and
+/// rosters, a fresh data folder, and the game's statics back at their first values.
+/// </summary>
+public abstract class Play : IDisposable
+{
+    protected readonly GameApp App;
+    protected readonly List<string> Log = new List<string>();
+    protected Backend Server => App.Server;
+
+    protected Play()
+    {
+        Statics.Restore();
+        Host.ResourcesPath = Path.Combine(Repo(), "Resources");
+        App = new GameApp(Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
+        Host.Log = Log.Add;
+        App.Server.Log = Log.Add;
+    }
+
+    public void Dispose() => App.Dispose();
+
+    static string Repo([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(Path.GetDirectoryName(file));
+
+    /// <summary>A tap or typed text (GameApp.Do), then the game runs for the given seconds.</summary>
+    protected void Tap(string command, float seconds = 1)
+    {
+        Assert.Null(App.Do(command));
+        Host.RunSeconds(seconds);
+    }
+
+    protected static List<string> Screen => GameApp.Screen();
+
+    protected static bool Shows(string text) => Screen.Any(l => l.Contains(text));
+
+    /// <summary>Runs frames until the screen shows the text; false after the given simulated seconds.</summary>
+    protected static bool WaitFor(string text, float seconds = 10) => Host.RunUntil(() => Shows(text), (int)(seconds * 30));
+
+    protected static bool WaitFor(Func<bool> cond, float seconds = 10) => Host.RunUntil(cond, (int)(seconds * 30));
+
+    protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    /// <summary>The game's and plug-ins' static fields, snapshot at first use and put back before each test.</summary>
+    static class Statics
+    {
+        static readonly List<(FieldInfo field, object value, object contents)> saved = new List<(FieldInfo, object, object)>();
+
+        static Statics()
+        {
+            foreach (var type in typeof(Core).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral)
+                    {
+                        var v = f.GetValue(null);
+                        if (v?.GetType().Namespace != "System.Collections.Generic") saved.Add((f, v, null));
+                        else saved.Add((f, v, v is IDictionary d ? d.Keys.Cast<object>().Select(k => (k, d[k])).ToList()
+                            : v is IList l ? l.Cast<object>().ToList() : null));
+                    }
+            }
+        }
+
+        public static void Restore()
+        {
+            foreach (var (f, v, contents) in saved)
+            {
+                if (contents == null) { }
+                else if (v is IDictionary d) { d.Clear(); foreach (var (k, x) in (List<(object, object)>)contents) d[k] = x; }
+                else if (v is IList l && !l.IsFixedSize) { l.Clear(); foreach (var x in (List<object>)contents) l.Add(x); }
+                if (!f.IsInitOnly) f.SetValue(null, v);
+            }
+            PhotonHost.Reset();
+            Facebook.Unity.FacebookHost.Reset();
+            GoogleMobileAds.Api.MobileAdsHost.Reset();
+            VoxelBusters.NativePlugins.NativePluginsHost.Reset();
+            Application.OpenedURLs.Clear();
+            Application.QuitRequested = false;
+        }
+    }
+}
