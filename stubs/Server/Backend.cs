@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -18,6 +19,15 @@ namespace Server
         public Dictionary<string, byte[]> Form;
         public JsonData D;
         public Account A;
+    }
+
+    /// <summary>Marks a backend action with its path in PHP.actions; Open = answered without a session.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ActionAttribute : Attribute
+    {
+        public readonly string Path;
+        public bool Open;
+        public ActionAttribute(string path) => Path = path;
     }
 
     public partial class Backend : IDisposable
@@ -44,28 +54,9 @@ namespace Server
             resources = resourcesPath;
             using (var s = typeof(Backend).Assembly.GetManifestResourceStream("config.json"))
                 Config = JsonMapper.ToObject(new StreamReader(s).ReadToEnd());
-            actions = new Dictionary<string, (bool, Func<Req, JsonData>)>
-            {
-                ["auth/singup/"] = (true, Singup),
-                ["auth/login/"] = (true, Login),
-                ["auth/confirm/"] = (true, Regcode),
-                ["auth/bind/"] = (false, BindSocial),
-                ["save/cars/"] = (false, SaveCars),
-                ["save/car/"] = (false, SaveCar),
-                ["save/build/"] = (false, SaveBuild),
-                ["save/avatar/"] = (false, SetAvatar),
-                ["game/set_lang/"] = (false, SetLang),
-                ["game/set_state/"] = (false, PlayerState),
-                ["game/get_updates/"] = (false, Updates),
-                ["shop/buy_detail/"] = (false, BuyDetail),
-                ["shop/upgrade_detail/"] = (false, UpgradeDetail),
-                ["shop/sell_detail/"] = (false, SellDetail),
-                ["shop/research_detail/"] = (false, ResearchDetail),
-                ["shop/finish_research/"] = (false, FinishResearch),
-                ["shop/buy_phrase/"] = (false, BuyPhrase),
-                ["shop/buy_flag/"] = (false, BuyFlag),
-                ["shop/buy_car/"] = (false, BuyCar),
-            };
+            actions = GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Select(m => (m, a: m.GetCustomAttribute<ActionAttribute>())).Where(x => x.a != null)
+                .ToDictionary(x => x.a.Path, x => (x.a.Open, (Func<Req, JsonData>)x.m.CreateDelegate(typeof(Func<Req, JsonData>), this)));
         }
 
         /// <summary>Starts listening on 127.0.0.1; port 0 picks a free one. Returns the port.</summary>

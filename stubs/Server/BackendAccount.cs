@@ -78,6 +78,7 @@ namespace Server
             return Auth(a);
         }
 
+        [Action("auth/singup/", Open = true)]
         JsonData Singup(Req r)
         {
             string service = Str(r.D, "service");
@@ -111,6 +112,7 @@ namespace Server
             return j;
         }
 
+        [Action("auth/login/", Open = true)]
         JsonData Login(Req r)
         {
             string service = Str(r.D, "service"), id = Str(r.D, "user_id");
@@ -131,6 +133,7 @@ namespace Server
             return Auth(a);
         }
 
+        [Action("auth/confirm/", Open = true)]
         JsonData Regcode(Req r)
         {
             var a = ByEmail(Str(r.D, "user_id"));
@@ -146,7 +149,7 @@ namespace Server
         /// From a logged-in (guest) account: fb/gp logs into the account bound to that id, else binds it
         /// here; e-mail with a name binds a new e-mail login here, without a name it logs into that e-mail's account.
         /// </summary>
-        JsonData BindSocial(Req r)
+        [Action("auth/bind/")]        JsonData BindSocial(Req r)
         {
             string service = Str(r.D, "service"), id = Str(r.D, "user_id");
             var a = r.A;
@@ -184,12 +187,14 @@ namespace Server
             return Auth(a);
         }
 
+        [Action("game/set_lang/")]
         JsonData SetLang(Req r)
         {
             r.A.Lang = Str(r.D, "l") ?? r.A.Lang;
             return Ok();
         }
 
+        [Action("game/set_state/")]
         JsonData PlayerState(Req r)
         {
             r.A.State = Str(r.D, "in");
@@ -198,7 +203,7 @@ namespace Server
         }
 
         /// <summary>Currencies and each car's mmr.</summary>
-        JsonData Updates(Req r)
+        [Action("game/get_updates/")]        JsonData Updates(Req r)
         {
             var j = WithMoney(Ok(), r.A);
             var mmr = Obj();
@@ -212,7 +217,7 @@ namespace Server
         }
 
         /// <summary>Edited cars kept on the device while offline: {carId:{title,car,settings}}; reply cars.</summary>
-        JsonData SaveCars(Req r)
+        [Action("save/cars/")]        JsonData SaveCars(Req r)
         {
             foreach (string id in r.D.Keys)
                 if (r.A.Cars.TryGetValue(id, out var car))

@@ -118,7 +118,7 @@ namespace Server
         }
 
         /// <summary>{id,title,car,settings} → {r,id,rating}; errors also carry id.</summary>
-        JsonData SaveCar(Req r)
+        [Action("save/car/")]        JsonData SaveCar(Req r)
         {
             string id = Str(r.D, "id");
             var j = r.A.Cars.TryGetValue(id ?? "", out var car) ? Apply(car, r.D) ? Ok() : Err("details_error") : Err("car_not_found");
@@ -129,7 +129,7 @@ namespace Server
         }
 
         /// <summary>{save:true,id,car:"json"} adds a build; {save:false,id,index} removes one.</summary>
-        JsonData SaveBuild(Req r)
+        [Action("save/build/")]        JsonData SaveBuild(Req r)
         {
             if (!r.A.Cars.TryGetValue(Str(r.D, "id") ?? "", out var car))
                 return Err("car_not_found");
@@ -172,6 +172,7 @@ namespace Server
             return j;
         }
 
+        [Action("shop/buy_detail/")]
         JsonData BuyDetail(Req r) => Detail(r, (car, key, d) =>
         {
             var o = Owned(car, key);
@@ -185,6 +186,7 @@ namespace Server
             return DetailReply(r.A, car, key);
         });
 
+        [Action("shop/upgrade_detail/")]
         JsonData UpgradeDetail(Req r) => Detail(r, (car, key, d) =>
         {
             var o = Owned(car, key);
@@ -200,7 +202,7 @@ namespace Server
         });
 
         /// <summary>{car,key,count}: refund per unit RoundToInt(buyPrice*detail_sell_price); the free count stays.</summary>
-        JsonData SellDetail(Req r) => Detail(r, (car, key, d) =>
+        [Action("shop/sell_detail/")]        JsonData SellDetail(Req r) => Detail(r, (car, key, d) =>
         {
             var o = Owned(car, key);
             int n = r.D.ContainsKey("count") ? Int(r.D, "count") : 1;
@@ -217,7 +219,7 @@ namespace Server
         });
 
         /// <summary>Charges g,s,cr and starts the research: it ends at now + t.</summary>
-        JsonData ResearchDetail(Req r) => Detail(r, (car, key, d) =>
+        [Action("shop/research_detail/")]        JsonData ResearchDetail(Req r) => Detail(r, (car, key, d) =>
         {
             if (Owned(car, key).has)
                 return Err("already_researched");
@@ -230,7 +232,7 @@ namespace Server
         });
 
         /// <summary>Ends a running research now for TimeToGold(secondsLeft) gold.</summary>
-        JsonData FinishResearch(Req r) => Detail(r, (car, key, d) =>
+        [Action("shop/finish_research/")]        JsonData FinishResearch(Req r) => Detail(r, (car, key, d) =>
         {
             var o = Owned(car, key);
             if (o.end <= Now)
@@ -242,7 +244,7 @@ namespace Server
         });
 
         /// <summary>{car,key}: a phrase of lab "phrases" at its g,s price.</summary>
-        JsonData BuyPhrase(Req r)
+        [Action("shop/buy_phrase/")]        JsonData BuyPhrase(Req r)
         {
             if (!r.A.Cars.TryGetValue(Str(r.D, "car") ?? "", out var car))
                 return Err("car_not_found");
@@ -259,7 +261,7 @@ namespace Server
         }
 
         /// <summary>{car,key}: the car's flag for flag_price gold.</summary>
-        JsonData BuyFlag(Req r)
+        [Action("shop/buy_flag/")]        JsonData BuyFlag(Req r)
         {
             if (!r.A.Cars.TryGetValue(Str(r.D, "car") ?? "", out var car))
                 return Err("car_not_found");
@@ -273,7 +275,7 @@ namespace Server
         }
 
         /// <summary>A new start car for car_price_gold/silver; reply car (full) and u.</summary>
-        JsonData BuyCar(Req r)
+        [Action("shop/buy_car/")]        JsonData BuyCar(Req r)
         {
             if (!Pay(r.A, Int(Config, "car_price_gold"), Int(Config, "car_price_silver"), 0))
                 return Err("no_currency");
@@ -285,7 +287,7 @@ namespace Server
         }
 
         /// <summary>Multipart field "avatar" (PNG), served back at GET game/avatar/&lt;userId&gt;.</summary>
-        JsonData SetAvatar(Req r)
+        [Action("save/avatar/")]        JsonData SetAvatar(Req r)
         {
             if (!r.Form.TryGetValue("avatar", out var png) || png.Length == 0)
                 return Err("avatar_error");
