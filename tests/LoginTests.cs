@@ -17,4 +17,12 @@ public class LoginTests : Play
         Assert.DoesNotContain("[PanelLangs]", Screen);
         Assert.Contains("Gui/LoginPanel/Login/GPLogin: login_gp", Screen);
     }
+
+    [Fact]
+    public void J3_J8_J9_StoredAccountLogsInAndReachesTheMainMenu()
+    {
+        var a = EnterMain();
+        Assert.Equal(a.Id.ToString(), Core.userID);
+        Assert.Contains("Gui/MainMenu/silver: " + a.Silver, Screen);
+    }
 }

@@ -40,6 +40,25 @@ public abstract class Play : IDisposable
         Host.RunSeconds(seconds);
     }
 
+    /// <summary>
+    /// An e-mail account held by the backend, stored on the device as the last login, so the game
+    /// logs in by itself (J3) and goes through "Updates" to the main menu.
+    /// </summary>
+    protected Account EnterMain(string email = "player@example.com")
+    {
+        var a = Server.NewAccount("email");
+        a.Email = email;
+        a.Pass = "secret";
+        PlayerPrefs.SetString("lang", "en");
+        PlayerPrefs.SetInt("login_service", (int)AuthService.Email);
+        PlayerPrefs.SetString("email", email);
+        PlayerPrefs.SetString("pass", "secret");
+        App.Boot();
+        Assert.True(WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20));
+        Host.RunSeconds(1);
+        return a;
+    }
+
     protected static List<string> Screen => GameApp.Screen();
 
     protected static bool Shows(string text) => Screen.Any(l => l.Contains(text));
