@@ -40,7 +40,7 @@ public sealed class GameApp : IDisposable
 
     /// <summary>
     /// Runs one command: "Type[.i].Method args", "Type[.i].field = text" (typed into that InputField),
-    /// "touch Type[.i]" (a tap on its colliders through MobileRaycaster), "wait seconds".
+    /// "touch Type[.i]" (a tap on its colliders through MobileRaycaster), "open|close Panel", "wait seconds".
     /// Returns an error text, or null.
     /// </summary>
     public string Do(string line)
@@ -50,6 +50,7 @@ public sealed class GameApp : IDisposable
         var words = line.Split(' ', 2);
         if (words[0] == "wait") { Host.RunSeconds(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); return null; }
         if (words[0] == "touch") return Touch(words[1].Trim());
+        if (words[0] == "open" || words[0] == "close") return Show(words[1].Trim(), words[0] == "open");
 
         int eq = line.IndexOf(" = ", StringComparison.Ordinal);
         string target = eq > 0 ? line.Substring(0, eq) : words[0];
@@ -114,6 +115,15 @@ public sealed class GameApp : IDisposable
         Host.Frame();
         Host.Touch(TouchPhase.Ended, point, colliders);
         Host.Frame();
+        return null;
+    }
+
+    /// <summary>A menu button wired to a panel's GameObject.SetActive: shows or hides that child of the Gui canvas.</summary>
+    static string Show(string panel, bool on)
+    {
+        var t = Gui.self ? Gui.self.transform.Find(panel) : null;
+        if (!t) return "no panel " + panel;
+        t.gameObject.SetActive(on);
         return null;
     }
 
