@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Server;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -76,9 +77,10 @@ public sealed class GameApp : IDisposable
         {
             var ps = m.GetParameters();
             var values = args == null ? new string[0] : ps.Length == 1 ? new[] { args } : args.Split(' ');
-            if (values.Length > ps.Length || ps.Skip(values.Length).Any(p => !p.HasDefaultValue)) continue;
+            if (values.Length > ps.Length || ps.Skip(values.Length).Any(p => !p.HasDefaultValue && p.ParameterType != typeof(PointerEventData))) continue;
             if (!m.IsStatic && obj == null) return "nothing active of type " + type.Name;
-            var call = ps.Select((p, i) => i < values.Length ? Convert(values[i], p.ParameterType) : p.DefaultValue).ToArray();
+            var call = ps.Select((p, i) => i < values.Length ? Convert(values[i], p.ParameterType)
+                : p.HasDefaultValue ? p.DefaultValue : new PointerEventData(EventSystem.current)).ToArray();
             try { m.Invoke(m.IsStatic ? null : obj, call); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return null;

@@ -10,8 +10,10 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Host.Log = line => Console.WriteLine("log: " + line);
         using var app = new GameApp(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "GameData"));
+        Host.Log = line => Console.WriteLine("log: " + line);
+        Facebook.Unity.FacebookHost.User = ("100001", "Fb Player", "fb.player@example.com", null);
+        VoxelBusters.NativePlugins.NativePluginsHost.GameUser = ("g100001", "GpPlayer");
         app.Boot();
         Host.RunSeconds(1);
         Print(app);
