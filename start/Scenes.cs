@@ -15,6 +15,8 @@ public static partial class Scenes
         Host.RegisterScene("Login", Login);
         Host.RegisterScene("Updates", Updates);
         Host.RegisterScene("Main", MainMenu);
+        Host.RegisterScene("War", War);
+        Host.RegisterScene("Admin", Admin);
     }
 
     static void Login()
