@@ -53,6 +53,7 @@ public sealed class GameApp : IDisposable
         if (words[0] == "touch") return Touch(words[1].Trim());
         if (words[0] == "open" || words[0] == "close") return Show(words[1].Trim(), words[0] == "open");
 
+        if (line.EndsWith(" =")) line += " ";
         int eq = line.IndexOf(" = ", StringComparison.Ordinal);
         string target = eq > 0 ? line.Substring(0, eq) : words[0];
         int dot = target.LastIndexOf('.');
