@@ -112,9 +112,9 @@ public class Core : MonoBehaviour
             StartGame();
     }
 
-    private void OnApplicationFocus(bool pause)
+    private void OnApplicationFocus(bool hasFocus)
     {
-        if (!pause)
+        if (hasFocus)
             StartGame();
     }
     

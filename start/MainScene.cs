@@ -7,7 +7,9 @@ public static partial class Scenes
     static void MainMenu()
     {
         var gui = Common();
-        Ui<global::MainMenu>(gui, "MainMenu");
+        var menu = Ui<global::MainMenu>(gui, "MainMenu");
+        menu.randomBonusPanel = Ui(menu, "RandomBonus", false);
+        menu.randomBonusText = Ui<Text>(menu.randomBonusPanel, "Amount");
         var bounty = Ui<DailyBountyPanel>(gui, "DailyBountyPanel", false);
         bounty.days = new DailyBountyDay[7];
         for (int i = 0; i < 7; i++) bounty.days[i] = Ui<DailyBountyDay>(bounty, "Day" + (i + 1));

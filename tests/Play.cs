@@ -106,6 +106,7 @@ public abstract class Play : IDisposable
             VoxelBusters.NativePlugins.NativePluginsHost.Reset();
             Application.OpenedURLs.Clear();
             Application.QuitRequested = false;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
     }
 }

@@ -13,6 +13,8 @@ namespace Server
         /// <summary>E-mail verification code; null once confirmed.</summary>
         public string Code;
         public int Gold, Silver, Crystal;
+        /// <summary>Day index of the daily login bounty to show (user.bounty_days); null: none.</summary>
+        public int? BountyDays;
         /// <summary>Bot trial stars per chapter: [[stars]].</summary>
         public JsonData Trials = Backend.Arr();
         public byte[] Avatar;
@@ -28,6 +30,8 @@ namespace Server
             u["silver"] = Silver;
             u["crystal"] = Crystal;
             u["trials"] = Trials;
+            if (BountyDays != null)
+                u["bounty_days"] = BountyDays.Value;
             return u;
         }
 

@@ -12,7 +12,8 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isPlaying => true;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>The host may take the device offline.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string identifier => "com.example.game";
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "GameData");
