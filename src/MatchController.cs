@@ -129,7 +129,7 @@ public class MatchController : Photon.PunBehaviour
         matchStartTime = matchStartTimeBot;
         // Being in a Photon room overrides a leftover matchWithBot flag, so an online match is
         // never treated as a bot match.
-        if (PhotonNetwork.room != null)
+        if (PhotonNetwork.inRoom)
         {
             matchStartTime = matchStartTimeOnline;
             matchWithBot = false;

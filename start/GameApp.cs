@@ -26,6 +26,7 @@ public sealed class GameApp : IDisposable
         Server.Start();
         GameSettings.PHPUrl = Server.PHPUrl;
         GameSettings.BundlesUrl = Server.BundlesUrl;
+        Remote.Server = Server;
         Scenes.Register();
     }
 
@@ -135,7 +136,7 @@ public sealed class GameApp : IDisposable
         index = 0;
         int br = name.IndexOf('[');
         if (br > 0) { index = int.Parse(name.Substring(br + 1).TrimEnd(']')); name = name.Substring(0, br); }
-        return new[] { typeof(Core).Assembly, typeof(GameObject).Assembly }.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+        return new[] { typeof(Core).Assembly, typeof(GameObject).Assembly, typeof(Remote).Assembly }.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
     }
 
     static object Instance(Type type, int index)
