@@ -13,6 +13,8 @@ public class EnvironmentController : MonoBehaviour
     {
         self = this;
         layers = GetComponentsInChildren<ParallaxRepeater>(true);
+        foreach (var layer in layers)
+            layer.initialPosition = layer.transform.position;
     }
 
     void Start()

@@ -16,8 +16,19 @@ public class ParallaxRepeater : MonoBehaviour
     [HideInInspector]
     public Vector3 initialPosition;
 
+    /// <summary>
+    /// Moves by the parallax share of the camera's movement (all of it when attached to the camera);
+    /// the art repeats every width, so the layer steps whole widths to stay under the camera.
+    /// </summary>
     public void ParallaxUpdate()
     {
+        if (!Camera.main)
+            return;
+        float cam = Camera.main.transform.position.x;
+        float x = initialPosition.x + cam * (attachedToCamera ? 1f : parallax);
+        if (width > 0)
+            index = Mathf.RoundToInt((cam - x) / width);
+        transform.position = new Vector3(x + index * width, initialPosition.y, initialPosition.z);
     }
 
     public void SetFX(bool state)

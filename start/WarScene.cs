@@ -8,7 +8,7 @@ public static partial class Scenes
     {
         var gui = Common();
         Camera.main.gameObject.AddComponent<CameraController>();
-        new GameObject("Environment", typeof(EnvironmentController)).AddComponent<ParallaxRepeater>();
+        Environment();
         var match = new GameObject("MatchController", typeof(PhotonView), typeof(MatchController)).GetComponent<MatchController>();
         match.maxMatchDuration = 120;
         match.leaveMatchTime = 3;
@@ -53,6 +53,7 @@ public static partial class Scenes
         dialog.speech = Ui<Text>(dialog, "Speech");
         var settings = Ui<SettingsMenu>(gui, "SettingsMenu", false);
         settings.giveUpText = Ui<Text>(settings, "GiveUp");
+        Tutorial(gui);
         var phrases = Ui<PhrasesMenu>(gui, "PhrasesMenu");
         phrases.buttonPrefab = Resources.Load<PhraseButton>("Prefabs/PhraseButton");
         phrases.radius = 100;

@@ -44,12 +44,12 @@ public abstract class Play : IDisposable
     /// An e-mail account held by the backend, stored on the device as the last login, so the game
     /// logs in by itself (J3) and goes through "Updates" to the main menu.
     /// </summary>
-    protected Account EnterMain(string email = "player@example.com")
+    protected Account EnterMain(string email = "player@example.com", string lang = "en")
     {
         var a = Server.NewAccount("email");
         a.Email = email;
         a.Pass = "secret";
-        PlayerPrefs.SetString("lang", "en");
+        PlayerPrefs.SetString("lang", lang);
         PlayerPrefs.SetInt("login_service", (int)AuthService.Email);
         PlayerPrefs.SetString("email", email);
         PlayerPrefs.SetString("pass", "secret");

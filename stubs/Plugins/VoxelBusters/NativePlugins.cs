@@ -84,6 +84,7 @@ namespace VoxelBusters.NativePlugins
         {
             var id = (++lastId).ToString();
             scheduled[id] = notification;
+            Debug.Log("notification scheduled for " + notification.FireDate + ": " + notification.AndroidProperties?.ContentTitle + " / " + notification.AlertBody);
             return id;
         }
     }
@@ -207,7 +208,7 @@ namespace VoxelBusters.NativePlugins
         internal readonly List<BillingTransaction> transactions = new List<BillingTransaction>();
         internal string paidReceipt;
 
-        public bool IsAvailable() => true;
+        public bool IsAvailable() => !NativePluginsHost.BillingUnavailable;
 
         public void RequestForBillingProducts(BillingProduct[] products) =>
             PluginLoop.Later(() =>
@@ -247,6 +248,8 @@ namespace VoxelBusters.NativePlugins
         public static Texture2D PickedImage;
         /// <summary>Store prices by product id, shown as LocalizedPrice.</summary>
         public static readonly Dictionary<string, string> Prices = new Dictionary<string, string>();
+        /// <summary>The device has no billing service (IsAvailable false).</summary>
+        public static bool BillingUnavailable;
 
         /// <summary>Tests only: the next purchase is paid and carries this receipt.</summary>
         public static void PayNextPurchase(string receipt) => NPBinding.Billing.paidReceipt = receipt;
@@ -260,6 +263,7 @@ namespace VoxelBusters.NativePlugins
         {
             GameUser = null;
             PickedImage = null;
+            BillingUnavailable = false;
             Prices.Clear();
             NPBinding.Reset();
         }
