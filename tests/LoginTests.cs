@@ -207,10 +207,7 @@ public class LoginTests : Play
     [Fact]
     public void J22_GuestSecuresTheAccountWithEmail()
     {
-        PlayerPrefs.SetInt("login_service", (int)AuthService.Temp);
-        BootToLogin();
-        Assert.True(InMain());
-        var guest = Server.Accounts.Single();
+        var guest = Guest();
         Assert.Equal("temp", guest.Service);
         Assert.Equal(guest.Pass, PlayerPrefs.GetString("pass"));
 
@@ -227,6 +224,28 @@ public class LoginTests : Play
         Assert.Equal((int)AuthService.Email, PlayerPrefs.GetInt("login_service"));
         Tap("open Profile");
         Assert.False(Profile.self.socialPanel.activeSelf);
+    }
+
+    [Fact]
+    public void J22_GuestBindsGooglePlay()
+    {
+        var a = Guest();
+        NativePluginsHost.GameUser = ("g9", "Gamer");
+        Tap("open Profile");
+        Tap("Profile.BindGP", 0);
+        Assert.True(WaitFor(() => Scene == "Updates"));
+        Assert.True(InMain());
+        Assert.Equal(("gp", "g9", "Gamer"), (a.Service, a.Gp, a.Name));
+        Assert.Equal("gp_g9", PlayerPrefs.GetString("user_id"));
+    }
+
+    /// <summary>A device whose stored login is a guest without an id signs up a new guest (J3) and enters the game.</summary>
+    Account Guest()
+    {
+        PlayerPrefs.SetInt("login_service", (int)AuthService.Temp);
+        BootToLogin();
+        Assert.True(InMain());
+        return Server.Accounts.Single();
     }
 
     Account NewEmail()
