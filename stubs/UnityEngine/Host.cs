@@ -98,14 +98,15 @@ namespace UnityEngine
             lock (Engine.io) Engine.io.Add(t);
         }
 
-        /// <summary>"path: text" for each active object with a non-empty Text or InputField text.</summary>
+        /// <summary>"path: text" for each active object with a non-empty Text or InputField text, or a RawImage showing pixels.</summary>
         public static List<string> Screen()
         {
             var lines = new List<string>();
             foreach (var g in Engine.Live())
                 foreach (var c in g.components)
                 {
-                    var text = c is Text t ? t.text : c is InputField f ? f.text : null;
+                    var text = c is Text t ? t.text : c is InputField f ? f.text
+                        : c is RawImage r && r.texture && r.texture.width > 0 ? $"[image {r.texture.width}x{r.texture.height}]" : null;
                     if (!string.IsNullOrEmpty(text)) lines.Add(PathOf(g.transform) + ": " + text);
                 }
             return lines;
