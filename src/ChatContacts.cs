@@ -297,6 +297,7 @@ public class ChatContacts : MonoBehaviour, IAwakeable
 
         if (self.removedContacts.ContainsKey(id))
             self.removedContacts.Remove(id);
+        self.RefreshIfContacts();
     }
 
     public static bool IsIgnored(string id)

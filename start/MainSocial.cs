@@ -14,13 +14,24 @@ public static partial class Scenes
         me.singName = Ui<InputField>(social, "SingName");
         me.singPassword = Ui<InputField>(social, "SingPassword");
         me.singPasswordRepeat = Ui<InputField>(social, "SingPasswordRepeat");
-        Ui<AvatarEditor>(gui, "AvatarEditor", false);
+        var editor = Ui<AvatarEditor>(gui, "AvatarEditor", false);
+        editor.imageMaxSize = new Vector2(512, 512);
+        editor.slider = Ui<Slider>(editor, "slider");
+        editor.slider.onValueChanged.AddListener(editor.Scale);
         Ui<GlobalChat>(gui, "GlobalChat", false);
         var chat = Ui<ChatPanel>(gui, "ChatPanel", false);
         var profile = Ui<ChatProfile>(gui, "ChatProfile", false);
+        profile.visibleCarsCount = 3;
         var contacts = Ui<ChatContacts>(gui, "ChatContacts", false);
         contacts.chatPanel = chat;
         contacts.profilePanel = profile;
-        Ui<NotificationPanel>(gui, "NotificationPanel", false);
+        contacts.playersList = new ChatPlayer[5];
+        for (int i = 0; i < 5; i++)
+        {
+            var row = contacts.playersList[i] = Ui<ChatPlayer>(contacts, "Player" + (i + 1));
+            row.statusBg = Ui<Image>(row, "statusBg");
+            row.status = Label(row.statusBg, "status", "");
+        }
+        Ui<NotificationPanel>(gui, "NotificationPanel").visibleTime = 5;
     }
 }
