@@ -52,19 +52,24 @@ public class ShopTests : Play
         Tap("ProductPanel.Buy");
         Assert.True(WaitFor("Gui/ConfirmPanel/text: The purchase failed."));
         Assert.Equal(50, a.Gold);
-        Tap("ConfirmPanel.Ok");
-        NativePluginsHost.PayNextPurchase(Receipt("gold100", "t1"));
-        Tap("ProductPanel.Buy");
-        Assert.True(WaitFor("Gui/ConfirmPanel/text: Thank you for your purchase!"));
-        Assert.Equal(150, a.Gold);
-        Assert.Equal(eBillingTransactionVerificationState.SUCCESS, NativePluginsHost.Transactions.Last().VerificationState);
+        // Paid, then the same receipt again: a receipt pays once, and the store is told.
+        foreach (var (text, state) in new[] { ("Thank you for your purchase!", eBillingTransactionVerificationState.SUCCESS),
+            ("The purchase failed.", eBillingTransactionVerificationState.FAILED) })
+        {
+            Tap("ConfirmPanel.Ok");
+            NativePluginsHost.PayNextPurchase(Receipt("gold100", "t1"));
+            Tap("ProductPanel.Buy");
+            Assert.True(WaitFor("Gui/ConfirmPanel/text: " + text));
+            Assert.Equal(150, a.Gold);
+            Assert.Equal(state, NativePluginsHost.Transactions.Last().VerificationState);
+        }
         Assert.True(WaitFor("Gui/MainMenu/gold: 150"));
     }
 
     [Fact]
-    public void StoreChecks_UnknownProduct_NoBillingService_ReceiptPaysOnce()
+    public void StoreChecks_UnknownProduct_NoBillingService()
     {
-        var a = EnterMain();
+        EnterMain();
         Tap("open Purchaser");
         Tap("Purchaser.BuyProduct com.example.game.gold5");
         Assert.True(WaitFor("Gui/ConfirmPanel/text: Product not found."));
@@ -72,15 +77,6 @@ public class ShopTests : Play
         Tap("ProductPanel.Buy");
         Assert.True(WaitFor("Gui/ConfirmPanel/text: The store is not ready."));
         Assert.Empty(NativePluginsHost.Transactions);
-        NativePluginsHost.BillingUnavailable = false;
-        NativePluginsHost.PayNextPurchase(Receipt("gold100", "t1"));
-        Tap("ProductPanel.Buy");
-        Tap("ConfirmPanel.Ok");
-        NativePluginsHost.PayNextPurchase(Receipt("gold100", "t1"));
-        Tap("ProductPanel.Buy");
-        Assert.True(WaitFor("Gui/ConfirmPanel/text: The purchase failed."));
-        Assert.Equal(150, a.Gold);
-        Assert.Equal(eBillingTransactionVerificationState.FAILED, NativePluginsHost.Transactions.Last().VerificationState);
     }
 
     [Fact]
