@@ -28,6 +28,7 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
     public Localization chapterTitle;
     public Button prevChapter;
     public Button nextChapter;
+    Coroutine filling;
 
     /// <summary>
     /// IPagination pages are 1-based, while the page field is 0-based.
@@ -114,10 +115,8 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
 
         if (chapterData == null) return;
 
-        // Stopping by name matches only coroutines started with that name string; this one is
-        // started from an IEnumerator.
-        StopCoroutine("FillPage");
-        StartCoroutine(FillPage());
+        if (filling != null) StopCoroutine(filling);
+        filling = StartCoroutine(FillPage());
     }
 
     IEnumerator FillPage()
@@ -199,6 +198,7 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
             for (int i = 0; i < stars.Count; i++)
             {
                 input.Add(new JsonData());
+                input[i].SetJsonType(JsonType.Array);
 
                 foreach (int star_ in stars[i])
                 {

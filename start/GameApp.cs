@@ -131,7 +131,7 @@ public sealed class GameApp : IDisposable
         return null;
     }
 
-    static Type FindType(string name, out int index)
+    internal static Type FindType(string name, out int index)
     {
         index = 0;
         int br = name.IndexOf('[');
