@@ -25,8 +25,8 @@ public static partial class Scenes
         var contacts = Ui<ChatContacts>(gui, "ChatContacts", false);
         contacts.chatPanel = chat;
         contacts.profilePanel = profile;
-        contacts.playersList = new ChatPlayer[5];
-        for (int i = 0; i < 5; i++)
+        contacts.playersList = new ChatPlayer[10];
+        for (int i = 0; i < 10; i++)
         {
             var row = contacts.playersList[i] = Ui<ChatPlayer>(contacts, "Player" + (i + 1));
             row.statusBg = Ui<Image>(row, "statusBg");

@@ -44,9 +44,9 @@ public abstract class Play : IDisposable
     /// An e-mail account held by the backend, stored on the device as the last login, so the game
     /// logs in by itself (J3) and goes through "Updates" to the main menu.
     /// </summary>
-    protected Account EnterMain(string email = "player@example.com", string lang = "en")
+    protected Account EnterMain(string email = "player@example.com", string lang = "en", Account a = null)
     {
-        var a = Server.NewAccount("email");
+        a ??= Server.NewAccount("email");
         a.Email = email;
         a.Pass = "secret";
         PlayerPrefs.SetString("lang", lang);
