@@ -1,6 +1,4 @@
 using System.Linq;
-using LitJson;
-using Server;
 using UnityEngine;
 using Xunit;
 
@@ -198,6 +196,7 @@ public class WarTests : Play
         Fight();
         while (Enemy.isAlive)
             Shoot(Enemy.body);
+        Assert.Equal(0, Object.FindObjectsOfType<UIHealth>()[1].progress.Value);
         Assert.Contains("[WinMessage]", Screen);
         Assert.Contains("Gui/WinMessage/Prize: 150", Screen);
         Assert.Equal(2150, a.Silver);
