@@ -110,13 +110,12 @@ public class WarTests : Play
     [Fact]
     public void J27_AWinInALaterChapterKeepsTheTrialsReadable()
     {
-        var a = EnterMain();
+        var a = Server.NewAccount("email");
         var car = a.Cars.Values.Single();
         car.Data["h"]["5"] = "axe";
         car.Details["axe"] = "1-1";
         car.Rating = 9;
-        Tap("Core.OnLogout", 0);
-        Assert.True(WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20));
+        EnterMain(a: a);
         Tap("open BotTrialsPanel", 2);
         Tap("BotTrialsPanel.ChangeChapter 1");
         Tap("BotTrialsLevel.Click", 0);
