@@ -16,12 +16,17 @@ public class ChatTests : Play
         return b;
     }
 
-    static Texture2D Decode(byte[] png)
+    /// <summary>Cars "Car0".."Car{n-1}" like the first one, car i with 2 wins and i bot wins.</summary>
+    static void AddCars(Account a, int n)
     {
-        var t = new Texture2D(1, 1);
-        Assert.True(t.LoadImage(png));
-        return t;
+        var first = a.Cars.Values.First();
+        for (int i = 0; i < n; i++)
+            a.Cars[(100 + i).ToString()] = new Car { Id = 100 + i, Title = "Car" + i, Data = first.Data, Settings = first.Settings, Flag = "ru", Wins = 2, BotWins = i };
     }
+
+    /// <summary>The titles shown under a path, in order.</summary>
+    static string Titles(string under) =>
+        string.Join(",", Screen.Where(l => l.StartsWith(under) && l.Contains("/title: ")).Select(l => l.Split(": ")[1]));
 
     [Fact]
     public void J21_ChangeTheNameAndTheAvatar()
@@ -40,7 +45,8 @@ public class ChatTests : Play
         Tap("AvatarEditor.Save", 2);
         Assert.DoesNotContain("[AvatarEditor]", Screen);
         Assert.Contains("Gui/Profile/avatar: [image 128x128]", Screen);
-        var uploaded = Decode(a.Avatar);
+        var uploaded = new Texture2D(1, 1);
+        Assert.True(uploaded.LoadImage(a.Avatar));
         Assert.Equal((128, 128), (uploaded.width, uploaded.height));
 
         Tap("Profile.Logout", 2);
@@ -72,19 +78,16 @@ public class ChatTests : Play
     public void J21_ScrollTheCarsAndQuitCompletely()
     {
         var a = Server.NewAccount("email");
-        var first = a.Cars.Values.First();
-        for (int i = 0; i < 4; i++)
-            a.Cars[(100 + i).ToString()] = new Car { Id = 100 + i, Title = "Car" + i, Data = first.Data, Settings = first.Settings, Flag = "ru" };
+        AddCars(a, 4);
         EnterMain(a: a);
         Tap("open Profile");
-        string Cars() => string.Join(",", Screen.Where(l => l.StartsWith("Gui/Profile/container/") && l.Contains("/title: ")).Select(l => l.Split(": ")[1]));
-        Assert.Equal("Buggy,Car0,Car1,Car2", Cars());
+        Assert.Equal("Buggy,Car0,Car1,Car2", Titles("Gui/Profile/container/"));
         Tap("Profile.CarsScrollRight");
         Tap("Profile.CarsScrollRight");
         Tap("Profile.CarsScrollRight");
-        Assert.Equal("Car1,Car2,Car3", Cars());
+        Assert.Equal("Car1,Car2,Car3", Titles("Gui/Profile/container/"));
         Tap("Profile.CarsScrollLeft");
-        Assert.Equal("Car0,Car1,Car2,Car3", Cars());
+        Assert.Equal("Car0,Car1,Car2,Car3", Titles("Gui/Profile/container/"));
 
         Tap("Profile.CleanCache");
         Tap("Profile.CompleteQuit");
@@ -210,11 +213,8 @@ public class ChatTests : Play
     public void J31_ViewAnotherPlayersProfile()
     {
         var b = Bob();
-        var first = b.Cars.Values.First();
-        first.Wins = 3;
-        first.BotWins = 1;
-        for (int i = 0; i < 3; i++)
-            b.Cars[(100 + i).ToString()] = new Car { Id = 100 + i, Title = "Car" + i, Data = first.Data, Wins = 2, BotWins = i };
+        b.Cars.Values.First().Wins = 3;
+        AddCars(b, 3);
         b.Lang = "ru";
         var photo = new Texture2D(64, 64);
         b.Avatar = photo.EncodeToPNG();
@@ -225,17 +225,16 @@ public class ChatTests : Play
         Assert.Contains("Gui/ChatProfile/username: Bob", Screen);
         Assert.Contains("Gui/ChatProfile/lang: ru", Screen);
         Assert.Contains("Gui/ChatProfile/wins: 9", Screen);
-        Assert.Contains("Gui/ChatProfile/bot_wins: 4", Screen);
+        Assert.Contains("Gui/ChatProfile/bot_wins: 3", Screen);
         Assert.Contains("Gui/ChatProfile/avatar: [image 64x64]", Screen);
-        string Cars() => string.Join(",", Screen.Where(l => l.StartsWith("Gui/ChatProfile/grid/") && l.Contains("/title: ")).Select(l => l.Split(": ")[1]));
-        Assert.Equal("Buggy,Car0,Car1", Cars());
+        Assert.Equal("Buggy,Car0,Car1", Titles("Gui/ChatProfile/grid/"));
         var sprites = Object.FindObjectsOfType<ChatProfileCar>().SelectMany(c => c.GetComponentsInChildren<SpriteRenderer>()).ToList();
         Assert.NotEmpty(sprites);
         Assert.All(sprites, r => Assert.Equal("After Car", r.sortingLayerName));
         Tap("ChatProfile.CarsScrollRight");
         Tap("ChatProfile.CarsScrollRight");
-        Assert.Equal("Car0,Car1,Car2", Cars());
+        Assert.Equal("Car0,Car1,Car2", Titles("Gui/ChatProfile/grid/"));
         Tap("ChatProfile.CarsScrollLeft");
-        Assert.Equal("Buggy,Car0,Car1", Cars());
+        Assert.Equal("Buggy,Car0,Car1", Titles("Gui/ChatProfile/grid/"));
     }
 }
