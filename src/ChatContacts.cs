@@ -454,7 +454,7 @@ public class ChatContacts : MonoBehaviour, IAwakeable
         {
             onlinePlayers = responce["users"];
             playersState = responce["states"];
-            // Forces array type so Count works when the server returns an empty object.
+            // Forces object type so Keys works when the server sends an empty map as [].
             onlinePlayers.SetJsonType(JsonType.Object);
             DrawPlayers();
         }
