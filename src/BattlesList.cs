@@ -75,9 +75,9 @@ public class BattlesList : Photon.MonoBehaviour, IAwakeable
 		InvokeRepeating("UpdateOnlineInfo", 10f, GameSettings.UpdateOnlineInfoFrequency);
 	}
 
-	void OnApplicationFocus(bool pause)
+	void OnApplicationFocus(bool hasFocus)
 	{
-		if (!pause && !PhotonNetwork.connected)
+		if (hasFocus && !PhotonNetwork.connected)
 		{
 			BattlesList.ChangeRegion(PhotonNetwork.networkingPeer.CloudRegion, true);
 		}

@@ -135,9 +135,9 @@ public class HillKing : MonoBehaviour, IAwakeable
     /// Regaining focus recomputes the schedule, because the clock may have moved on while the app
     /// was in the background.
     /// </summary>
-    void OnApplicationFocus(bool pause)
+    void OnApplicationFocus(bool hasFocus)
     {
-        if (!pause)
+        if (hasFocus)
         {
             OnEnable();
         }
@@ -193,7 +193,7 @@ public class HillKing : MonoBehaviour, IAwakeable
         }
         else
         {
-            if (PhotonNetwork.room != null || MatchController.matchType != MatchController.MatchType.HillKing)
+            if (PhotonNetwork.room == null || MatchController.matchType != MatchController.MatchType.HillKing)
             {
                 self.battleButton.SetActive(true);
             }

@@ -39,6 +39,16 @@ public static class Remote
             Player = PhotonHost.AddRemotePlayer(name, props);
     }
 
+    /// <summary>It hosts the room we joined: its client closes the offer with our car and loads the match (scene sync brings us).</summary>
+    public static void LoadMatch()
+    {
+        var d = new JsonData();
+        d["id"] = PhotonNetwork.room.CustomProperties["id"].ToString();
+        d["car"] = PhotonNetwork.player.CustomProperties["car"].ToString();
+        Server.As(Account, "game/close/", d);
+        PhotonHost.MasterLoadedLevel("War");
+    }
+
     /// <summary>In the War scene: the other player's car (the InstantiateVehicle RPC it sends to all).</summary>
     public static void SendCar() =>
         PhotonHost.RPC(View, "InstantiateVehicle", Player, Car.Data.ToJson(), Car.Flag ?? "", Player);

@@ -22,14 +22,14 @@ public static class PhotonHost
         return p;
     }
 
-    /// <summary>A remote player leaves the local client's room on the next frame: it is removed and OnPhotonPlayerDisconnected (and OnMasterClientSwitched) arrive together, as PUN handles the leave event.</summary>
+    /// <summary>A remote player leaves the local client's room; OnPhotonPlayerDisconnected (and OnMasterClientSwitched) arrive on the next frame.</summary>
     public static void RemoveRemotePlayer(PhotonPlayer player)
     {
         var room = PhotonNetwork.room;
         if (room == null || player.IsLocal || !room.players.Contains(player)) return;
+        bool switched = room.Remove(player);
         PluginLoop.Later(() =>
         {
-            bool switched = room.Remove(player);
             PhotonNetwork.Send("OnPhotonPlayerDisconnected", player);
             if (switched) PhotonNetwork.Send("OnMasterClientSwitched", room.master);
         });
