@@ -120,7 +120,7 @@ public class CarBuilds : MonoBehaviour, IAwakeable
       if (removeIndex < 0)
       {
         // The local list is changed only after the server confirms.
-        Hangar.currentCarBuilds.Add(Hangar.editedCar["car"]);
+        Hangar.currentCarBuilds.Add(JsonMapper.ToObject(Hangar.editedCar["car"].ToJson(false)));
       }
       else
       {

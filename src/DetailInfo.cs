@@ -349,7 +349,7 @@ public class DetailInfo
         {
             int g = (int)data["bg"];
             int s = (int)data["bs"];
-            int c = crystal;
+            int c = buyCrystal;
 
             // A part with no buy price in any currency is never offered for sale, and no message
             // is shown.

@@ -109,6 +109,7 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 
     void Init()
     {
+        Show(item);
     }
 
 

@@ -125,6 +125,7 @@ public class LabItem : MonoBehaviour
 
     public void Refresh()
     {
+        Init(key, panel);
     }
 
 

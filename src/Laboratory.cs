@@ -185,7 +185,7 @@ public class Laboratory : MonoBehaviour, IAwakeable, IUpdateable
 	{
 		return self.researchingDetail
 			&& self.researchingDetail.researched
-			&& self.researchingDetail.researchEndTime < CWUtils.GetTimeStamp();
+			&& self.researchingDetail.researchEndTime > CWUtils.GetTimeStamp();
 	}
 
 	public static void OnFlagChanged()

@@ -89,6 +89,8 @@ public class Profile : MonoBehaviour, IAwakeable
 			ProfileCar addCarButton = profileCarPrefab.Instantiate(container);
 			addCarButton.Init(null);
 			cars.Add(addCarButton);
+			if(cars.Count > visibleCarsCount)
+				addCarButton.gameObject.SetActive(false);
 
 			this.victories.text = wins.ToString();
 			this.botWins.text = botWins.ToString();

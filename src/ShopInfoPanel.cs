@@ -100,9 +100,7 @@ public class ShopInfoPanel : MonoBehaviour
 
             try
             {
-                // The title is read from the same description JSON, so it shows the same text as
-                // the body.
-                JsonData t = JsonMapper.ToObject(detail.description);
+                JsonData t = JsonMapper.ToObject(detail.title);
                 if (t.ContainsKey(Localization.CurrentLang) && !string.IsNullOrEmpty(t[Localization.CurrentLang].ToString()))
                 {
                     title.gameObject.SetActive(true);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>Scene "Main", the garage and laboratory.</summary>
+/// <summary>Scene "Main", the garage and laboratory (the laboratory opens from the menu: "open Laboratory"; its lists are tabs: "TabsScroller.ShowTab i").</summary>
 public static partial class Scenes
 {
     static void Garage(Gui gui)
@@ -10,19 +10,40 @@ public static partial class Scenes
         preview.mainPreviewCar = true;
         var hangar = Ui<Hangar>(gui, "Hangar");
         hangar.editingVehicle = preview;
-        var builds = Ui<CarBuilds>(gui, "CarBuilds");
-        Ui<HangarDetails>(gui, "HangarDetails").buildPanel = builds;
+        hangar.editingVehicleTitle = Ui<InputField>(hangar, "Title");
+        hangar.editingVehicleTitle.onValueChanged.AddListener(_ => hangar.SetCarEdited(true));
+        var builds = Ui<CarBuilds>(gui, "CarBuilds", false);
+        var details = Ui<HangarDetails>(gui, "HangarDetails");
+        details.buildPanel = builds;
+        details.itemPrefab = Resources.Load<HangarItem>("Prefabs/HangarItem");
         var info = Ui<ShopInfoPanel>(gui, "ShopInfoPanel", false);
-        var lab = Ui<Laboratory>(gui, "Laboratory");
+        info.attrNames = new Text[6];
+        info.attrValues = new Text[6];
+        for (int i = 0; i < 6; i++)
+        {
+            info.attrNames[i] = Ui<Text>(info, "Name" + i);
+            info.attrValues[i] = Ui<Text>(info, "Value" + i);
+        }
+        var lab = Ui<Laboratory>(gui, "Laboratory", false);
+        lab.researchingDetailPanel = Ui(gui, "ResearchingDetail", false);
+        lab.researchingDetailProgress = Ui<Image>(lab.researchingDetailPanel, "Progress");
         lab.panels = new LabPanel[3];
+        var tabs = lab.gameObject.AddComponent<TabsScroller>();
+        tabs.active = 0;
+        tabs.tabs = new System.Collections.Generic.List<RectTransform>();
         foreach (LabPanel.Type type in new[] { LabPanel.Type.Available, LabPanel.Type.Shop, LabPanel.Type.Research })
         {
             var panel = lab.panels[(int)type] = Ui<LabPanel>(lab, "LabPanel" + type, type == LabPanel.Type.Available);
             panel.type = type;
             panel.itemsPerPage = 8;
             panel.infoPanel = info;
+            panel.itemPrefab = Resources.Load<LabItem>("Prefabs/LabItem");
+            panel.pagination = Ui<Pagination>(panel, "Pagination");
+            panel.pagination.ipagination = panel.gameObject;
+            tabs.tabs.Add((RectTransform)panel.transform);
         }
-        Ui<LabDetailsPanel>(gui, "LabDetailsPanel", false);
+        var panelDetails = Ui<LabDetailsPanel>(gui, "LabDetailsPanel", false);
+        panelDetails.phrasePrefab = Resources.Load<LabDetailsPhraseCategory>("Prefabs/LabDetailsPhraseCategory");
         Ui<FlagChanger>(gui, "FlagChanger", false);
     }
 }

@@ -36,12 +36,12 @@ namespace Server
         /// <summary>Gold to finish a research early (CWUtils.TimeToGold).</summary>
         public static int TimeToGold(int seconds) => seconds <= 0 ? 0 : (seconds + 59) / 60;
 
-        /// <summary>Sum of the lab ratings "r" of the body and every part.</summary>
+        /// <summary>Sum of the lab ratings "r" of the body and every part named by a lab key, as VehicleBase.CalcLevel.</summary>
         int Rating(JsonData data)
         {
             int sum = 0;
             foreach (var name in Parts(data))
-                sum += Int(LabData(LabKey(name)), "r");
+                sum += Int(LabData(name), "r");
             return sum;
         }
 
