@@ -42,8 +42,23 @@ public static partial class Scenes
             panel.pagination.ipagination = panel.gameObject;
             tabs.tabs.Add((RectTransform)panel.transform);
         }
-        var panelDetails = Ui<LabDetailsPanel>(gui, "LabDetailsPanel", false);
-        panelDetails.phrasePrefab = Resources.Load<LabDetailsPhraseCategory>("Prefabs/LabDetailsPhraseCategory");
+        var d = Ui<LabDetailsPanel>(gui, "LabDetailsPanel", false);
+        d.phrasePrefab = Resources.Load<LabDetailsPhraseCategory>("Prefabs/LabDetailsPhraseCategory");
+        d.colorIdle = new Color32(255, 255, 255, 255);
+        d.colorCurrentLevel = new Color32(255, 200, 0, 255);
+        d.goldText = Price(d, "UpgradeGold", out d.priceGold);
+        d.silverText = Price(d, "UpgradeSilver", out d.priceSilver);
+        d.countGoldText = Price(d, "CountGold", out d.countPriceGold);
+        d.countSilverText = Price(d, "CountSilver", out d.countPriceSilver);
+        d.researchGoldText = Price(d, "ResearchGold", out d.researchPriceGold);
+        d.researchSilverText = Price(d, "ResearchSilver", out d.researchPriceSilver);
         Ui<FlagChanger>(gui, "FlagChanger", false);
+    }
+
+    /// <summary>A price: its currency icon holding the amount, shown or hidden together.</summary>
+    static Text Price(Component parent, string name, out GameObject holder)
+    {
+        holder = Ui(parent, name);
+        return Ui<Text>(holder, "Amount");
     }
 }

@@ -224,9 +224,8 @@ public class GarageTests : Play
         Tap("Hangar.InfoSelectedDetail");
         Assert.Contains("[LabDetailsPanel]", Screen);
         Assert.Contains("Gui/LabDetailsPanel/countText: 1/3", Screen);
-        Assert.Contains("Gui/LabDetailsPanel/silverText: 50", Screen);
-        var health = Screen.Single(l => l.StartsWith("Gui/LabDetailsPanel/grid/linePrefab(Clone)/value") && l.Contains(">40<"));
-        Assert.Contains(">50<", health);
+        Assert.Contains("Gui/LabDetailsPanel/UpgradeSilver/Amount: 50", Screen);
+        Assert.Contains("Gui/LabDetailsPanel/grid/linePrefab(Clone)/value: <color=#FFC800FF>40</color> / <color=#FFFFFFFF>50</color>", Screen);
         Tap("LabDetailsPanel.Hide");
         Assert.DoesNotContain("[LabDetailsPanel]", Screen);
 
