@@ -43,11 +43,11 @@ public static partial class Scenes
     static void Updates()
     {
         var gui = Common();
-        gui.progress = Ui<ProgressBar>(gui, "Progress");
+        gui.progress.gameObject.SetActive(true);
         new GameObject("Updates", typeof(UpdatesController));
     }
 
-    /// <summary>Core (kept across scenes; later copies remove themselves), sounds, camera and the Gui canvas.</summary>
+    /// <summary>Core (kept across scenes; later copies remove themselves), sounds, camera and the Gui canvas (its progress bar shown only in "Updates").</summary>
     static Gui Common()
     {
         new GameObject("Core", typeof(Core), typeof(BundlesManager));
@@ -57,6 +57,7 @@ public static partial class Scenes
         var gui = new GameObject("Gui", typeof(RectTransform), typeof(Canvas), typeof(Gui)).GetComponent<Gui>();
         gui.loading = Ui(gui, "Loading", false);
         gui.loadingOverlay = Ui(gui, "LoadingOverlay", false);
+        gui.progress = Ui<ProgressBar>(gui, "Progress", false);
         Ui<ConfirmPanel>(gui, "ConfirmPanel", false);
         return gui;
     }
