@@ -167,6 +167,33 @@ public class WarTests : Play
     }
 
     [Fact]
+    public void J36_AcidSprayEatsAPartForAWhile()
+    {
+        var a = Server.NewAccount("email");
+        var car = a.Cars.Values.Single();
+        car.Data["b"] = "truck";
+        car.Data["h"]["4"] = "0";
+        car.Data["h"]["6"] = "acid";
+        car.Details["truck"] = car.Details["acid"] = "1-1";
+        EnterMain(a: a);
+        Tap("MainMenu.BotMatch 0", 0);
+        Fight();
+        var gun = (AcidGun)Me.FindPart("6");
+        var health = Enemy.body.currentAttributes;
+        float full = health[VehicleAttribute.Health];
+        Tap("WeaponControl.Action", 0);
+        Host.SendTrigger(gun.damageCollider.gameObject, Enemy.body.GetComponent<Collider2D>());
+        Host.RunSeconds(1.5f);
+        Assert.Equal(full - 6, health[VehicleAttribute.Health]);
+        Assert.Equal(2, Screen.Count(l => l.StartsWith("Gui/FlyDamage(Clone): 3")));
+        Assert.All(Object.FindObjectsOfType<FlyDamage>(), f => Assert.Equal(f.acidColor, f.text.color));
+        Host.RunSeconds(4);
+        Assert.False(gun.damageCollider.gameObject.activeSelf);
+        Assert.Equal(full - 9, health[VehicleAttribute.Health]);
+        Assert.DoesNotContain(Screen, l => l.StartsWith("Gui/FlyDamage(Clone)"));
+    }
+
+    [Fact]
     public void J37_QuickChatPhrases()
     {
         EnterMain();

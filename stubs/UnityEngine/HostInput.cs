@@ -22,8 +22,11 @@ namespace UnityEngine
             target.SendMessage("OnCollisionEnter2D", c, SendMessageOptions.DontRequireReceiver);
         }
 
-        /// <summary>other enters target's trigger: OnTriggerEnter2D(Collider2D) on target's components.</summary>
-        public static void SendTrigger(GameObject target, Collider2D other) =>
+        /// <summary>other enters target's trigger and stays a physics step: OnTriggerEnter2D, then OnTriggerStay2D(Collider2D) on target's components.</summary>
+        public static void SendTrigger(GameObject target, Collider2D other)
+        {
             target.SendMessage("OnTriggerEnter2D", other, SendMessageOptions.DontRequireReceiver);
+            target.SendMessage("OnTriggerStay2D", other, SendMessageOptions.DontRequireReceiver);
+        }
     }
 }
