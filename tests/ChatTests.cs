@@ -53,7 +53,7 @@ public class ChatTests : Play
         Tap("LoginPanel.logEmail = " + a.Email);
         Tap("LoginPanel.logPassword = secret");
         Tap("LoginPanel.Login");
-        Assert.True(WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20));
+        Assert.True(InMain());
         Tap("open Profile");
         Assert.Contains("Gui/Profile/nickname: Alice", Screen);
         Assert.True(WaitFor("Gui/Profile/avatar: [image 128x128]"));

@@ -68,7 +68,7 @@ public class LoginTests : Play
         PlayerPrefs.SetString("pass", a.Pass);
         BootToLogin();
         Assert.Equal("Rate the game", NPSettings.Utility.RateMyApp.Title);
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Equal(a.Session, Core.sessionID);
     }
 
@@ -88,7 +88,7 @@ public class LoginTests : Play
         Assert.Contains("[LoginPanel]", Screen);
 
         LogIn("bob@example.com");
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Equal(a.Session, Core.sessionID);
         Assert.Equal("bob@example.com", PlayerPrefs.GetString("email"));
         Assert.Equal((int)AuthService.Email, PlayerPrefs.GetInt("login_service"));
@@ -124,7 +124,7 @@ public class LoginTests : Play
         var code = Log.Last(l => l.StartsWith("mail to bob@example.com")).Split(' ').Last();
         Tap("LoginPanel.verCode = " + code);
         Tap("LoginPanel.Verify");
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         var a = Server.Accounts.Single();
         Assert.Null(a.Code);
         Assert.Equal("Bob", a.Name);
@@ -140,7 +140,7 @@ public class LoginTests : Play
 
         FacebookHost.User = ("1001", "Fb Player", "fb@example.com", null);
         Tap("LoginPanel.Button_FBLogin 1");
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         var fb = Server.Accounts.Single();
         Assert.Equal(("1001", "Fb Player", "fb"), (fb.Fb, fb.Name, fb.Service));
         Assert.Equal("fb_1001", PlayerPrefs.GetString("user_id"));
@@ -154,7 +154,7 @@ public class LoginTests : Play
 
         NativePluginsHost.GameUser = ("g7", "Gamer");
         Tap("LoginPanel.Button_GPLogin 1");
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         var gp = Server.Accounts.Single(x => x.Gp == "g7");
         Assert.Equal(gp.Id.ToString(), Core.userID);
         Assert.Equal((int)AuthService.GooglePlay, PlayerPrefs.GetInt("login_service"));
@@ -176,7 +176,7 @@ public class LoginTests : Play
         float filled = 0;
         Assert.True(WaitFor(() => { if (Scene == "Updates") filled = Gui.self.progress.Value / Gui.self.progress.Max; return Scene == "Main"; }));
         Assert.Equal(1, filled);
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Equal("Racer", Core.cars[car.Id.ToString()]["title"].ToString());
         Assert.True(Shows(": Racer"));
     }
@@ -188,7 +188,7 @@ public class LoginTests : Play
         a.BountyDays = 2;
         BootToLogin();
         LogIn("bob@example.com");
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Contains("[DailyBountyPanel]", Screen);
         Assert.Contains("Gui/DailyBountyPanel/Day3/day: 3 Day", Screen);
         Assert.Contains("Gui/DailyBountyPanel/Day3/count: 5", Screen);
@@ -219,7 +219,7 @@ public class LoginTests : Play
         Tap("Profile.singPasswordRepeat = secret");
         Tap("Profile.SingupEMail", 0);
         Assert.True(WaitFor(() => Scene == "Updates"));
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Equal(("email", "ann@example.com", "Ann"), (guest.Service, guest.Email, guest.Name));
         Assert.Equal((int)AuthService.Email, PlayerPrefs.GetInt("login_service"));
         Tap("open Profile");
@@ -234,7 +234,7 @@ public class LoginTests : Play
         Tap("open Profile");
         Tap("Profile.BindGP", 0);
         Assert.True(WaitFor(() => Scene == "Updates"));
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         Assert.Equal(("gp", "g9", "Gamer"), (a.Service, a.Gp, a.Name));
         Assert.Equal("gp_g9", PlayerPrefs.GetString("user_id"));
     }
@@ -244,7 +244,7 @@ public class LoginTests : Play
     {
         PlayerPrefs.SetInt("login_service", (int)AuthService.Temp);
         BootToLogin();
-        Assert.True(InMain());
+        Assert.True(InMain(1.5f));
         return Server.Accounts.Single();
     }
 
@@ -269,13 +269,6 @@ public class LoginTests : Play
         Tap("LoginPanel.logEmail = " + email);
         Tap("LoginPanel.logPassword = " + pass);
         Tap("LoginPanel.Login", 0);
-    }
-
-    static bool InMain()
-    {
-        bool ok = WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20);
-        Host.RunSeconds(1.5f);
-        return ok;
     }
 
     /// <summary>The message shown, then OK.</summary>

@@ -54,9 +54,16 @@ public abstract class Play : IDisposable
         PlayerPrefs.SetString("email", email);
         PlayerPrefs.SetString("pass", "secret");
         App.Boot();
-        Assert.True(WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20));
-        Host.RunSeconds(1);
+        Assert.True(InMain(1));
         return a;
+    }
+
+    /// <summary>Waits for the main menu with the hangar's car loaded, then lets it settle for the given seconds.</summary>
+    protected static bool InMain(float settle = 0)
+    {
+        bool ok = WaitFor(() => Scene == "Main" && Hangar.editedCar != null, 20);
+        Host.RunSeconds(settle);
+        return ok;
     }
 
     protected static List<string> Screen => GameApp.Screen();

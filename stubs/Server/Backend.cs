@@ -126,7 +126,7 @@ namespace Server
             string name = path.Substring(path.LastIndexOf('/') + 1);
             if (path.StartsWith("game/avatar/"))
                 lock (Sync)
-                    return Accounts.FirstOrDefault(a => a.Id.ToString() == name)?.Avatar ?? new byte[0];
+                    return ById(name)?.Avatar ?? new byte[0];
             if (!path.StartsWith("bundles/"))
                 return null;
             string file = Path.Combine(resources, name);
@@ -159,6 +159,8 @@ namespace Server
                 return action.act(r);
             }
         }
+
+        Account ById(string id) => Accounts.FirstOrDefault(a => a.Id.ToString() == id);
 
         static string Field(Dictionary<string, byte[]> form, string key) =>
             form.TryGetValue(key, out var v) ? Encoding.UTF8.GetString(v) : null;

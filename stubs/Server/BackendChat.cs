@@ -35,8 +35,6 @@ namespace Server
             }
         }
 
-        Account ById(string id) => Accounts.FirstOrDefault(a => a.Id.ToString() == id);
-
         HashSet<string> Ignored(int id) => Ignores.TryGetValue(id, out var s) ? s : Ignores[id] = new HashSet<string>();
 
         IEnumerable<ChatNote> Conversation(int me, string other) =>
