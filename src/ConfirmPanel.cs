@@ -55,6 +55,7 @@ public class ConfirmPanel : MonoBehaviour, IAwakeable
     self.btnOK.SetActive(true);
     self.gold.SetActive(false);
     self.silver.SetActive(false);
+    self.crystal.SetActive(false);
 
     self.btnConfirm.SetActive(false);
     self.btnCancel.SetActive(false);

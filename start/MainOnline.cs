@@ -15,6 +15,7 @@ public static partial class Scenes
         hill.ratings = new HillkingRating[10];
         for (int i = 0; i < 10; i++) hill.ratings[i] = Ui<HillkingRating>(hill, "Rating" + (i + 1), false);
         hill.timerDest = Label(hill, "TimerDest", "");
+        hill.rewardText = Price(hill, "GetReward", out hill.getReward);
         hill.counter = Ui<HillkingCounter>(gui, "HillkingCounter", false);
         hill.counter.activeObjectsToShow = new[] { gui.gameObject };
         hill.counter.text = Label(hill.counter, "Text", "");

@@ -58,7 +58,10 @@ public static partial class Scenes
         gui.loading = Ui(gui, "Loading", false);
         gui.loadingOverlay = Ui(gui, "LoadingOverlay", false);
         gui.progress = Ui<ProgressBar>(gui, "Progress", false);
-        Ui<ConfirmPanel>(gui, "ConfirmPanel", false);
+        var confirm = Ui<ConfirmPanel>(gui, "ConfirmPanel", false);
+        confirm.goldText = Price(confirm, "Gold", out confirm.gold);
+        confirm.silverText = Price(confirm, "Silver", out confirm.silver);
+        confirm.crystalText = Price(confirm, "Crystal", out confirm.crystal);
         return gui;
     }
 

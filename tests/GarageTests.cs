@@ -153,7 +153,7 @@ public class GarageTests : Play
         Confirm("another_research_in_progress");
 
         Tap("Laboratory.FinishCurrentResearch");
-        Assert.Contains("Gui/ConfirmPanel/goldText: 1", Screen);
+        Assert.Contains("Gui/ConfirmPanel/Gold/Amount: 1", Screen);
         Confirm("finish_research_confirm");
         Assert.Equal("0-1", Car.Details["axe"]);
         Assert.Equal(49, account.Gold);
@@ -195,7 +195,7 @@ public class GarageTests : Play
 
         Tap("NumInput.input = 2");
         Tap("LabDetailsPanel.Sell");
-        Assert.Contains("Gui/ConfirmPanel/silverText: 40", Screen);
+        Assert.Contains("Gui/ConfirmPanel/Silver/Amount: 40", Screen);
         Confirm("sell_detail_confirm");
         Assert.Equal("1-2", Car.Details["crossbow"]);
         Assert.Equal(1910, account.Silver);
@@ -209,11 +209,26 @@ public class GarageTests : Play
         Enter((a, car) => car.Details["truck"] = "1-1");
         Lab(0, 0);
         Tap("LabItem[1].Action");
-        Assert.Contains("Gui/ConfirmPanel/silverText: 75", Screen);
-        Assert.Contains("Gui/ConfirmPanel/crystalText: 0", Screen);
+        Assert.Contains("Gui/ConfirmPanel/Silver/Amount: 75", Screen);
+        Assert.False(Shows("ConfirmPanel/Crystal"));
         Confirm("sell_detail_confirm");
         Assert.Equal(10, account.Crystal);
         Assert.Equal("0-1", Car.Details["truck"]);
+    }
+
+    [Fact]
+    public void ConfirmsShowTheirOwnAmountsAndMessagesNone()
+    {
+        Enter();
+        Lab(2, 0);
+        Tap("LabItem.Action");
+        Assert.Contains("Gui/ConfirmPanel/Crystal/Amount: 2", Screen);
+        Assert.False(Shows("ConfirmPanel/Gold"));
+        Tap("ConfirmPanel.Cancel");
+        Tap("TabsScroller.ShowTab 0");
+        Tap("LabItem.Action");
+        Assert.True(Says("cant_sell_detail"));
+        Assert.Single(Screen, l => l.StartsWith("Gui/ConfirmPanel/"));
     }
 
     [Fact]
@@ -296,7 +311,7 @@ public class GarageTests : Play
         Tap("Profile.CarsScrollRight");
         Tap("ProfileCar[3].Buy");
         Assert.True(Says("no_currency"));
-        Assert.Contains("Gui/ConfirmPanel/goldText: 5", Screen);
-        Assert.Contains("Gui/ConfirmPanel/silverText: 0", Screen);
+        Assert.Contains("Gui/ConfirmPanel/Gold/Amount: 5", Screen);
+        Assert.False(Shows("ConfirmPanel/Silver"));
     }
 }

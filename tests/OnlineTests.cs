@@ -160,9 +160,9 @@ public class OnlineTests : Play
         Online(a);
         int silver = a.Silver;
         Tap("open HillKing");
-        Assert.Contains("Gui/HillKing/rewardText: 14", Screen);
+        Assert.Contains("Gui/HillKing/GetReward/Amount: 14", Screen);
         Tap("HillKing.GetBounty");
-        Assert.False(Hill.getReward.activeSelf);
+        Assert.False(Shows("GetReward"));
         Assert.Equal(silver + 14, a.Silver);
         Assert.True(WaitFor("Gui/MainMenu/silver: " + a.Silver));
         Tap("HillKing.GetBounty");
