@@ -14,6 +14,8 @@ public static class Program
         Host.Log = line => Console.WriteLine("log: " + line);
         Facebook.Unity.FacebookHost.User = ("100001", "Fb Player", "fb.player@example.com", null);
         VoxelBusters.NativePlugins.NativePluginsHost.GameUser = ("g100001", "GpPlayer");
+        foreach (var key in GameSettings.Products.Keys)
+            VoxelBusters.NativePlugins.NativePluginsHost.Prices[Application.identifier + "." + key] = $"${GameSettings.Products[key][0]}.00";
         app.Boot();
         Host.RunSeconds(1);
         Print(app);
