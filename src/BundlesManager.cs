@@ -39,9 +39,13 @@ public partial class BundlesManager : MonoBehaviour
 
     void Awake()
     {
-        self = this;
-
-        CleanCache();
+        // Each scene's Core brings a copy that removes itself; only the first manager, kept with
+        // Core, empties the cache, so what "Updates" preloaded still serves the next scenes.
+        if (!self)
+        {
+            self = this;
+            CleanCache();
+        }
         // The value is in seconds: 14*24*60*60 = 1209600.
         Caching.expirationDelay = 14 * 24 * 60 * 60; //2 weeks
 
@@ -180,6 +184,7 @@ public partial class BundlesManager : MonoBehaviour
 
     public static void CleanCache()
     {
+        cache.Clear();
     }
 
     /// <summary>
