@@ -545,9 +545,9 @@ public class BattlesList : Photon.MonoBehaviour, IAwakeable
 	{
 		if(PHP.IsSuccess(response, true))
 		{
-			// A room name starting with our user id means the backend made us the host, so we
+			// A room named "<our user id>_<id>" means the backend made us the host, so we
 			// create the room; any other name is an offer to join.
-			if(response["room"].ToString().StartsWith(Core.userID))
+			if(response["room"].ToString().StartsWith(Core.userID + "_"))
 			{
 				Gui.Loading(false, "loading");
 				CreateMatch((int)response["id"], response["room"].ToString());
@@ -618,9 +618,9 @@ public class BattlesList : Photon.MonoBehaviour, IAwakeable
 		if (PhotonNetwork.masterClient == PhotonNetwork.player)
 		{
 			Gui.Loading(false, "loading");
-			// As master client the room must carry our user id; becoming master of someone else's
+			// As master client the room must be named "<our user id>_<id>"; becoming master of someone else's
 			// room means the offer was stale, so we leave.
-			if (!PhotonNetwork.room.Name.StartsWith(Core.userID))
+			if (!PhotonNetwork.room.Name.StartsWith(Core.userID + "_"))
 			{
 				PhotonNetwork.LeaveRoom();
 				ConfirmPanel.Show(Localization.Get("er_join_room"));

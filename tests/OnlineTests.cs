@@ -43,6 +43,21 @@ public class OnlineTests : Play
     }
 
     [Fact]
+    public void J23_RandomMatchJoinsTheOfferOfAPlayerWhoseIdStartsWithOurs()
+    {
+        var a = Server.NewAccount("email");
+        for (int i = 2; i < 10; i++) Server.NewAccount("email");
+        Other("Ten");
+        Online(a);
+        Tap("Remote.RandomMatch Ten", 0);
+        Tap("BattlesList.RandomMatch");
+        Assert.Equal(("1", "10_1"), (Core.userID, PhotonNetwork.room?.Name));
+        Tap("Remote.LoadMatch");
+        Assert.True(WaitFor(() => Scene == "War"));
+        Assert.Equal((true, a), (Server.Rooms.Single().Closed, Server.Rooms.Single().Guest));
+    }
+
+    [Fact]
     public void J23_J35_J38_AcceptAnOfferAndWinTheOnlineMatch()
     {
         var a = Online();
