@@ -22,7 +22,7 @@ public sealed class GameApp : IDisposable
     {
         Host.Reset();
         Host.DataPath = dataPath;
-        Server = new Backend(Host.ResourcesPath);
+        Server = new Backend(Host.ResourcesPath, Path.Combine(dataPath, "backend.json")) { Clock = () => Time.realtimeSinceStartup };
         Server.Start();
         GameSettings.PHPUrl = Server.PHPUrl;
         GameSettings.BundlesUrl = Server.BundlesUrl;

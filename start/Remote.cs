@@ -34,6 +34,7 @@ public static class Remote
         {
             Player = PhotonHost.CreateRemoteRoom(room["room"].ToString(), 2, new Hashtable { ["id"] = (int)room["id"] }, name);
             Player.CustomProperties["car"] = props["car"];
+            new GameObject("RemoteHost", typeof(Refresher)).GetComponent<Refresher>().room = room;
         }
         else
             Player = PhotonHost.AddRemotePlayer(name, props);
@@ -80,6 +81,20 @@ public static class Remote
         void Beat()
         {
             if (Player != null) PhotonHost.RPC(View, "OnSetLastActivity", Player);
+        }
+    }
+
+    /// <summary>Its client refreshes the room it hosts every BattlesRefreshFrequency until it leaves or the room closes.</summary>
+    class Refresher : MonoBehaviour
+    {
+        public JsonData room;
+
+        void Start() => InvokeRepeating(nameof(Refresh), GameSettings.BattlesRefreshFrequency, GameSettings.BattlesRefreshFrequency);
+
+        void Refresh()
+        {
+            if (Player == null || Server.As(Account, "game/update_room/", room)["r"].ToString() != "1")
+                Destroy(gameObject);
         }
     }
 

@@ -73,6 +73,30 @@ public class LoginTests : Play
     }
 
     [Fact]
+    public void J3_EmailAccountAndGuestLogInByThemselvesAfterARestart()
+    {
+        var a = EnterMain();
+        RestartToMain();
+        Assert.Equal((a.Id.ToString(), "player@example.com"), (Core.userID, Server.Accounts.Single().Email));
+
+        Tap("open Profile");
+        Tap("Profile.CompleteQuit");
+        PlayerPrefs.SetInt("login_service", (int)AuthService.Temp);
+        RestartToMain();
+        string guest = Core.userID;
+        RestartToMain();
+        Assert.Equal(guest, Core.userID);
+        Assert.Equal(2, Server.Accounts.Count);
+    }
+
+    void RestartToMain()
+    {
+        Restart();
+        BootToLogin();
+        Assert.True(InMain(1));
+    }
+
+    [Fact]
     public void J4_LogInWithEmail()
     {
         var a = NewEmail();
@@ -185,23 +209,32 @@ public class LoginTests : Play
     public void J9_MainMenuShowsTheDailyBountyAndTheBattleBonus()
     {
         var a = NewEmail();
-        a.BountyDays = 2;
         BootToLogin();
         LogIn("bob@example.com");
         Assert.True(InMain(1.5f));
         Assert.Contains("[DailyBountyPanel]", Screen);
-        Assert.Contains("Gui/DailyBountyPanel/Day3/day: 3 Day", Screen);
-        Assert.Contains("Gui/DailyBountyPanel/Day3/count: 5", Screen);
+        var days = Object.FindObjectOfType<DailyBountyPanel>().days;
+        Assert.Equal((days[0].activeColor, days[0].goldColor), (days[0].day.color, days[0].count.color));
+        Assert.Equal(days[1].silverColor, days[1].count.color);
+        Assert.Contains("Gui/DailyBountyPanel/Day1/count: 100", Screen);
         Assert.Contains("Gui/DailyBountyPanel/Day7/count: 20", Screen);
-
-        a.Gold += 5;
+        Assert.Contains("Gui/MainMenu/silver: 2000", Screen);
         Tap("DailyBountyPanel.OnPointerClick", 2);
         Assert.DoesNotContain("[DailyBountyPanel]", Screen);
-        Assert.Contains("Gui/MainMenu/gold: " + a.Gold, Screen);
+        Assert.Contains("Gui/MainMenu/silver: 2100", Screen);
+        Assert.Equal(2100, a.Silver);
 
         MainMenu.OnBattleResult(JsonMapper.ToObject("{\"r\":\"1\",\"silver\":40}"));
         Host.Frame();
         Assert.Contains("Gui/MainMenu/RandomBonus/Amount: 40", Screen);
+
+        a.LoginDay--;
+        a.BountyDays = 1;
+        Tap("open Profile");
+        Tap("Profile.Logout");
+        LogIn("bob@example.com");
+        Assert.True(InMain());
+        Assert.Equal((2, 55), (a.BountyDays, a.Gold));
     }
 
     [Fact]

@@ -68,6 +68,19 @@ public class OnlineTests : Play
     }
 
     [Fact]
+    public void J23_AnOfferItsHostLeftExpiresAndRandomMatchOpensOurs()
+    {
+        var a = Online();
+        Tap("Remote.RandomMatch Alice", GameSettings.BattleExpirationTime + GameSettings.UpdateOnlineInfoFrequency);
+        Assert.True(WaitFor("Gui/BattlesList/Offers/Bid1/player: Alice", 12));
+        Tap("Remote.Leave", GameSettings.BattleExpirationTime + GameSettings.UpdateOnlineInfoFrequency);
+        Assert.False(Shows("Gui/BattlesList/Offers/Bid1/player: Alice"));
+        Tap("BattlesList.RandomMatch");
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Equal((a, false), (Server.Rooms.Last().Host, Server.Rooms.Last().Closed));
+    }
+
+    [Fact]
     public void J23_CancelTheMatchThenABotStandsInAfterTheWait()
     {
         Online();

@@ -16,15 +16,23 @@ using Xunit;
 /// </summary>
 public abstract class Play : IDisposable
 {
-    protected readonly GameApp App;
+    protected GameApp App;
     protected readonly List<string> Log = new List<string>();
     protected Backend Server => App.Server;
+    readonly string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
     protected Play()
     {
-        Statics.Restore();
         Host.ResourcesPath = Path.Combine(Repo(), "Resources");
-        App = new GameApp(Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
+        Restart();
+    }
+
+    /// <summary>The program starts (again) on this test's data folder: the device's prefs and the backend's file stay.</summary>
+    protected void Restart()
+    {
+        App?.Dispose();
+        Statics.Restore();
+        App = new GameApp(data);
         Host.Log = Log.Add;
         App.Server.Log = Log.Add;
     }
@@ -42,13 +50,14 @@ public abstract class Play : IDisposable
 
     /// <summary>
     /// An e-mail account held by the backend, stored on the device as the last login, so the game
-    /// logs in by itself (J3) and goes through "Updates" to the main menu.
+    /// logs in by itself (J3) and goes through "Updates" to the main menu. It logged in today already: no daily bounty.
     /// </summary>
     protected Account EnterMain(string email = "player@example.com", string lang = "en", Account a = null)
     {
         a ??= Server.NewAccount("email");
         a.Email = email;
         a.Pass = "secret";
+        a.LoginDay = DateOnly.FromDateTime(DateTime.Now).DayNumber;
         PlayerPrefs.SetString("lang", lang);
         PlayerPrefs.SetInt("login_service", (int)AuthService.Email);
         PlayerPrefs.SetString("email", email);

@@ -1,4 +1,4 @@
-// Stand-in for the game backend's player records (accounts and their cars, kept in memory), written from the game's calls.
+// Stand-in for the game backend's player records (accounts and their cars, kept in the backend's file), written from the game's calls.
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
@@ -13,8 +13,8 @@ namespace Server
         /// <summary>E-mail verification code; null once confirmed.</summary>
         public string Code;
         public int Gold, Silver, Crystal;
-        /// <summary>Day index of the daily login bounty to show (user.bounty_days); null: none.</summary>
-        public int? BountyDays;
+        /// <summary>The daily login streak: the day index of the last login bounty (user.bounty_days) and that login's DateOnly.DayNumber.</summary>
+        public int BountyDays, LoginDay;
         /// <summary>Bot trial stars per chapter: [[stars]].</summary>
         public JsonData Trials = Backend.Arr();
         public byte[] Avatar;
@@ -30,8 +30,6 @@ namespace Server
             u["silver"] = Silver;
             u["crystal"] = Crystal;
             u["trials"] = Trials;
-            if (BountyDays != null)
-                u["bounty_days"] = BountyDays.Value;
             return u;
         }
 

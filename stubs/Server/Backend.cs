@@ -49,14 +49,17 @@ namespace Server
         public string PHPUrl => "http://127.0.0.1:" + Port + "/";
         public string BundlesUrl => PHPUrl + "bundles/";
 
-        public Backend(string resourcesPath)
+        /// <summary>dataFile: where the players are kept across starts (see BackendStore); null: in memory only.</summary>
+        public Backend(string resourcesPath, string dataFile = null)
         {
             resources = resourcesPath;
+            this.dataFile = dataFile;
             using (var s = typeof(Backend).Assembly.GetManifestResourceStream("config.json"))
                 Config = JsonMapper.ToObject(new StreamReader(s).ReadToEnd());
             actions = GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
                 .Select(m => (m, a: m.GetCustomAttribute<ActionAttribute>())).Where(x => x.a != null)
                 .ToDictionary(x => x.a.Path, x => (x.a.Open, (Func<Req, JsonData>)x.m.CreateDelegate(typeof(Func<Req, JsonData>), this)));
+            Load();
         }
 
         /// <summary>Starts listening on 127.0.0.1; port 0 picks a free one. Returns the port.</summary>
@@ -156,8 +159,14 @@ namespace Server
                     if (r.A == null)
                         return Reply("unauthorized");
                 }
-                return action.act(r);
+                return Saved(action.act(r));
             }
+        }
+
+        JsonData Saved(JsonData reply)
+        {
+            Save();
+            return reply;
         }
 
         Account ById(string id) => Accounts.FirstOrDefault(a => a.Id.ToString() == id);

@@ -48,6 +48,7 @@ namespace Server
             j["user"] = a.User();
             j["cars"] = a.CarsJson();
             j["configs"] = Config["configs"];
+            DailyBounty(a, j["user"]);
             if (a.Service == "temp")
             {
                 j["user_id"] = a.Id.ToString();
@@ -56,6 +57,24 @@ namespace Server
             else if (a.Service == "fb" || a.Service == "gp")
                 j["user_id"] = a.Service + "_" + (a.Service == "fb" ? a.Fb : a.Gp);
             return j;
+        }
+
+        /// <summary>
+        /// The first login of a calendar day moves the streak (the next day after a login yesterday, else the first,
+        /// again after the last), credits that day's daily_bounties prize and tells its index (user.bounty_days);
+        /// the counters of this reply are still without it: the client asks for Updates when the tiles are tapped.
+        /// </summary>
+        void DailyBounty(Account a, JsonData user)
+        {
+            int today = DateOnly.FromDateTime(DateTime.Now).DayNumber;
+            if (a.LoginDay == today)
+                return;
+            var prizes = Config["daily_bounties"];
+            a.BountyDays = a.LoginDay == today - 1 ? (a.BountyDays + 1) % prizes.Count : 0;
+            a.LoginDay = today;
+            a.Gold += Int(prizes[a.BountyDays], "gold");
+            a.Silver += Int(prizes[a.BountyDays], "silver");
+            user["bounty_days"] = a.BountyDays;
         }
 
         Account ByEmail(string email) =>

@@ -13,7 +13,7 @@ namespace Server
         public string Room, Lang, Text;
         public bool Read;
         /// <summary>Accounts that deleted this conversation.</summary>
-        public HashSet<int> Hidden = new HashSet<int>();
+        public List<int> Hidden = new List<int>();
     }
 
     public partial class Backend

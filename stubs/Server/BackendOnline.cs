@@ -14,6 +14,8 @@ namespace Server
         public Account Host, Guest;
         public Car HostCar, GuestCar;
         public bool Closed, Over;
+        /// <summary>Backend.Clock when the host opened or last refreshed it (UpdateRoom).</summary>
+        public double Refreshed;
     }
 
     public partial class Backend
@@ -26,12 +28,14 @@ namespace Server
         readonly HashSet<(string, int, Account)> hillClaimed = new HashSet<(string, int, Account)>();
         /// <summary>Unclaimed monthly rating bounties: the mmr of each car when a month ended.</summary>
         public readonly Dictionary<Account, List<int>> MmrBounties = new Dictionary<Account, List<int>>();
+        /// <summary>Seconds on the rooms' clock (the host sets it to the game's); default: real time.</summary>
+        public Func<double> Clock = () => Now;
 
         /// <summary>Runs an action as this player, as if the player's own client had sent it (host use: the other players).</summary>
         public JsonData As(Account a, string path, JsonData d)
         {
             lock (Sync)
-                return actions[path].act(new Req { A = a, D = d ?? Obj() });
+                return Saved(actions[path].act(new Req { A = a, D = d ?? Obj() }));
         }
 
         /// <summary>The month ends: every car with a rating earns a bounty of its mmr.</summary>
@@ -55,6 +59,8 @@ namespace Server
 
         IEnumerable<Car> AllCars => Accounts.SelectMany(a => a.Cars.Values);
         Account Owner(Car c) => Accounts.First(a => a.Cars.ContainsValue(c));
+        /// <summary>Not closed, and refreshed by its host within battle_expiration_time.</summary>
+        bool Open(BattleRoom x) => !x.Closed && Clock() - x.Refreshed <= Num(Config, "battle_expiration_time");
         BattleRoom RoomOf(Req r) => Rooms.FirstOrDefault(x => x.Id == Int(r.D, "id") && (x.Host == r.A || x.Guest == r.A));
 
         [Action("game/set_region/")]
@@ -78,7 +84,7 @@ namespace Server
                 return j;
             }
             string region = Str(r.D, "r");
-            var open = Rooms.Where(x => !x.Closed && x.Region == region && x.Version == Int(r.D, "v")).ToList();
+            var open = Rooms.Where(x => Open(x) && x.Region == region && x.Version == Int(r.D, "v")).ToList();
             j["rooms"] = open.Count;
             j["online"] = online.Count;
             j["region"] = online.Count(a => Regions.GetValueOrDefault(a) == region);
@@ -104,10 +110,10 @@ namespace Server
                 x.Closed = true;
             string region = Str(r.D, "r");
             int type = Int(r.D, "t"), version = Int(r.D, "v");
-            var room = Rooms.FirstOrDefault(x => !x.Closed && x.Region == region && x.Type == type && x.Version == version);
+            var room = Rooms.FirstOrDefault(x => Open(x) && x.Region == region && x.Type == type && x.Version == version);
             if (room == null)
             {
-                room = new BattleRoom { Id = Rooms.Count + 1, Region = region, Type = type, Version = version, Host = r.A, HostCar = car };
+                room = new BattleRoom { Id = Rooms.Count + 1, Region = region, Type = type, Version = version, Host = r.A, HostCar = car, Refreshed = Clock() };
                 room.Name = r.A.Id + "_" + room.Id;
                 Rooms.Add(room);
             }
@@ -118,7 +124,13 @@ namespace Server
         }
 
         [Action("game/update_room/")]
-        JsonData UpdateRoom(Req r) => RoomOf(r) is BattleRoom x && !x.Closed ? Ok() : Err("room_not_found");
+        JsonData UpdateRoom(Req r)
+        {
+            if (!(RoomOf(r) is BattleRoom x && Open(x)))
+                return Err("room_not_found");
+            x.Refreshed = Clock();
+            return Ok();
+        }
 
         /// <summary>{id, car?}: the room closes; car = the guest's car when a match begins (0 for a bot).</summary>
         [Action("game/close/")]
