@@ -188,6 +188,9 @@ public class PlayerVehicle : VehicleBase
         MatchController.OnVehicleConstructed(this);
 
         base.OnConstructed();
+
+        foreach (Additional part in GetComponentsInChildren<Additional>())
+            if (part.constructed) MatchController.MakeHealthBar(part);
     }
 
     public override void CollectAttributes()

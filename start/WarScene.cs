@@ -23,6 +23,9 @@ public static partial class Scenes
             health.playerName = Ui<Text>(health, "Name");
             health.progress = Ui<ProgressBar>(health, "Bar");
         }
+        match.miniBarPrefab = Resources.Load<MiniHealthBar>("Prefabs/MiniHealthBar");
+        match.miniBarsMaster = (RectTransform)Ui(gui, "MiniBarsMaster").transform;
+        match.miniBarsClient = (RectTransform)Ui(gui, "MiniBarsClient").transform;
         match.timer = Ui<Text>(gui, "Timer");
         match.weaponsGrid = Ui(gui, "Weapons").transform;
         match.mechsGrid = Ui(gui, "Mechs").transform;

@@ -167,6 +167,27 @@ public class WarTests : Play
     }
 
     [Fact]
+    public void J36_EveryPartHasAHealthBarThatFollowsItsDamage()
+    {
+        EnterMain();
+        Tap("open BotsWindow");
+        Tap("BotsWindow.Open");
+        Tap("BotsWindow.Select 0", 0);
+        Fight();
+        var bars = Object.FindObjectsOfType<MiniHealthBar>();
+        Assert.Equal(Me.partsCount + Enemy.partsCount, bars.Select(b => b.additional).Distinct().Count());
+        Assert.All(bars, b => Assert.Same(b.additional.vehicle == Me ? Match.miniBarsMaster : Match.miniBarsClient, b.transform.parent));
+        var target = (Ranged)Enemy.FindPart("4");
+        var bar = bars.Single(b => b.additional == target).progressBar;
+        Tap("WeaponControl.Action");
+        Tap("Contact.Hit Projectile Ranged[1]", 0);
+        Assert.Contains("Gui/FlyDamage(Clone): " + Mathf.Round(bar.Max - bar.Value), Screen);
+        while (target.isAlive)
+            Shoot(target);
+        Assert.False(bar.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void J36_AcidSprayEatsAPartForAWhile()
     {
         var a = Server.NewAccount("email");
