@@ -154,7 +154,7 @@ public class ChatTests : Play
         Tap("open ChatContacts");
         Tap("ChatContacts.OnOnlineToggle");
         Assert.Contains("Gui/ChatContacts/Player1/nameText: Bob", Screen);
-        Assert.Contains("Gui/ChatContacts/Player1/statusBg/status: status_menu", Screen);
+        Assert.Contains("Gui/ChatContacts/Player1/statusBg/status: In the menu", Screen);
         Tap("ChatContacts.OnSearchSubmit zed");
         Assert.DoesNotContain(Screen, l => l.StartsWith("Gui/ChatContacts/Player1/"));
         Tap("ChatContacts.OnSearchSubmit Bo");
@@ -169,7 +169,7 @@ public class ChatTests : Play
         Tap("ChatContacts.OnContactsToggle");
         Server.Say(b, "Hi!", a.Id);
         Server.Say(b, "Fight?", a.Id);
-        Assert.True(WaitFor("Gui/NotificationPanel/text: new_messages", 5));
+        Assert.True(WaitFor("Gui/NotificationPanel/text: New messages", 5));
         Assert.True(WaitFor("Gui/ChatContacts/Player1/newMessages: 2", 1));
 
         Tap("NotificationPanel.OnPointerClick");

@@ -20,7 +20,7 @@ public class LoginTests : Play
         Assert.Equal("ru", PlayerPrefs.GetString("lang"));
         Tap("PanelLangs.Select");
         Assert.DoesNotContain("[PanelLangs]", Screen);
-        Assert.Contains("Gui/LoginPanel/Login/GPLogin: login_gp", Screen);
+        Assert.Contains("Gui/LoginPanel/Login/Title: Вход", Screen);
     }
 
     [Fact]

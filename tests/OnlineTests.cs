@@ -113,14 +113,14 @@ public class OnlineTests : Play
         Tap("open RegionsWindow");
         Tap("RegionsWindow.Open");
         Assert.Equal(8, Object.FindObjectsOfType<RegionPanel>().Length);
-        Assert.Contains("Gui/RegionsWindow/grid/RegionPanel(Clone)/Region: us", Screen);
+        Assert.Contains("Gui/RegionsWindow/grid/RegionPanel(Clone)/Region: USA, East", Screen);
         Assert.Contains("Gui/RegionsWindow/grid/RegionPanel(Clone)/Ping: 110", Screen);
         Tap("RegionPanel[1].Switch", 2);
         Assert.Equal(("us", CloudRegionCode.us), (Server.Regions[a], BattlesList.CloudRegion));
         Assert.Contains("Gui/BattlesList/regionText: US", Screen);
         Tap("open PhotonRegionDropdown");
         Tap("PhotonRegionDropdown.Refresh", 2);
-        Assert.Contains("Gui/PhotonRegionDropdown/Dropdown/Caption: region_eu: 35 ms", Screen);
+        Assert.Contains("Gui/PhotonRegionDropdown/Dropdown/Caption: Europe: 35 ms", Screen);
         Tap("PhotonRegionDropdown.ChangeServer 7", 2);
         Assert.Equal("kr", Server.Regions[a]);
         Assert.Contains("Gui/BattlesList/pingText: 200", Screen);

@@ -39,7 +39,7 @@ public class ShopTests : Play
         Assert.InRange(n.FireDate - DateTime.Now, TimeSpan.Zero, TimeSpan.FromDays(1));
         Assert.Equal(new TimeSpan(18, 0, 0), n.FireDate.TimeOfDay);
         Assert.DoesNotContain("[NewsButton]", Screen);
-        Assert.Contains("Gui/NewsPanel/NoNews: no_news", Screen);
+        Assert.Contains("Gui/NewsPanel/NoNews: Новостей пока нет.", Screen);
     }
 
     [Fact]
@@ -119,7 +119,7 @@ public class ShopTests : Play
         Tap("SettingsMenu.NextLang");
         Assert.Equal("ru", PlayerPrefs.GetString("lang"));
         Assert.Equal("ru", a.Lang);
-        Assert.Contains("Gui/Purchaser/AdCoin: free", Screen);
+        Assert.Contains("Gui/Purchaser/AdCoin: Бесплатно", Screen);
         Tap("SettingsMenu.SetFX 1");
         Tap("MainMenu.TestCar 0", 3);
         Assert.Equal("War", Scene);
@@ -135,30 +135,30 @@ public class ShopTests : Play
     public void J34_Tutorial()
     {
         EnterMain();
-        Assert.Contains("Gui/TutorialPanel/Character/Message: tutor_0_0", Screen);
+        Assert.Contains("Gui/TutorialPanel/Character/Message: Welcome to the garage! Here you build your car.", Screen);
         Assert.True(UnityEngine.Object.FindObjectOfType<TutorialPanel>().tutorObjects[0].objects[0].activeSelf);
         Tap("TutorialPanel.OK");
         Tap("TutorialPanel.OK");
-        Assert.Contains("Gui/TutorialPanel/Character/Message: tutor_1_0", Screen);
+        Assert.Contains("Gui/TutorialPanel/Character/Message: These are your weapons. Fit them to the weapon slots.", Screen);
         Assert.Equal(1, HangarDetails.self.activeTab);
         Assert.Equal(1, PlayerPrefs.GetInt("last_tutor"));
         Tap("TutorialPanel.OK");
         Tap("TutorialPanel.OK");
-        Assert.Contains("Gui/TutorialPanel/Character/Message: tutor_2_0", Screen);
+        Assert.Contains("Gui/TutorialPanel/Character/Message: Try your car in a test battle.", Screen);
         Tap("TutorialPanel.OK");
-        Assert.False(Shows("tutor_"));
+        Assert.False(Shows("Gui/TutorialPanel/Character/Message"));
         Assert.Equal(3, PlayerPrefs.GetInt("last_tutor"));
         // Replaying an old tutorial does not move the progress back.
         Tap("TutorialPanel.ShowList");
         Tap("TutorialPanel.StartTutor 0");
-        Assert.Contains("Gui/TutorialPanel/Character/Message: tutor_0_0", Screen);
+        Assert.Contains("Gui/TutorialPanel/Character/Message: Welcome to the garage! Here you build your car.", Screen);
         Assert.Equal(3, PlayerPrefs.GetInt("last_tutor"));
         // The rest of the battle tutorial, once, in a car test.
         Tap("MainMenu.TestCar 0", 3);
-        Assert.Contains("Gui/TutorialPanel/Character/Message: tutor_2_1", Screen);
+        Assert.Contains("Gui/TutorialPanel/Character/Message: Drive with the slider or the arrow keys.", Screen);
         Tap("TutorialPanel.OK");
         Tap("TutorialPanel.OK");
-        Assert.False(Shows("tutor_"));
+        Assert.False(Shows("Gui/TutorialPanel/Character/Message"));
         Assert.Equal(1, PlayerPrefs.GetInt("tutor_battle"));
     }
 }
