@@ -195,6 +195,32 @@ public class OnlineTests : Play
     }
 
     [Fact]
+    public void J19_J28_J35_AFittedFlagGivesTheLocalRankingAndShowsInABotMatch()
+    {
+        Other("Bob", 120);
+        Other("Alice", 150).Cars.Values.Single().Flag = "us";
+        EnterMain(a: Other("Me", 50));
+        Tap("HangarDetails.SetActiveTab 3");
+        Tap("HangarDetails.SetSubCategory 6");
+        Tap("HangarItem.Click");
+        Tap("touch Flag");
+        Assert.Equal("flag", Hangar.editedCar["car"]["h"]["6"].ToString());
+        Tap("open Ratings");
+        Tap("Ratings.Open");
+        Tap("Ratings.SetGlobal 0");
+        var rows = Object.FindObjectsOfType<RatingPanel>();
+        Assert.Equal(new[] { "1 120 Bob ru", "2 50 Me ru" }, rows.Select(r => r.rating.text + " " + r.mmr.text + " " + r.user.text + " " + (r.flag.gameObject.activeSelf ? r.flag.sprite.name : "")));
+        Assert.Contains("Gui/Ratings/position: 2", Screen);
+
+        Tap("close Ratings");
+        Tap("open BotsWindow");
+        Tap("BotsWindow.Select 0", 3);
+        var me = MatchController.self.vehicles[0];
+        Assert.Equal("ru", me.flag.spriteRenderer.sprite.name);
+        Assert.Equal("ru", Object.FindObjectsOfType<UIHealth>().Single(h => h.vehicle == me && h.flag.gameObject.activeSelf).flag.sprite.name);
+    }
+
+    [Fact]
     public void RegainingFocusRefreshesTheHillAndReconnectsTheLobby()
     {
         Remote.HillRound(7);
