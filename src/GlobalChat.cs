@@ -116,6 +116,7 @@ public class GlobalChat : MonoBehaviour, IAwakeable
     sendButton.interactable = false;
 
     currentRoom = index;
+    RoomFromPrefs = rooms[index];
     // Resetting to 0 makes the next poll reload the whole room after the messages are cleared.
     lastMessageId = 0;
 

@@ -101,7 +101,6 @@ public class ChatTests : Play
         var b = Bob();
         Server.Say(b, "Anyone for a fight?", room: "main", lang: "en");
         Server.Say(b, "Who trades wheels?", room: "trade", lang: "en");
-        Server.Config["configs"]["chat_rooms"].Add("trade");
         var a = EnterMain();
         Tap("open GlobalChat");
         Assert.Contains("Gui/GlobalChat/container/messagePrefab(Clone)/text: Bob: Anyone for a fight?", Screen);
@@ -127,6 +126,17 @@ public class ChatTests : Play
         Assert.DoesNotContain(Screen, l => l.Contains("Bob: Go"));
         Tap("GlobalChat.Send");
         Assert.Equal(("trade", "Me!"), (Server.Chat.Last().Room, Server.Chat.Last().Text));
+
+        // The chosen room is remembered: after logging in again the chat reopens in it.
+        Tap("open Profile");
+        Tap("Profile.Logout", 2);
+        Tap("LoginPanel.logEmail = " + a.Email);
+        Tap("LoginPanel.logPassword = secret");
+        Tap("LoginPanel.Login");
+        Assert.True(InMain());
+        Tap("open GlobalChat");
+        Assert.True(WaitFor("Bob: Who trades wheels?", 5));
+        Assert.DoesNotContain(Screen, l => l.Contains("Bob: Go"));
     }
 
     [Fact]
