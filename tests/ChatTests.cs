@@ -101,7 +101,6 @@ public class ChatTests : Play
         var b = Bob();
         Server.Say(b, "Anyone for a fight?", room: "main", lang: "en");
         Server.Say(b, "Who trades wheels?", room: "trade", lang: "en");
-        Server.Config["configs"]["chat_rooms"].Add("trade");
         var a = EnterMain();
         Tap("open GlobalChat");
         Assert.Contains("Gui/GlobalChat/container/messagePrefab(Clone)/text: Bob: Anyone for a fight?", Screen);
@@ -127,6 +126,17 @@ public class ChatTests : Play
         Assert.DoesNotContain(Screen, l => l.Contains("Bob: Go"));
         Tap("GlobalChat.Send");
         Assert.Equal(("trade", "Me!"), (Server.Chat.Last().Room, Server.Chat.Last().Text));
+
+        // The chosen room is remembered: after logging in again the chat reopens in it.
+        Tap("open Profile");
+        Tap("Profile.Logout", 2);
+        Tap("LoginPanel.logEmail = " + a.Email);
+        Tap("LoginPanel.logPassword = secret");
+        Tap("LoginPanel.Login");
+        Assert.True(InMain());
+        Tap("open GlobalChat");
+        Assert.True(WaitFor("Bob: Who trades wheels?", 5));
+        Assert.DoesNotContain(Screen, l => l.Contains("Bob: Go"));
     }
 
     [Fact]
@@ -154,7 +164,7 @@ public class ChatTests : Play
         Tap("open ChatContacts");
         Tap("ChatContacts.OnOnlineToggle");
         Assert.Contains("Gui/ChatContacts/Player1/nameText: Bob", Screen);
-        Assert.Contains("Gui/ChatContacts/Player1/statusBg/status: status_menu", Screen);
+        Assert.Contains("Gui/ChatContacts/Player1/statusBg/status: In the menu", Screen);
         Tap("ChatContacts.OnSearchSubmit zed");
         Assert.DoesNotContain(Screen, l => l.StartsWith("Gui/ChatContacts/Player1/"));
         Tap("ChatContacts.OnSearchSubmit Bo");
@@ -169,7 +179,7 @@ public class ChatTests : Play
         Tap("ChatContacts.OnContactsToggle");
         Server.Say(b, "Hi!", a.Id);
         Server.Say(b, "Fight?", a.Id);
-        Assert.True(WaitFor("Gui/NotificationPanel/text: new_messages", 5));
+        Assert.True(WaitFor("Gui/NotificationPanel/text: New messages", 5));
         Assert.True(WaitFor("Gui/ChatContacts/Player1/newMessages: 2", 1));
 
         Tap("NotificationPanel.OnPointerClick");
