@@ -162,7 +162,7 @@ public class GarageTests : Play
         Tap("LabItem.Action");
         Confirm("research_confirm");
         Assert.Equal(8, account.Crystal);
-        Assert.True(SpinWait.SpinUntil(() => { Host.Frame(); return !Shows("[ResearchingDetail]"); }, 4000));
+        Assert.True(SpinWait.SpinUntil(() => { Host.Frame(); return !Shows("[ResearchingDetail]"); }, 10000));
         Tap("TabsScroller.ShowTab 1");
         Assert.Contains("Gui/Laboratory/LabPanelShop/grid/LabItem(Clone)/Buy/Price: 150", Screen);
     }

@@ -179,8 +179,9 @@ public class WarTests : Play
         Assert.All(bars, b => Assert.Same(b.additional.vehicle == Me ? Match.miniBarsMaster : Match.miniBarsClient, b.transform.parent));
         var target = (Ranged)Enemy.FindPart("4");
         var bar = bars.Single(b => b.additional == target).progressBar;
-        Tap("WeaponControl.Action");
-        Tap("Contact.Hit Projectile Ranged[1]", 0);
+        Tap("WeaponControl.Action", 0);
+        Host.SendTrigger(Object.FindObjectsOfType<Projectile>().Last().gameObject, target.GetComponent<Collider2D>());
+        Host.RunSeconds(0.5f);
         Assert.Contains("Gui/FlyDamage(Clone): " + Mathf.Round(bar.Max - bar.Value), Screen);
         while (target.isAlive)
             Shoot(target);
