@@ -12,12 +12,12 @@ public class WarTests : Play
     /// <summary>Runs until the countdown is over and the cars may fight.</summary>
     static void Fight() => Assert.True(WaitFor(() => Scene == "War" && Match && Match.state == MatchState.InProgress, 15));
 
-    /// <summary>Our weapon fires and the new bolt touches the part, as Unity reports a trigger contact; then it reloads.</summary>
-    void Shoot(Additional part)
+    /// <summary>Our weapon fires and the new bolt touches the part, as Unity reports a trigger contact; then the game runs for the given seconds (by default until it reloads).</summary>
+    void Shoot(Additional part, float seconds = 2.1f)
     {
         Tap("WeaponControl.Action", 0);
         Host.SendTrigger(Object.FindObjectsOfType<Projectile>().Last().gameObject, part.GetComponent<Collider2D>());
-        Host.RunSeconds(2.1f);
+        Host.RunSeconds(seconds);
     }
 
     [Fact]
@@ -179,9 +179,7 @@ public class WarTests : Play
         Assert.All(bars, b => Assert.Same(b.additional.vehicle == Me ? Match.miniBarsMaster : Match.miniBarsClient, b.transform.parent));
         var target = (Ranged)Enemy.FindPart("4");
         var bar = bars.Single(b => b.additional == target).progressBar;
-        Tap("WeaponControl.Action", 0);
-        Host.SendTrigger(Object.FindObjectsOfType<Projectile>().Last().gameObject, target.GetComponent<Collider2D>());
-        Host.RunSeconds(0.5f);
+        Shoot(target, 0.5f);
         Assert.Contains("Gui/FlyDamage(Clone): " + Mathf.Round(bar.Max - bar.Value), Screen);
         while (target.isAlive)
             Shoot(target);
