@@ -18,7 +18,9 @@ public static partial class Scenes
         editor.imageMaxSize = new Vector2(512, 512);
         editor.slider = Ui<Slider>(editor, "slider");
         editor.slider.onValueChanged.AddListener(editor.Scale);
-        Ui<GlobalChat>(gui, "GlobalChat", false);
+        var global = Ui<GlobalChat>(gui, "GlobalChat", false);
+        global.roomsDropdown = Ui<Dropdown>(global, "Rooms");
+        global.roomsDropdown.captionText = Ui<Text>(global.roomsDropdown, "Caption");
         var chat = Ui<ChatPanel>(gui, "ChatPanel", false);
         var profile = Ui<ChatProfile>(gui, "ChatProfile", false);
         profile.visibleCarsCount = 3;

@@ -13,6 +13,7 @@ public static class Remote
     public static Backend Server;
     public static Account Account;
     public static PhotonPlayer Player;
+    static JsonData room;
 
     static Car Car => Account.Cars.Values.First();
 
@@ -28,7 +29,7 @@ public static class Remote
         d["r"] = BattlesList.CloudRegion.ToString();
         d["t"] = type;
         Server.As(Account, "game/set_region/", d);
-        var room = Server.As(Account, "game/random/", d);
+        room = Server.As(Account, "game/random/", d);
         var props = new Hashtable { ["car"] = Car.Id.ToString() };
         if (room["room"].ToString().StartsWith(Account.Id + "_"))
         {
@@ -60,6 +61,16 @@ public static class Remote
         PhotonHost.RPC(View, "OnReady", Player);
         if (Player.IsMasterClient) PhotonHost.RPC(View, "StartMatch", Player);
         new GameObject("RemoteClient", typeof(Heartbeat));
+    }
+
+    /// <summary>It wins (we gave up or fell): its client reports the match as MatchController does for the winner.</summary>
+    public static void Win()
+    {
+        var d = new JsonData();
+        d["t"] = false;
+        d["w"] = room["room"].ToString().StartsWith(Account.Id + "_") ? 0 : 1;
+        d["id"] = room["id"].ToString();
+        Server.As(Account, "game/win/", d);
     }
 
     public static void Leave()

@@ -104,6 +104,7 @@ public class ChatTests : Play
         var a = EnterMain();
         Tap("open GlobalChat");
         Assert.Contains("Gui/GlobalChat/container/messagePrefab(Clone)/text: Bob: Anyone for a fight?", Screen);
+        Assert.Contains("Gui/GlobalChat/Rooms/Caption: Main", Screen);
 
         Tap("GlobalChat.inputField = Me!");
         Tap("GlobalChat.Send");
@@ -137,6 +138,7 @@ public class ChatTests : Play
         Tap("open GlobalChat");
         Assert.True(WaitFor("Bob: Who trades wheels?", 5));
         Assert.DoesNotContain(Screen, l => l.Contains("Bob: Go"));
+        Assert.Contains("Gui/GlobalChat/Rooms/Caption: Trade", Screen);
     }
 
     [Fact]

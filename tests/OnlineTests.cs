@@ -83,6 +83,25 @@ public class OnlineTests : Play
     }
 
     [Fact]
+    public void J23_WeGiveUpAndTheOtherPlayersClientReportsItsWin()
+    {
+        var car = Online().Cars.Values.Single();
+        car.Mmr = 20;
+        Tap("Remote.RandomMatch Alice");
+        Assert.True(WaitFor("Gui/BattlesList/Offers/Bid1/player: Alice", 12));
+        Tap("BattleBid.TakeBid");
+        Tap("Remote.LoadMatch");
+        Tap("Remote.SendCar", 3);
+        Tap("Remote.Ready", 0);
+        Assert.True(WaitFor(() => MatchController.self.state == MatchState.InProgress, 15));
+        Tap("open SettingsMenu");
+        Tap("SettingsMenu.GiveUp", 0);
+        Tap("Remote.Win");
+        var alice = Remote.Account.Cars.Values.Single();
+        Assert.Equal((15, 10, 1, 0), (car.Mmr, alice.Mmr, alice.Wins, car.Wins));
+    }
+
+    [Fact]
     public void J23_AnOfferItsHostLeftExpiresAndRandomMatchOpensOurs()
     {
         var a = Online();

@@ -216,6 +216,7 @@ namespace UnityEngine.UI
             }
         }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
+        protected virtual void Start() => RefreshShownValue();
         public void Hide() { }
         public void RefreshShownValue() { if (captionText) captionText.text = m_Value < options.Count ? options[m_Value].text : ""; }
     }
