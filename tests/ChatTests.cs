@@ -50,9 +50,7 @@ public class ChatTests : Play
         Assert.Equal((128, 128), (uploaded.width, uploaded.height));
 
         Tap("Profile.Logout", 2);
-        Tap("LoginPanel.logEmail = " + a.Email);
-        Tap("LoginPanel.logPassword = secret");
-        Tap("LoginPanel.Login");
+        LogIn(a.Email);
         Assert.True(InMain());
         Tap("open Profile");
         Assert.Contains("Gui/Profile/nickname: Alice", Screen);
@@ -131,9 +129,7 @@ public class ChatTests : Play
         // The chosen room is remembered: after logging in again the chat reopens in it.
         Tap("open Profile");
         Tap("Profile.Logout", 2);
-        Tap("LoginPanel.logEmail = " + a.Email);
-        Tap("LoginPanel.logPassword = secret");
-        Tap("LoginPanel.Login");
+        LogIn(a.Email);
         Assert.True(InMain());
         Tap("open GlobalChat");
         Assert.True(WaitFor("Bob: Who trades wheels?", 5));

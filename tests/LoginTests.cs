@@ -297,13 +297,6 @@ public class LoginTests : Play
         Assert.True(WaitFor(() => Localization.dictionary.Count > 0 && !Screen.Contains("[LoadingOverlay]")));
     }
 
-    void LogIn(string email, string pass = "secret")
-    {
-        Tap("LoginPanel.logEmail = " + email);
-        Tap("LoginPanel.logPassword = " + pass);
-        Tap("LoginPanel.Login", 0);
-    }
-
     /// <summary>The message shown, then OK.</summary>
     void Says(string text)
     {

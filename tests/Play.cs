@@ -67,6 +67,14 @@ public abstract class Play : IDisposable
         return a;
     }
 
+    /// <summary>Types the e-mail and password into the login panel and taps Login.</summary>
+    protected void LogIn(string email, string pass = "secret")
+    {
+        Tap("LoginPanel.logEmail = " + email);
+        Tap("LoginPanel.logPassword = " + pass);
+        Tap("LoginPanel.Login", 0);
+    }
+
     /// <summary>Waits for the main menu with the hangar's car loaded, then lets it settle for the given seconds.</summary>
     protected static bool InMain(float settle = 0)
     {
