@@ -17,6 +17,9 @@ public static class Remote
 
     static Car Car => Account.Cars.Values.First();
 
+    /// <summary>Whether the backend opened the room of its random match for it (ours otherwise).</summary>
+    static bool Hosts => room["room"].ToString().StartsWith(Account.Id + "_");
+
     /// <summary>The other player taps random match (type 1 = king of the hill): it hosts the room the backend opens, or joins ours.</summary>
     public static void RandomMatch(string name, int type = 0)
     {
@@ -31,7 +34,7 @@ public static class Remote
         Server.As(Account, "game/set_region/", d);
         room = Server.As(Account, "game/random/", d);
         var props = new Hashtable { ["car"] = Car.Id.ToString() };
-        if (room["room"].ToString().StartsWith(Account.Id + "_"))
+        if (Hosts)
         {
             Player = PhotonHost.CreateRemoteRoom(room["room"].ToString(), 2, new Hashtable { ["id"] = (int)room["id"] }, name);
             Player.CustomProperties["car"] = props["car"];
@@ -68,7 +71,7 @@ public static class Remote
     {
         var d = new JsonData();
         d["t"] = false;
-        d["w"] = room["room"].ToString().StartsWith(Account.Id + "_") ? 0 : 1;
+        d["w"] = Hosts ? 0 : 1;
         d["id"] = room["id"].ToString();
         Server.As(Account, "game/win/", d);
     }
