@@ -152,6 +152,8 @@ public class GarageTests : Play
         Tap("LabItem.Action");
         Confirm("another_research_in_progress");
 
+        // The login's clock offset is whole seconds, so just after the start 61 s (2 gold) may be left.
+        Assert.True(SpinWait.SpinUntil(() => Hangar.currentDetails["axe"].researchEndTime - CWUtils.GetTimeStamp() <= 60, 2000));
         Tap("Laboratory.FinishCurrentResearch");
         Assert.Contains("Gui/ConfirmPanel/Gold/Amount: 1", Screen);
         Confirm("finish_research_confirm");
