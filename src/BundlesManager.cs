@@ -88,8 +88,8 @@ public partial class BundlesManager : MonoBehaviour
 
     /// <summary>
     /// Skips the download when versions are loaded, unless force is set. There are up to four
-    /// attempts, and a failed request or unreadable JSON uses one. After the fourth, initialization
-    /// stops and an exception is thrown. The callback runs only on success.
+    /// attempts, and a failed request, unreadable JSON or a callback that throws uses one. After
+    /// the fourth, initialization stops and an exception is thrown. The callback runs only on success.
     /// </summary>
     public static System.Collections.IEnumerator LoadVersions(Action callback = null, bool force = false)
     {
@@ -117,11 +117,11 @@ public partial class BundlesManager : MonoBehaviour
                 try
                 {
                     versions = JsonMapper.ToObject(www.downloadHandler.text);
-                    tries = maxTries + 1;
                     // The callback runs inside the try, so an exception it throws is treated as a
                     // read failure and triggers another attempt.
                     if(callback != null)
                         callback();
+                    tries = maxTries + 1;
                     break;
                 }
                 catch

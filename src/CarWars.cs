@@ -194,8 +194,8 @@ public class Localization : MonoBehaviour {
 	private static bool loading;
 
 	/// <summary>
-	/// The guard flag stops a second bundle load while one is pending. It is cleared only at the
-	/// end of Load(LocalizationsObject), so a null asset leaves it set and blocks later loads.
+	/// The guard flag stops a second bundle load while one is pending. Load(LocalizationsObject)
+	/// clears it, also when the asset is missing.
 	/// </summary>
 	public static void Load() {
         if (loading) {
@@ -213,6 +213,7 @@ public class Localization : MonoBehaviour {
 	/// </summary>
 	public static void Load(LocalizationsObject file) {
 		if(!file) {
+			loading = false;
         	return;
         }
 
@@ -304,8 +305,9 @@ public class Localization : MonoBehaviour {
 			bool multiline = false;
 
 			// Split(',') also breaks quoted cells that contain commas. Pieces are rejoined from an
-			// odd run of leading quotes until one with an odd run of trailing quotes. index counts
-			// logical cells, not split pieces, so a quoted cell advances it only once.
+			// odd run of leading quotes until one, the first included, with an odd run of trailing
+			// quotes (read from val, which has the opening quote cut off). index counts logical
+			// cells, not split pieces, so a quoted cell advances it only once.
 			for(int c = 1; c < col.Length; c++) {
 				if(!multiline) {
 					if(IsStart(col[c])) {
@@ -318,21 +320,21 @@ public class Localization : MonoBehaviour {
 
 						index++;
 					}
-				} else if(multiline) {
+				} else {
 					val += "," + col[c];
-				
-					if(IsEnd(col[c])) {
-						// Drops the closing quote and turns doubled quotes into single ones. The
-						// opening quote was already cut off by Substring(1).
-						val = val.Substring(0, val.Length - 1).Replace("\"\"", "\"");
-						multiline = false;
+				}
 
-						if(index == currentLangID) {
-							AddPhrase(key, val);
-						}
+				if(multiline && IsEnd(val)) {
+					// Drops the closing quote and turns doubled quotes into single ones. The
+					// opening quote was already cut off by Substring(1).
+					val = val.Substring(0, val.Length - 1).Replace("\"\"", "\"");
+					multiline = false;
 
-						index++;
+					if(index == currentLangID) {
+						AddPhrase(key, val);
 					}
+
+					index++;
 				}
 			}
 		}
@@ -659,9 +661,9 @@ public class PHP : MonoBehaviour {
 			form.AddField("v", GameSettings.GameVersion);
 		}
 
-		// The action is recorded while in flight so Contains can report it. It is removed only on
-		// a normal finish, so a thrown exception leaves the entry in the list. Duplicates are
-		// allowed, and Remove drops one entry per finished request.
+		// The action is recorded while in flight so Contains can report it. It is removed when the
+		// request finishes or fails. Duplicates are allowed, and Remove drops one entry per
+		// finished request.
 		currentRequests.Add(action);
 
 		int tries = 1;
@@ -675,6 +677,7 @@ public class PHP : MonoBehaviour {
                 if(tries == maxTries) {
                     string error = uwr.url + " " + uwr.error;
                     ConfirmPanel.Show(Localization.Get("er_connection"));
+                    currentRequests.Remove(action);
                     throw new Exception(error);
                 }
 
@@ -695,6 +698,7 @@ public class PHP : MonoBehaviour {
 					json = JsonMapper.ToObject(txt);
 				} catch {
 					ConfirmPanel.Show(Localization.Get("er_connection"));
+					currentRequests.Remove(action);
 					throw new Exception(url + " Cannot conver to json: " + txt);
 				}
 

@@ -231,6 +231,7 @@ public class LoginPanel : MonoBehaviour
 		}
 		else
 		{
+			Gui.LoadingOverlay(false);
 			ConfirmPanel.Show(Localization.Get("cant_feth_account", Localization.CaseVariant.Normal));
 		}
 	}

@@ -342,7 +342,10 @@ public class Profile : MonoBehaviour, IAwakeable
 		if (result)
 			NPBinding.GameServices.LocalUser.Authenticate(GPAuthCallback);
 		else
+		{
+			Gui.Loading(false, "loading");
 			ConfirmPanel.Show(Localization.Get("cant_feth_account"));
+		}
 	}
 
 	private void GPAuthCallback(bool result, string _error)

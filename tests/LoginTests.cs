@@ -50,6 +50,16 @@ public class LoginTests : Play
     }
 
     [Fact]
+    public void TextsFromCsvEndAQuotedCellWithoutACommaAtItsOwnQuote()
+    {
+        Host.ResourcesPath = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(Host.ResourcesPath, "langs.txt"), "key,ru,en\nhi,\"\"\"Привет\"\"\",\"Say \"\"hi\"\"\"\nok,Да,\"Yes, ok\"");
+        PlayerPrefs.SetString("lang", "en");
+        Localization.Load(Resources.Load<TextAsset>("langs"));
+        Assert.Equal(("Say \"hi\"", "Yes, ok"), (Localization.Get("hi"), Localization.Get("ok")));
+    }
+
+    [Fact]
     public void J3_J8_J9_StoredAccountLogsInAndReachesTheMainMenu()
     {
         var a = EnterMain();
