@@ -262,9 +262,9 @@ public class HillKing : MonoBehaviour, IAwakeable
                     if (i < 10 && self.ratings.Length > i)
                     {
                         listCount = i;
-                        // A row is matched to the player by wins value alone, so another player
-                        // with the same wins is displayed under the user's name.
-                        if (myItem == responce["list"][i]["wins"].ToInt())
+                        // A row is the player's when it has the player's wins at the player's
+                        // zero-based place, so another player with the same wins keeps their name.
+                        if (myItem == responce["list"][i]["wins"].ToInt() && responce["my"]["place"].ToInt() == i)
                         {
                             myItemIsExists = true;
                             JsonData fakeData = new JsonData();

@@ -217,6 +217,18 @@ public class OnlineTests : Play
     }
 
     [Fact]
+    public void J25_APlayerWithOurWinsKeepsHisNameAboveUs()
+    {
+        Remote.HillRound(7);
+        var a = Other("Bob");
+        Server.HillWins[("eu", 6)] = new Dictionary<Account, int> { [Other("Alice")] = 2, [a] = 2 };
+        Online(a);
+        Tap("open HillKing");
+        Assert.Contains("Gui/HillKing/Rating1/player: Alice", Screen);
+        Assert.Contains("Gui/HillKing/Rating2/player: Bob", Screen);
+    }
+
+    [Fact]
     public void J28_RatingsAndTheMonthlyBounty()
     {
         var a = Other("Bob", 120);
