@@ -643,8 +643,8 @@ public class BattlesList : Photon.MonoBehaviour, IAwakeable
 	{
 		Gui.Loading(false, "loading");
 		ConfirmPanel.Show(Localization.Get("join_room_failed"));
-		randomButton.SetActive(false);
-		cancelButton.SetActive(true);
+		randomButton.SetActive(true);
+		cancelButton.SetActive(false);
 	}
 
 	void OnPhotonPlayerConnected(PhotonPlayer otherPlayer)

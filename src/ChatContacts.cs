@@ -212,7 +212,7 @@ public class ChatContacts : MonoBehaviour, IAwakeable
                             // Holds a contact only while exactly one contact has new messages; a
                             // second one clears it, so the notification then opens the list
                             // instead of one chat.
-                            if (powerContactWithNewMessage == null)
+                            if (playersWithNewMessages == 0)
                                 powerContactWithNewMessage = contact;
                             else
                                 powerContactWithNewMessage = null;

@@ -23,6 +23,7 @@ public class ChatProfile : MonoBehaviour, IAwakeable
 
     List<ChatProfileCar> cars = new List<ChatProfileCar>();
     int visibleCarIndex;
+    int lastRequest;
     static ChatProfile self;
 
     void IAwakeable.OnAwake()
@@ -42,21 +43,22 @@ public class ChatProfile : MonoBehaviour, IAwakeable
     public void Init(string id, string name)
     {
         gameObject.SetActive(true);
-        // Old car views are dropped before the request, so a late reply for a previous player
-        // could still add cars.
+        // Old car views are dropped before the request, and a late reply to an earlier request
+        // is dropped when it comes, so it adds no cars.
         cars.Clear();
         grid.RemoveChildren();
 
         username.text = name;
+        int request = ++lastRequest;
 
         avatar.texture = null;
-        BundlesManager.TryLoadAvatar(id, OnTryLoadAvatar);
+        BundlesManager.TryLoadAvatar(id, www => { if (request == lastRequest) OnTryLoadAvatar(www); });
 
         loading.SetActive(true);
 
         JsonData data = new JsonData();
         data["id"] = id;
-        PHP.Request(PHPAction.ChatGetProfile, data, GetProfileCallback);
+        PHP.Request(PHPAction.ChatGetProfile, data, r => { if (request == lastRequest) GetProfileCallback(r); });
     }
 
     void GetProfileCallback(JsonData responce)

@@ -27,13 +27,13 @@ public class RegionsWindow : MonoBehaviour
 
     /// <summary>
     /// The window may be destroyed before the reply comes; Unity's overloaded bool check on this
-    /// stops the handler then.
+    /// stops the handler then, once the loading overlay is hidden.
     /// </summary>
     void OnGetOnline(JsonData responce)
     {
-        if (!this) return;
-
         Gui.Loading(false, "loading");
+
+        if (!this) return;
 
         grid.RemoveChildren();
         list.Clear();
