@@ -368,9 +368,11 @@ public class MatchController : Photon.PunBehaviour
     [PunRPC]
     void StartMatch()
     {
-        // Guarded by Loading because the buffered RPC can arrive more than once.
+        // Guarded by Loading because the buffered RPC can arrive more than once; leaving Loading
+        // here also stops an echoed OnReady from starting the match again during the countdown.
         if (state == MatchState.Loading)
         {
+            state = MatchState.Initialization;
             vehicles[0].SetDirection(VehicleOrientation.Right, false);
             vehicles[1].SetDirection(VehicleOrientation.Left, false);
 

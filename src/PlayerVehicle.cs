@@ -208,7 +208,8 @@ public class PlayerVehicle : VehicleBase
     [ContextMenu("SetKinematic")]
     protected override void SetKinematic()
     {
-        body.SetKinematic(false);
+        if (body)
+            body.SetKinematic(false);
         GetComponent<Rigidbody2D>().isKinematic = false;
     }
 
@@ -262,7 +263,7 @@ public class PlayerVehicle : VehicleBase
 
         if (maxSpeedLimit >= 0f)
         {
-            mSpeed = Mathf.Min(mSpeed, maxSpeedLimit);
+            mSpeed = Mathf.Clamp(mSpeed, -maxSpeedLimit, maxSpeedLimit);
         }
         return mSpeed;
     }
@@ -344,7 +345,7 @@ public class PlayerVehicle : VehicleBase
     [PunRPC]
     public override void ApplyDamageRPC(float damage, string slotKey, bool isPeriodic = false, DamageType dType = DamageType.Physical)
     {
-        base.ApplyDamageRPC(damage, slotKey, isPeriodic, DamageType.Physical);
+        base.ApplyDamageRPC(damage, slotKey, isPeriodic, dType);
 
         if (!isPeriodic)
         {

@@ -65,10 +65,9 @@ public class UIHealth : MonoBehaviour
 
     void SetHealth()
     {
-        // The bar's maximum is the modified health value, and its fill starts from the base
-        // health.
+        // The bar's maximum is the modified health value, and its fill is the current health.
         progress.Max = vehicle.body.modedAttributes[VehicleAttribute.Health];
-        progress.Value = vehicle.body.attributes[VehicleAttribute.Health];
+        progress.Value = vehicle.body.currentAttributes[VehicleAttribute.Health];
     }
 
     void OnDamage(VehicleBase vehicle)

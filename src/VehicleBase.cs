@@ -104,8 +104,8 @@ public class VehicleBase : Photon.MonoBehaviour
         if (data == null)
             return level;
 
-        // With neither "b" nor "h" present the level stays 0; with only one of them, the missing
-        // key is still read below.
+        // With neither "b" nor "h" present the level stays 0; parts count only when "h" is an
+        // object.
         if (!data.ContainsKey("b") && !data.ContainsKey("h"))
             return level;
 
@@ -117,12 +117,13 @@ public class VehicleBase : Photon.MonoBehaviour
         var detailId = data["b"].ToString();
         if (Laboratory.labData.ContainsKey(detailId))
             level += (int)Laboratory.labData[detailId]["r"];
-        foreach (string key in data["h"].Keys)
-        {
-            detailId = data["h"][key].ToString();
-            if (Laboratory.labData.ContainsKey(detailId))
-                level += (int)Laboratory.labData[detailId]["r"];
-        }
+        if (data.ContainsKey("h") && data["h"].GetJsonType() == JsonType.Object)
+            foreach (string key in data["h"].Keys)
+            {
+                detailId = data["h"][key].ToString();
+                if (Laboratory.labData.ContainsKey(detailId))
+                    level += (int)Laboratory.labData[detailId]["r"];
+            }
 
         return level;
     }
@@ -199,8 +200,7 @@ public class VehicleBase : Photon.MonoBehaviour
         Additional part = FindPart(slotKey);
         if (part)
         {
-            // The part always receives physical damage here, whatever damage type was passed in.
-            part.ApplyDamageRPC(damage, DamageType.Physical);
+            part.ApplyDamageRPC(damage, dType);
         }
         if (this.OnDamage != null)
             this.OnDamage(this);

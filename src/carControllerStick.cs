@@ -59,12 +59,8 @@ public class carControllerStick : MonoBehaviour,
     }
 
     public void OnPointerEnter(PointerEventData eventData) {
-        try {
-            // pointerId is used as a touch index. An out-of-range index throws and is ignored, so
-            // the previous finger id stays.
-            var touch = Input.GetTouch(eventData.pointerId);
-            this.originPointerId = touch.fingerId;
-        } catch { }
+        // A touch's pointerId is its finger id.
+        this.originPointerId = eventData.pointerId;
 
         Recalc();
         pressed = true;
@@ -78,10 +74,7 @@ public class carControllerStick : MonoBehaviour,
     }
 
     public void OnPointerDown(PointerEventData eventData) {
-        try {
-            var touch = Input.GetTouch(eventData.pointerId);
-            this.originPointerId = touch.fingerId;
-        } catch { }
+        this.originPointerId = eventData.pointerId;
         Recalc();
         down = true;
     }

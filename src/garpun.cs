@@ -293,7 +293,8 @@ public class Garpun : ExtraBase
 
         if (string.IsNullOrEmpty(name))
         {
-            this.launched.AttachTo(null, position, rotation, null);
+            if (this.launched != null)
+                this.launched.AttachTo(null, position, rotation, null);
         }
         else
         {
@@ -359,6 +360,16 @@ public class Garpun : ExtraBase
             this.launched.DetachChain();
         }
         base.DestroyedRPC();
+    }
+
+    /// <summary>
+    /// The holder is a separate scene object, so it goes with this weapon.
+    /// </summary>
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        if (holder)
+            Destroy(holder.gameObject);
     }
 
     public override Dictionary<string, string> GetListOfParams()

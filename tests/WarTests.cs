@@ -20,6 +20,50 @@ public class WarTests : Play
         Host.RunSeconds(seconds);
     }
 
+    /// <summary>Online: we open a random match and Alice, with this car (by default the starting one), joins it; both cars are sent.</summary>
+    void HostAMatchAgainstAlice(string car = null)
+    {
+        var alice = Server.NewAccount("email");
+        alice.Name = "Alice";
+        if (car != null) alice.Cars.Values.Single().Data = LitJson.JsonMapper.ToObject(car);
+        EnterMain();
+        Assert.True(WaitFor(() => PhotonNetwork.insideLobby));
+        Tap("BattlesList.RandomMatch");
+        Tap("Remote.RandomMatch Alice", 0);
+        Assert.True(WaitFor(() => Scene == "War"));
+        Tap("Remote.SendCar", 3);
+    }
+
+    [Fact]
+    public void J35_AReadyEchoedDuringTheCountdownDoesNotStartItAgain()
+    {
+        HostAMatchAgainstAlice();
+        Tap("Remote.Ready", 0.5f);
+        Tap("Remote.Ready", 0);
+        var shown = new System.Collections.Generic.List<string>();
+        float start = 0;
+        Assert.True(WaitFor(() =>
+        {
+            string text = Screen.FirstOrDefault(l => l.StartsWith("Gui/StartTimer/Text: "))?.Split(": ")[1];
+            if (text != null && text != shown.LastOrDefault()) shown.Add(text);
+            if (text == "6" && start == 0) start = Time.timeSinceLevelLoad;
+            return Match.state == MatchState.InProgress;
+        }, 10));
+        Assert.Equal(new[] { "6", "5", "4", "3", "2", "1", "Fight!" }, shown);
+        Assert.Equal(6, Mathf.Round(Time.timeSinceLevelLoad - start));
+    }
+
+    [Theory]
+    [InlineData("{\"b\":\"tank\",\"h\":{\"1\":\"pilot\"}}", 0)]
+    [InlineData("{\"b\":\"buggy\",\"h\":[]}", 1)]
+    public void J35_TheOtherCarIsBuiltWithABodyThisClientLacksOrNoParts(string car, int level)
+    {
+        HostAMatchAgainstAlice(car);
+        Tap("Remote.Ready", 0);
+        Fight();
+        Assert.Contains("Gui/Health1/Name: Alice " + level + " lvl", Screen);
+    }
+
     [Fact]
     public void J26_FightABotOrTestTheCar()
     {
@@ -75,7 +119,7 @@ public class WarTests : Play
         Assert.Contains("Gui/BotTrialsPanel/Container/BotTrialsLevel(Clone)/Bounty: 30", Screen);
         Tap("BotTrialsLevel.Click", 3);
         Assert.Contains("Gui/BotTrialsDialog/Title: First trial", Screen);
-        Assert.Equal(MatchState.Loading, Match.state);
+        Assert.Equal(MatchState.Initialization, Match.state);
         Tap("BotTrialsDialog.Continue", 0);
         Assert.Contains("Gui/BotTrialsDialog/Speech: Show me what your car can do.", Screen);
         Tap("BotTrialsDialog.Continue", 0);
@@ -184,6 +228,18 @@ public class WarTests : Play
         while (target.isAlive)
             Shoot(target);
         Assert.False(bar.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J36_ADriverThatRaisesTheBodysHealthGivesAFullBar()
+    {
+        EnterMain();
+        Laboratory.balance["buggy"]["bonusFlags"] = (int)BonusType.Body;
+        Laboratory.balance["pilot"]["bonuses"] = LitJson.JsonMapper.ToObject("[{\"flags\":2,\"attribute\":\"Health\",\"isPercent\":true,\"removeOnDeath\":true,\"value\":50}]");
+        Tap("MainMenu.TestCar 0", 0);
+        Fight();
+        var bar = Object.FindObjectsOfType<UIHealth>().Single(h => h.vehicle == Me).progress;
+        Assert.Equal((150f, 150f), (bar.Max, bar.Value));
     }
 
     [Fact]
