@@ -306,7 +306,7 @@ public class AIController : MonoBehaviour
     /// </summary>
     void AttackingMelee()
     {
-        if (currentDistance > currMeleeAttackDistance)
+        if (currentDistance > currMeleeAttackDistance && hasMeleeWeapon())
         {
             if (vehicle.currentMovingDirection != vehicle.Forward)
             {

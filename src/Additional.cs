@@ -500,7 +500,7 @@ public class Additional : MonoBehaviour, IClickable {
 	}
 	
 	private void SendSliderValue() {
-		PhotonNetwork.RaiseEvent(6, new object[2]{slot.key, sliderValue}, true, null);
+		PhotonNetwork.RaiseEvent(6, new object[2]{slot ? slot.key : null, sliderValue}, true, null);
 	}
 	
 	public virtual string GetKey() {

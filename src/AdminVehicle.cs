@@ -171,8 +171,8 @@ public class AdminVehicle : VehicleBase
         if (!wheelBases[0] || !wheelBases[1])
             return;
 
-        var hitf = Physics2D.Raycast(wheelBases[0].transform.position, Vector3.down, 3, LayerMask.NameToLayer("Environment"));
-        var hitb = Physics2D.Raycast(wheelBases[0].transform.position, Vector3.down, 3, LayerMask.NameToLayer("Environment"));
+        var hitf = Physics2D.Raycast(wheelBases[0].transform.position, Vector3.down, 3, 1 << LayerMask.NameToLayer("Environment"));
+        var hitb = Physics2D.Raycast(wheelBases[1].transform.position, Vector3.down, 3, 1 << LayerMask.NameToLayer("Environment"));
 
         if (hitf.collider && hitb.collider)
         {

@@ -130,11 +130,10 @@ public class BotTrialsDialog : MonoBehaviour, IAwakeable
         else
         {
             self.image.gameObject.SetActive(false);
-        }
 
-        // Print is started here as well as in OnImageLoaded, so with an image both can schedule
-        // Print.
-        self.InvokeRepeating("Print", 0, self.printRate);
+            // With an image, OnImageLoaded starts Print.
+            self.InvokeRepeating("Print", 0, self.printRate);
+        }
     }
 
     /// <summary>
@@ -159,7 +158,7 @@ public class BotTrialsDialog : MonoBehaviour, IAwakeable
     /// </summary>
     public void Continue()
     {
-        if (currentSymbol >= printingText.Length)
+        if (currentSymbol > printingText.Length)
         {
             gameObject.SetActive(false);
 

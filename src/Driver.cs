@@ -277,6 +277,7 @@ public class Driver : CharacterBase
             speach.text.transform.localScale = new Vector3((direction != initialDirection) ? -1 : 1, 1, 1);
 
             canvas.gameObject.SetActive(true);
+            CancelInvoke("ClosePhrase");
             Invoke("ClosePhrase", GameSettings.SpeechExpirationTime);
 
             Phrase p = GetPhrase(phrase);

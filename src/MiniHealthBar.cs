@@ -34,6 +34,7 @@ public class MiniHealthBar : MonoBehaviour
 
 	void LateUpdate()
 	{
-		transform.rotation = Quaternion.identity;
+		if (keepWorldRotation)
+			transform.rotation = Quaternion.identity;
 	}
 }

@@ -111,7 +111,7 @@ public class Jumper : ExtraBase
                 {
                     this.isJumping = false;
                     this.vehicle.GetComponent<Rigidbody2D>().isKinematic = false;
-                    this.vehicle.GetComponent<Rigidbody2D>().velocity = this.velocity * this.velocityInJump;
+                    this.vehicle.GetComponent<Rigidbody2D>().velocity = this.velocity;
                 }
             }
         }
