@@ -45,7 +45,7 @@ public class NewsPanel : MonoBehaviour, IAwakeable
         if (!bundle)
         {
             if (loading)
-                loading.SetActive(false);
+                loading.SetActive(true);
 
             BundlesManager.Load<NewsHolder>("news", OnNewsLoaded);
         }

@@ -46,11 +46,13 @@ public class TabsScroller : MonoBehaviour
             queueTab = -1;
 
             // An inactive object gets no Update, so a slide could never finish; the tab is
-            // switched instantly.
+            // switched instantly, hiding a tab that was sliding in.
             if (!gameObject.activeInHierarchy)
             {
                 if (active >= 0 && tabs[active])
                     tabs[active].gameObject.SetActive(false);
+                if (next >= 0 && tabs[next])
+                    tabs[next].gameObject.SetActive(false);
                 active = -1;
             }
 
