@@ -32,7 +32,7 @@ public class Hangar : MonoBehaviour, IAwakeable
     /// </summary>
     public static JsonData editedCar;
     /// <summary>
-    /// Car to switch to once a pending save finishes. An empty value means there is nothing queued.
+    /// Car to switch to once a pending save succeeds. An empty value means there is nothing queued.
     /// </summary>
     static string nextSelectedCar;
     public static string selectOnEnableCar;
@@ -597,7 +597,8 @@ public class Hangar : MonoBehaviour, IAwakeable
 
     static void SaveCarCallback(JsonData response)
     {
-        if (PHP.IsSuccess(response))
+        bool saved = PHP.IsSuccess(response);
+        if (saved)
         {
             string savedCar = response["id"].ToString();
             // Ignore the result if the user has switched cars since the request.
@@ -613,24 +614,33 @@ public class Hangar : MonoBehaviour, IAwakeable
         }
         else
         {
-            // A details_error discards the local edits and reloads the car from Core.cars.
-            if (response["id"].ToString() == SelectedCarID && response["r"].ToString() == "details_error")
+            // A details_error discards the local edits and reloads the car from Core.cars, or
+            // switches to the car queued by SelectCar.
+            if (response["r"].ToString() == "details_error" && response["id"].ToString() == SelectedCarID)
             {
-                if (!self.transform)
+                if (!self)
                 {
                     return;
                 }
                 self.SetCarEdited(false);
-                SelectCar(SelectedCarID);
+                SelectCar(string.IsNullOrEmpty(nextSelectedCar) ? SelectedCarID : nextSelectedCar);
             }
         }
-        // Always clears the edited flag and completes any switch queued by SelectCar.
-        if (!self.transform)
+        if (!self)
         {
             return;
         }
         Gui.Loading(false);
-        self.SetCarEdited(false);
-        SelectCarAfterSave();
+        // A save clears the edited flag and completes any switch queued by SelectCar; a failed one
+        // keeps the edits for another save and drops the switch.
+        if (saved)
+        {
+            self.SetCarEdited(false);
+            SelectCarAfterSave();
+        }
+        else
+        {
+            nextSelectedCar = string.Empty;
+        }
     }
 }

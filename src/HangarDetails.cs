@@ -116,8 +116,8 @@ public class HangarDetails : MonoBehaviour, IAwakeable
 	}
 	
 	/// <summary>
-	/// Without a tab change, existing items are kept and only refreshed and reordered; a tab change
-	/// rebuilds them from scratch.
+	/// Without a tab change, existing items still listed are kept and only refreshed and reordered;
+	/// a tab change rebuilds them from scratch.
 	/// </summary>
 	public static void Refresh(bool tabChanged = false)
 	{
@@ -178,11 +178,19 @@ public class HangarDetails : MonoBehaviour, IAwakeable
 	}
 	
 	/// <summary>
-	/// Creates or refreshes one item every 0.02 s to spread the work across frames, then pads with
-	/// empty slots.
+	/// Drops the items no longer listed, creates or refreshes one item every 0.02 s to spread the
+	/// work across frames, then pads with empty slots.
 	/// </summary>
 	IEnumerator InstantiateItems()
 	{
+		foreach (string key in new List<string>(items.Keys))
+		{
+			if (!sortedList.Exists(d => d.key == key))
+			{
+				Destroy(items[key].gameObject);
+				items.Remove(key);
+			}
+		}
 		int siblingIndex = 0;
 		foreach (DetailInfo info in sortedList)
 		{

@@ -129,14 +129,12 @@ public class LabDetailPhrase : MonoBehaviour
 			// panel refresh is skipped in that case.
 			Hangar.currentCarPurchases["phrases"].Add(phrase.key);
 			
-			if (!this)
+			if (this)
 			{
-				return;
+				LabDetailsPanel.Refresh();
 			}
-			LabDetailsPanel.Refresh();
 		}
-		// Loading is hidden on failure too, but not if the item was destroyed after a successful
-		// purchase.
+		// Loading is hidden on failure too, and when the item was destroyed during the request.
 		Gui.Loading(false, "loading");
 	}
 }

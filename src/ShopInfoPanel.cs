@@ -77,8 +77,8 @@ public class ShopInfoPanel : MonoBehaviour
                 attrValues[j].text = string.Empty;
             }
 
-            // The description is JSON keyed by language. Text that does not parse clears the body,
-            // and a missing or empty entry hides the header.
+            // The description is JSON keyed by language. Text that does not parse, or a missing or
+            // empty entry, clears the body and hides the header.
             try
             {
                 JsonData d = JsonMapper.ToObject(detail.description);
@@ -89,6 +89,7 @@ public class ShopInfoPanel : MonoBehaviour
                 }
                 else
                 {
+                    description.text = string.Empty;
                     descpritionHeader.gameObject.SetActive(false);
                 }
             }

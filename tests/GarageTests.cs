@@ -111,6 +111,52 @@ public class GarageTests : Play
     }
 
     [Fact]
+    public void J11_J13_SwitchingCarsWhenTheSaveFails()
+    {
+        Enter((a, car) => car.Details["axe"] = "1-1");
+        Tap("open Profile");
+        Tap("ProfileCar[1].Buy");
+        Tap("ConfirmPanel.Ok");
+        string first = Hangar.SelectedCarID, second = account.Cars.Keys.Single(k => k != first);
+        var car = account.Cars[first];
+
+        // The server refuses the save (it has lost the car for a moment): the edited car stays, to be saved again.
+        Tap("Hangar.editingVehicleTitle = Racer");
+        account.Cars.Remove(first);
+        Tap("ProfileCar[1].OnPointerClick");
+        Assert.Equal(first, Hangar.SelectedCarID);
+        Assert.True(PlayerPrefs.HasKey("edited_cars_" + account.Id));
+        account.Cars[first] = car;
+        Tap("Hangar.SaveCar");
+        Assert.Equal("Racer", car.Title);
+        Assert.Equal(first, Hangar.SelectedCarID);
+
+        // The fitted axe was sold elsewhere: the edits are dropped and the switch still happens.
+        SelectPart(1, 2);
+        Tap("touch Melee");
+        car.Details["axe"] = "0-1";
+        Tap("ProfileCar[1].OnPointerClick");
+        Assert.Equal(second, Hangar.SelectedCarID);
+        Assert.False(Hangar.carEdited);
+        Assert.Equal("0", car.Data["h"]["5"].ToString());
+    }
+
+    [Fact]
+    public void J13_ASaveCutOffByAnEndedSessionIsSavedAtTheNextLoginAndSavingStillWorks()
+    {
+        Enter();
+        // The player logged in on another device: the save is refused and the game logs in again.
+        Tap("Hangar.editingVehicleTitle = Racer");
+        account.Session = "other-device";
+        Tap("Hangar.SaveCar");
+        Assert.True(InMain(1));
+        Assert.Equal("Racer", Car.Title);
+        Tap("Hangar.editingVehicleTitle = Runner");
+        Tap("Hangar.SaveCar");
+        Assert.Equal("Runner", Car.Title);
+    }
+
+    [Fact]
     public void J14_SavedBuilds()
     {
         Enter((a, car) => car.Details["axe"] = "1-1");
@@ -219,6 +265,17 @@ public class GarageTests : Play
     }
 
     [Fact]
+    public void SellingTheLastOfAPartTakesItOffTheGrid()
+    {
+        Enter((a, car) => car.Details["axe"] = "1-1");
+        SelectPart(1, 2);
+        Tap("Hangar.SellSelectedDetail");
+        Confirm("sell_detail_confirm");
+        Assert.Equal("0-1", Car.Details["axe"]);
+        Assert.False(Shows("Gui/HangarDetails/grid/HangarItem(Clone)/Count"));
+    }
+
+    [Fact]
     public void ConfirmsShowTheirOwnAmountsAndMessagesNone()
     {
         Enter();
@@ -252,6 +309,12 @@ public class GarageTests : Play
         Assert.Contains("Gui/ShopInfoPanel/description: Shoots bolts.", Screen);
         Assert.Contains("Gui/ShopInfoPanel/price: 20", Screen);
         Assert.Contains("Gui/ShopInfoPanel/Value0: 40", Screen);
+
+        // The description has no Russian text: none is shown, not the English one from before.
+        Tap("open SettingsMenu");
+        Tap("SettingsMenu.NextLang");
+        Tap("LabItem.ShowInfo");
+        Assert.False(Shows("Gui/ShopInfoPanel/description"));
     }
 
     [Fact]
@@ -273,6 +336,22 @@ public class GarageTests : Play
 
         Tap("Hangar.SaveCar");
         Assert.Equal("[\"ph_easy\"]", Car.Settings["phrases"]["pilot"].ToJson());
+    }
+
+    [Fact]
+    public void J18_AVoiceLineBoughtAsThePanelRedrawsHidesTheLoading()
+    {
+        Enter();
+        SelectPart(3, 5);
+        Tap("Hangar.InfoSelectedDetail");
+        // A second pilot is bought; its reply redraws the panel while the voice line's confirm is open.
+        Tap("LabDetailsPanel.Buy");
+        Tap("ConfirmPanel.Ok", 0);
+        Tap("LabDetailPhrase[1].Buy");
+        Confirm("buy_phrase_confirm");
+        Assert.Equal("2-1", Car.Details["pilot"]);
+        Assert.Equal(new[] { "ph_hi" }, Car.Phrases);
+        Assert.DoesNotContain("[Loading]", Screen);
     }
 
     [Fact]
