@@ -39,12 +39,12 @@ public class BattleBid : MonoBehaviour
         if (lvl < currentlvl)
         {
             int minLvl = GameSettings.MinRatingToRange;
-            int minRaitingRange = GameSettings.BattleRatingRange;
+            int ratingRange = GameSettings.BattleRatingRange;
             // For example, rating 10 with range 3 allows levels 7 to 13. Below MinRatingToRange
             // only the player's exact level passes, and at exactly that rating only levels from
             // the rating upward pass.
-            int min = currentlvl - minRaitingRange;
-            int max = currentlvl + minRaitingRange;
+            int min = currentlvl - ratingRange;
+            int max = currentlvl + ratingRange;
             if (currentlvl < minLvl)
             {
                 min = max = currentlvl;
@@ -52,7 +52,7 @@ public class BattleBid : MonoBehaviour
             else if (currentlvl == minLvl)
             {
                 min = currentlvl;
-                max = currentlvl + minRaitingRange;
+                max = currentlvl + ratingRange;
             }
             if (lvl >= min && lvl <= max)
             {
