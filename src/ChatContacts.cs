@@ -147,8 +147,8 @@ public class ChatContacts : MonoBehaviour, IAwakeable
                 // Sent back as "cl" on the next poll so only newer messages are returned.
                 lastMessageTime = responce["cl"].ToInt();
 
-                int playersWithNewMessages = 0;
-                Contact powerContactWithNewMessage = null;
+                int newMessagesCount = 0;
+                Contact singleContactWithNewMessages = null;
                 bool wasInActiveChat = false;
 
                 foreach (var userId in responce["chat"].Keys)
@@ -212,14 +212,14 @@ public class ChatContacts : MonoBehaviour, IAwakeable
                             // Holds a contact only while exactly one contact has new messages; a
                             // second one clears it, so the notification then opens the list
                             // instead of one chat.
-                            if (playersWithNewMessages == 0)
-                                powerContactWithNewMessage = contact;
+                            if (newMessagesCount == 0)
+                                singleContactWithNewMessages = contact;
                             else
-                                powerContactWithNewMessage = null;
+                                singleContactWithNewMessages = null;
 
                             // Counts messages, not players: one player with two unread messages
                             // still gives the plural text.
-                            playersWithNewMessages += contact.unreadMessages;
+                            newMessagesCount += contact.unreadMessages;
                         }
                     }
                 }
@@ -228,13 +228,13 @@ public class ChatContacts : MonoBehaviour, IAwakeable
                 orderedContacts.Sort(CompareContacts);
                 RefreshIfContacts();
 
-                if (playersWithNewMessages > 0)
+                if (newMessagesCount > 0)
                 {
-                    string str = (playersWithNewMessages > 1) ? "new_messages" : "new_message";
-                    if (powerContactWithNewMessage != null)
-                        NotificationPanel.Show(Localization.Get(str), powerContactWithNewMessage.OpenChat);
+                    string phraseKey = (newMessagesCount > 1) ? "new_messages" : "new_message";
+                    if (singleContactWithNewMessages != null)
+                        NotificationPanel.Show(Localization.Get(phraseKey), singleContactWithNewMessages.OpenChat);
                     else
-                        NotificationPanel.Show(Localization.Get(str), Open);
+                        NotificationPanel.Show(Localization.Get(phraseKey), Open);
 
                     // If any new message landed in the open chat, its sound already played, so the
                     // general sound is skipped.
@@ -473,11 +473,11 @@ public class ChatContacts : MonoBehaviour, IAwakeable
     /// </summary>
     public void OnSearchSubmit(string text)
     {
-        string str = text.Trim();
-        if (str != searchString)
+        string query = text.Trim();
+        if (query != searchString)
         {
             players_page = 0;
-            searchString = str;
+            searchString = query;
             Refresh();
         }
     }
@@ -497,13 +497,13 @@ public class ChatContacts : MonoBehaviour, IAwakeable
 
         // onlinePlayers is keyed by user id with the name as value; playersState uses the same
         // keys.
-        List<string> id = new List<string>(onlinePlayers.Keys);
+        List<string> ids = new List<string>(onlinePlayers.Keys);
         for (int i = 0; i < playersList.Length; i++)
         {
-            if (id.Count > i)
+            if (ids.Count > i)
             {
                 playersList[i].gameObject.SetActive(true);
-                playersList[i].Init(id[i], onlinePlayers[id[i]].ToString(), playersState[id[i]].ToString());
+                playersList[i].Init(ids[i], onlinePlayers[ids[i]].ToString(), playersState[ids[i]].ToString());
             }
             else
                 playersList[i].gameObject.SetActive(false);
