@@ -126,22 +126,22 @@ public class ChatPanel : MonoBehaviour, IAwakeable
             return;
         }
 
-        string str = input.text.Trim();
-        if (string.IsNullOrEmpty(str))
+        string messageText = input.text.Trim();
+        if (string.IsNullOrEmpty(messageText))
             return;
 
         JsonData data = new JsonData();
         data["id"] = userId;
-        data["msg"] = str;
+        data["msg"] = messageText;
         PHP.Request(PHPAction.ChatSend, data, Onsend);
 
         // The contact list and the view update right away instead of waiting for the server reply.
-        ChatContacts.AddMessage(userId, str, false, playerName);
+        ChatContacts.AddMessage(userId, messageText, false, playerName);
 
         ChatMessage message = CWUtils.Instantiate(messagePrefab, grid, true, true, true);
         // Added to the view directly because ChatContacts.AddMessage does not touch the open
         // panel.
-        message.Init(str, true, CWUtils.GetTimeStamp());
+        message.Init(messageText, true, CWUtils.GetTimeStamp());
         input.text = string.Empty;
 
         delete.gameObject.SetActive(true);
@@ -158,9 +158,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_delete_confirm"), DeleteConfirm);
     }
 
-    void DeleteConfirm(bool flag)
+    void DeleteConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;
@@ -180,9 +180,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_ignore_confirm"), IgnoreConfirm);
     }
 
-    void IgnoreConfirm(bool flag)
+    void IgnoreConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;
@@ -199,9 +199,9 @@ public class ChatPanel : MonoBehaviour, IAwakeable
         ConfirmPanel.Show(Localization.Get("contact_unignore_confirm"), UnignoreConfirm);
     }
 
-    void UnignoreConfirm(bool flag)
+    void UnignoreConfirm(bool confirmed)
     {
-        if (flag)
+        if (confirmed)
         {
             JsonData data = new JsonData();
             data["id"] = userId;
