@@ -77,13 +77,13 @@ public class ChatProfile : MonoBehaviour, IAwakeable
             // integer.
             int won = 0;
             int won_bot = 0;
-            foreach (var str in responce["cars"].Keys)
+            foreach (var carId in responce["cars"].Keys)
             {
-                won += int.Parse(responce["cars"][str]["wins"].ToString());
-                won_bot += int.Parse(responce["cars"][str]["bot_wins"].ToString());
+                won += int.Parse(responce["cars"][carId]["wins"].ToString());
+                won_bot += int.Parse(responce["cars"][carId]["bot_wins"].ToString());
 
                 ChatProfileCar car = CWUtils.Instantiate(carPrefab, grid, true, true, true);
-                car.Init(responce["cars"][str]);
+                car.Init(responce["cars"][carId]);
                 cars.Add(car);
                 // Only the first visibleCarsCount cars start visible; the rest are shown by
                 // scrolling.
