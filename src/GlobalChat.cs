@@ -186,9 +186,9 @@ public class GlobalChat : MonoBehaviour, IAwakeable
         {
           for (int i = 0; i < responce["global"].Count; i++)
           {
-            GlobalChatMessage m = CWUtils.Instantiate(messagePrefab, container, true, true, true);
+            GlobalChatMessage chatMessage = CWUtils.Instantiate(messagePrefab, container, true, true, true);
             // A message entry with three elements is drawn in the player's own colour.
-            m.Init(responce["global"][i][0].ToString(), responce["global"][i][1].ToString(), responce["global"][i].Count == 3);
+            chatMessage.Init(responce["global"][i][0].ToString(), responce["global"][i][1].ToString(), responce["global"][i].Count == 3);
             lastMessageText.text = responce["global"][i][0] + ": " + responce["global"][i][1];
           }
         }
@@ -223,8 +223,8 @@ public class GlobalChat : MonoBehaviour, IAwakeable
 
     PHP.Request(PHPAction.ChatSend, data, Onsend, false);
     // The own message is shown at once, before the server answers.
-    GlobalChatMessage m = CWUtils.Instantiate(messagePrefab, container, true, true, true);
-    m.Init(Core.user["name"].ToString(), msg, true);
+    GlobalChatMessage chatMessage = CWUtils.Instantiate(messagePrefab, container, true, true, true);
+    chatMessage.Init(Core.user["name"].ToString(), msg, true);
     inputField.text = string.Empty;
     SetScrollZero();
   }
