@@ -250,26 +250,26 @@ public class HillKing : MonoBehaviour, IAwakeable
             }
             if (responce.ContainsKey("list"))
             {
-                int myItem = -1;
+                int myWins = -1;
                 bool myItemIsExists = false;
                 if (responce.ContainsKey("my"))
                 {
-                    myItem = responce["my"]["wins"].ToInt();
+                    myWins = responce["my"]["wins"].ToInt();
                 }
-                int listCount = 0;
+                int lastRow = 0;
                 for (int i = 0; i < responce["list"].Count; i++)
                 {
                     if (i < 10 && self.ratings.Length > i)
                     {
-                        listCount = i;
+                        lastRow = i;
                         // A row is the player's when it has the player's wins at the player's
                         // zero-based place, so another player with the same wins keeps their name.
-                        if (myItem == responce["list"][i]["wins"].ToInt() && responce["my"]["place"].ToInt() == i)
+                        if (myWins == responce["list"][i]["wins"].ToInt() && responce["my"]["place"].ToInt() == i)
                         {
                             myItemIsExists = true;
                             JsonData fakeData = new JsonData();
                             fakeData["name"] = Core.user["name"];
-                            fakeData["wins"] = myItem;
+                            fakeData["wins"] = myWins;
                             self.ratings[i].Init(i, fakeData);
                         }
                         else
@@ -282,11 +282,11 @@ public class HillKing : MonoBehaviour, IAwakeable
                 // filled row with their server place.
                 if (!myItemIsExists && responce.ContainsKey("my"))
                 {
-                    listCount++;
-                    if (self.ratings.Length > listCount)
+                    lastRow++;
+                    if (self.ratings.Length > lastRow)
                     {
                         responce["my"]["name"] = Core.user["name"];
-                        self.ratings[listCount].Init(responce["my"]["place"].ToInt(), responce["my"]);
+                        self.ratings[lastRow].Init(responce["my"]["place"].ToInt(), responce["my"]);
                     }
                 }
             }
