@@ -58,9 +58,9 @@ public class PhotonRegionDropdown : MonoBehaviour
         return code > CloudRegionCode.none ? ((int)code - 1) : (int)code;
     }
 
-    public CloudRegionCode IndexToRegion(int code)
+    public CloudRegionCode IndexToRegion(int index)
     {
-        return code >= (int)CloudRegionCode.none ? (CloudRegionCode)(code + 1) : (CloudRegionCode)code;
+        return index >= (int)CloudRegionCode.none ? (CloudRegionCode)(index + 1) : (CloudRegionCode)index;
     }
 
     /// <summary>
