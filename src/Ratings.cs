@@ -103,11 +103,11 @@ public class Ratings : MonoBehaviour, IAwakeable
     /// Both paging buttons are re-enabled here and the response decides which ones to disable
     /// again.
     /// </summary>
-    public void ScrollPage(int count)
+    public void ScrollPage(int change)
     {
         pageUp.interactable = true;
         pageDown.interactable = true;
-        page += count;
+        page += change;
         Refresh();
     }
 
