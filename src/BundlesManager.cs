@@ -170,10 +170,10 @@ public partial class BundlesManager : MonoBehaviour
         while (!Caching.ready)
             yield return null;
         int i = 0;
-        foreach (var b in bundles)
+        foreach (var bundleName in bundles)
         {
-            if(GameSettings.UseExtarnalBundles || downloadables.Contains(b))
-                yield return Core.Coroutine(LoadBundle<UnityEngine.Object>(b));
+            if(GameSettings.UseExtarnalBundles || downloadables.Contains(bundleName))
+                yield return Core.Coroutine(LoadBundle<UnityEngine.Object>(bundleName));
             if (progress != null)
             {
                 i++;
@@ -204,7 +204,7 @@ public partial class BundlesManager : MonoBehaviour
             {
                 if (callback != null)
                 {
-                    result = (T)Resources.Load<T>("Bundles/" + bundleName);
+                    result = Resources.Load<T>("Bundles/" + bundleName);
                     callback(result);
                 }
             }
@@ -317,11 +317,11 @@ public partial class BundlesManager : MonoBehaviour
             if (callback != null)
             {
                 var result = new Dictionary<string, T>();
-                foreach (var b in bundleNames)
+                foreach (var bundleName in bundleNames)
                 {
-                    var r = Resources.Load<T>("Bundles/" + b);
-                    if(r)
-                        result.Add(b, r);
+                    var asset = Resources.Load<T>("Bundles/" + bundleName);
+                    if(asset)
+                        result.Add(bundleName, asset);
                 }
                 callback(result);
             }
@@ -338,9 +338,9 @@ public partial class BundlesManager : MonoBehaviour
         var errors = string.Empty;
         foreach (var name in bundleNames)
         {
-            var go = Get<T>(name);
-            if (go)
-                result.Add(name, go);
+            var asset = Get<T>(name);
+            if (asset)
+                result.Add(name, asset);
             else
             {
                 while (!Caching.ready)
@@ -374,17 +374,17 @@ public partial class BundlesManager : MonoBehaviour
                             
                             if (typeof(T).IsSubclassOf(typeof(Component)))
                             {
-                                go = ab.LoadAsset<GameObject>(ab.GetAllAssetNames()[0]).GetComponent<T>();
+                                asset = ab.LoadAsset<GameObject>(ab.GetAllAssetNames()[0]).GetComponent<T>();
                             }
                             else
                             {
-                                go = ab.LoadAsset<T>(ab.GetAllAssetNames()[0]);
+                                asset = ab.LoadAsset<T>(ab.GetAllAssetNames()[0]);
                             }
-                            if(go)
-                                result.Add(name, go);
+                            if(asset)
+                                result.Add(name, asset);
 
                             if (GameSettings.UseCache)
-                                cache[name] = go;
+                                cache[name] = asset;
                             ab.Unload(false);
 
                             tries = maxTries + 1;
@@ -414,8 +414,8 @@ public partial class BundlesManager : MonoBehaviour
     public static void TryLoadAvatar(string id, Action<UnityWebRequest> callback = null)
     {
         // The id is appended directly after the GetAvatar URL.
-        var req = PHP.MakeURL(PHPAction.GetAvatar) + id;
-        Core.Coroutine(RequestIEnum(req, callback));
+        var url = PHP.MakeURL(PHPAction.GetAvatar) + id;
+        Core.Coroutine(RequestIEnum(url, callback));
     }
 
     public static void Request(string url, Action<UnityWebRequest> callback = null)
