@@ -24,14 +24,14 @@ public class Gui : MonoBehaviour {
 		awakeables = GetComponentsInChildren<IAwakeable>(true);
         updateables = GetComponentsInChildren<IUpdateable>(true);
 
-        foreach(var obj in awakeables) {
-            obj.OnAwake();
+        foreach(var awakeable in awakeables) {
+            awakeable.OnAwake();
         }
 	}
 	
 	void Start() {
-        foreach(var obj in awakeables) {
-            obj.OnStart();
+        foreach(var awakeable in awakeables) {
+            awakeable.OnStart();
         }
     }
 
@@ -52,8 +52,8 @@ public class Gui : MonoBehaviour {
 	}
 
 	void Update() {
-        foreach(var obj in updateables) {
-            obj.OnUpdate();
+        foreach(var updateable in updateables) {
+            updateable.OnUpdate();
         }
 	}
 }
@@ -250,8 +250,8 @@ public class Localization : MonoBehaviour {
 			var canvases = FindObjectsOfType<Canvas>();
 			foreach(var _canvas in canvases) {
 				var components = _canvas.GetComponentsInChildren<Localization>(true);
-				foreach(var _text in components) {
-					_text.OnLangChanged();
+				foreach(var field in components) {
+					field.OnLangChanged();
 				}
 			}
 		}
@@ -349,8 +349,8 @@ public class Localization : MonoBehaviour {
 			var canvases = FindObjectsOfType<Canvas>();
 			foreach(var _canvas in canvases) {
 				var components = _canvas.GetComponentsInChildren<Localization>(true);
-				foreach(var _text in components) {
-					_text.OnLangChanged();
+				foreach(var field in components) {
+					field.OnLangChanged();
 				}
 			}
 		}
@@ -361,28 +361,28 @@ public class Localization : MonoBehaviour {
 	/// quotes, as in a cell starting with "" inside the text.
 	/// </summary>
 	static bool IsStart(string text) {
-		int index = 0;
+		int quotes = 0;
 		for(int i = 0; i < text.Length; i++) {
 			if(text[i] == '"') {
-				index++;
+				quotes++;
 			} else {
 				break;
 			}
 		}
 
-		return index % 2 != 0;
+		return quotes % 2 != 0;
 	}
 
 	static bool IsEnd(string text) {
-		int index = 0;
+		int quotes = 0;
 		for(int i = text.Length - 1; i >= 0; i--) {
 			if(text[i] == '"') {
-				index++;
+				quotes++;
 			} else {
 				break;
 			}
 		}
-		return index % 2 != 0;
+		return quotes % 2 != 0;
 	}
 
 	public static void AddPhrase(string key, string val) {
