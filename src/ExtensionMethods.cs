@@ -89,39 +89,40 @@ public static class ExtensionMethods
         // Unity's bool check also catches destroyed objects.
         if(!comp || !comp.transform) return new T[0];
 
-        var gs = new List<T>();
-        T[] c;
+        var result = new List<T>();
+        T[] components;
 
         // include himself
         if(includeSelf)
         {
-            c = comp.GetComponents<T>();
-            if(c.Length > 0) gs.AddRange(c);
+            components = comp.GetComponents<T>();
+            if(components.Length > 0) result.AddRange(components);
         }
 
         for(var i = 0; i < comp.transform.childCount; i++)
         {
-            var obj = comp.transform.GetChild(i);
-            if(obj)
+            var child = comp.transform.GetChild(i);
+            if(child)
             {
-                c = obj.GetComponents<T>();
-                if(c.Length > 0) gs.AddRange(c);
+                components = child.GetComponents<T>();
+                if(components.Length > 0) result.AddRange(components);
 
                 // Searches depth first, adding a parent's components before its children's.
-                // Passing obj as the component keeps includeSelf false, so obj is not added twice.
-                if(obj.childCount > 0) gs.AddRange(GetComponentsInChildrenAll<T>(obj));
+                // Passing child as the component keeps includeSelf false, so child is not added
+                // twice.
+                if(child.childCount > 0) result.AddRange(GetComponentsInChildrenAll<T>(child));
             }
         }
 
-        return gs.ToArray();
+        return result.ToArray();
     }
 
     public static T GetComponentInParentRecursively<T>(this Component comp, bool includeSelf = false)
     {
         if(includeSelf)
         {
-            var c = comp.GetComponent<T>();
-            if(c != null) return c;
+            var component = comp.GetComponent<T>();
+            if(component != null) return component;
         }
 
         var target = comp.GetComponentInParent<T>();
@@ -131,19 +132,19 @@ public static class ExtensionMethods
     }
 
     /// <param name="children">replace layer for all children</param>
-    public static void SetLayer(this GameObject obj, int layer, bool children = true)
+    public static void SetLayer(this GameObject gameObject, int layer, bool children = true)
     {
         if(children)
         {
-            // Includes obj itself and inactive children.
-            foreach(var child in obj.GetComponentsInChildren<Transform>(true))
+            // Includes gameObject itself and inactive children.
+            foreach(var child in gameObject.GetComponentsInChildren<Transform>(true))
             {
 				child.gameObject.layer = layer;
 			}
 		}
         else
         {
-            obj.layer = layer;
+            gameObject.layer = layer;
         }
 	}
 
@@ -203,9 +204,9 @@ public static class ExtensionMethods
 
     // этот метод - тупое решение, т.к. просто не оказалось места вызова этого кода (проблема с двумя классами и порядком инициализации).
     // при наличвии места - можно использовать прямой вызов "_photonTransformView.m_PhotonView = nView;"
-    public static void SetPhotonView(this PhotonTransformView prv, PhotonView view)
+    public static void SetPhotonView(this PhotonTransformView ptv, PhotonView view)
     {
-        prv.m_PhotonView = view;
+        ptv.m_PhotonView = view;
     }
 
     public static void RemoveChildren(this Transform transform)
@@ -218,14 +219,14 @@ public static class ExtensionMethods
             mark.Add(transform.GetChild(i).gameObject);
         }
 
-        foreach(var obj in mark)
+        foreach(var child in mark)
         {
             // Destroy is deferred and not allowed outside play mode, so edit mode has to use
             // DestroyImmediate.
             if(!Application.isPlaying)
-                UnityEngine.Object.DestroyImmediate(obj);
+                UnityEngine.Object.DestroyImmediate(child);
             else
-                UnityEngine.Object.Destroy(obj);
+                UnityEngine.Object.Destroy(child);
         }
     }
 
@@ -243,25 +244,25 @@ public static class ExtensionMethods
         RemoveComponents<Rigidbody2D>(transform);
     }
 
-    public static void RemovePhotonComponents(this Component obj)
+    public static void RemovePhotonComponents(this Component root)
     {
-        RemoveComponents<PhotonTransformView>(obj);
-        RemoveComponents<PhotonRigidbody2DView>(obj);
-        RemoveComponents<PhotonView>(obj);
+        RemoveComponents<PhotonTransformView>(root);
+        RemoveComponents<PhotonRigidbody2DView>(root);
+        RemoveComponents<PhotonView>(root);
     }
 
-    public static void RemoveComponents<T>(this Component obj) where T : Component
+    public static void RemoveComponents<T>(this Component root) where T : Component
     {
-        // Includes obj itself as well as every descendant.
-        var ptvs = obj.GetComponentsInChildrenAll<T>(true);
-        foreach(var ptv in ptvs)
+        // Includes root itself as well as every descendant.
+        var components = root.GetComponentsInChildrenAll<T>(true);
+        foreach(var component in components)
         {
-            if(ptv != null) 
+            if(component != null) 
             {
                 if(!Application.isPlaying)
-                    UnityEngine.Object.DestroyImmediate(ptv);
+                    UnityEngine.Object.DestroyImmediate(component);
                 else
-                    UnityEngine.Object.Destroy(ptv);
+                    UnityEngine.Object.Destroy(component);
             }
         }
     }
