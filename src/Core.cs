@@ -167,8 +167,7 @@ public class Core : MonoBehaviour
         {
             try
             {
-                JsonData cars = JsonMapper.ToObject(carsStr);
-                PHP.Request(PHPAction.SaveCars, cars, SaveCarsFromPrefsCallback, false);
+                PHP.Request(PHPAction.SaveCars, JsonMapper.ToObject(carsStr), SaveCarsFromPrefsCallback, false);
             }
             catch
             {
