@@ -32,10 +32,10 @@ public class LoginPanel : MonoBehaviour
 		self = this;
 	}
 
-	public void TogglePanels(int num)
+	public void TogglePanels(int index)
 	{
 		for(int i = 0; i < panels.Length; i++)
-			panels[i].SetActive(i == num);
+			panels[i].SetActive(i == index);
 	}
 
 	public static void TryAutorize()
@@ -355,8 +355,8 @@ public class LoginPanel : MonoBehaviour
 	{
 		if(PHP.IsSuccess(data))
 		{
-			object re = 0;
-			if(data.TryGet("verification", ref re))
+			object verification = 0;
+			if(data.TryGet("verification", ref verification))
 			{
 				TogglePanels(1);
 				verEmail.text = singEmail.text;
