@@ -151,7 +151,7 @@ public class Profile : MonoBehaviour, IAwakeable
 
 	public void Logout()
 	{
-		PlayerPrefs.SetInt("login_service", -1);
+		PlayerPrefs.SetInt("login_service", (int)AuthService.None);
 
 		Core.OnLogout();
 	}
