@@ -14,17 +14,17 @@ public class Awaker : MonoBehaviour
         awakeables = GetComponentsInChildren<IAwakeable>(true);
         updateables = GetComponentsInChildren<IUpdateable>(true);
 
-        foreach(IAwakeable a in awakeables)
+        foreach(IAwakeable awakeable in awakeables)
         {
-            a.OnAwake();
+            awakeable.OnAwake();
         }
     }
 
     void Start()
     {
-        foreach (IAwakeable a in awakeables)
+        foreach (IAwakeable awakeable in awakeables)
         {
-            a.OnStart();
+            awakeable.OnStart();
         }
     }
 }

@@ -7,11 +7,11 @@ public class GameVersion : MonoBehaviour
 
   private void Start()
   {
-    Text gv = GetComponent<Text>();
-    if (gv)
+    Text text = GetComponent<Text>();
+    if (text)
     {
       // A differing non-zero version from SetVersion is added in green, for example "v0.5 / v0.6".
-      gv.text = "v0." + GameSettings.GameVersion + (gameVersion != 0 && GameSettings.GameVersion != gameVersion ? " / <color=" + Color.green.ToHex() + ">v0." + gameVersion + "</color>" : string.Empty);
+      text.text = "v0." + GameSettings.GameVersion + (gameVersion != 0 && GameSettings.GameVersion != gameVersion ? " / <color=" + Color.green.ToHex() + ">v0." + gameVersion + "</color>" : string.Empty);
     }
   }
 

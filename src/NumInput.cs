@@ -13,28 +13,28 @@ public class NumInput : MonoBehaviour
     {
         get
         {
-            int v = 0;
+            int value = 0;
             // Text that is not a number reads as 0.
-            int.TryParse(input.text, out v);
-            return v;
+            int.TryParse(input.text, out value);
+            return value;
         }
     }
 
     public void Up()
     {
-        int v = 0;
-        int.TryParse(input.text, out v);
+        int value = 0;
+        int.TryParse(input.text, out value);
         // Stepping past the limits stays at min or max.
-        v = Mathf.Clamp(v + 1, min, max);
-        input.text = v.ToString();
+        value = Mathf.Clamp(value + 1, min, max);
+        input.text = value.ToString();
     }
 
     public void Down()
     {
-        int v = 0;
-        int.TryParse(input.text, out v);
-        v = Mathf.Clamp(v - 1, min, max);
-        input.text = v.ToString();
+        int value = 0;
+        int.TryParse(input.text, out value);
+        value = Mathf.Clamp(value - 1, min, max);
+        input.text = value.ToString();
     }
 
     /// <summary>
@@ -42,10 +42,10 @@ public class NumInput : MonoBehaviour
     /// </summary>
     public void OnChange()
     {
-        int v = 0;
-        int.TryParse(input.text, out v);
-        int validate = Mathf.Clamp(v, min, max);
-        if (v != validate)
-            input.text = validate.ToString();
+        int value = 0;
+        int.TryParse(input.text, out value);
+        int clamped = Mathf.Clamp(value, min, max);
+        if (value != clamped)
+            input.text = clamped.ToString();
     }
 }

@@ -39,8 +39,8 @@ public class Pagination : MonoBehaviour {
             return;
 
         // The clamp lets the page reach 0 although Refresh counts pages from 1.
-        int p = Mathf.Clamp(content.CurrentPage() + value, 0, content.PagesCount());
-        content.SetPage(p);
+        int newPage = Mathf.Clamp(content.CurrentPage() + value, 0, content.PagesCount());
+        content.SetPage(newPage);
         Refresh();
     }
 }

@@ -103,10 +103,10 @@ public class SettingsMenu : MonoBehaviour, IAwakeable
         }
     }
 
-    public void GiveUpConfirm(bool flag)
+    public void GiveUpConfirm(bool confirmed)
     {
         // The menu is closed before giving up so it does not stay on screen over the result.
-        if (flag && MatchController.isBattleScene)
+        if (confirmed && MatchController.isBattleScene)
         {
             gameObject.SetActive(false);
             MatchController.self.GiveUp();

@@ -97,9 +97,9 @@ public class TutorialPanel : MonoBehaviour
 
     public void HideAllObjects()
     {
-        foreach(var obj in tutorObjects)
+        foreach(var tutorObject in tutorObjects)
         {
-            obj.Hide();
+            tutorObject.Hide();
         }
     }
 
