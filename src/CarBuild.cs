@@ -53,9 +53,9 @@ public class CarBuild : MonoBehaviour, IPointerClickHandler
   /// <summary>
   /// index is read when the dialog is confirmed.
   /// </summary>
-  private void DeleteCallback(bool flag)
+  private void DeleteCallback(bool confirmed)
   {
-    if (flag)
+    if (confirmed)
     {
       CarBuilds.Remove(index);
     }

@@ -40,14 +40,14 @@ public class CarBuilds : MonoBehaviour, IAwakeable
 
     for (int i = 0; i < Hangar.currentCarBuilds.Count; i++)
     {
-      CarBuild i1 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
-      i1.Init(i);
-      self.items.Add(i1);
+      CarBuild buildTile = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
+      buildTile.Init(i);
+      self.items.Add(buildTile);
     }
 
-    CarBuild i2 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
-    i2.Init(-1, true);
-    self.items.Add(i2);
+    CarBuild addTile = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
+    addTile.Init(-1, true);
+    self.items.Add(addTile);
 
     // Above fillCount the tile total is kept even so every row of two is full; for example 8
     // builds plus the add tile gives 9, plus one blank makes 10.
@@ -55,16 +55,16 @@ public class CarBuilds : MonoBehaviour, IAwakeable
     {
       for (int i = Hangar.currentCarBuilds.Count + 1; i < self.fillCount; i++)
       {
-        CarBuild i3 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
-        i3.Init(-1);
-        self.items.Add(i3);
+        CarBuild blankTile = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
+        blankTile.Init(-1);
+        self.items.Add(blankTile);
       }
     }
     else if ((Hangar.currentCarBuilds.Count + 1) % 2 > 0)
     {
-      CarBuild i4 = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
-      i4.Init(-1);
-      self.items.Add(i4);
+      CarBuild blankTile = CWUtils.Instantiate(self.itemPrefab, self.grid, true, true, true);
+      blankTile.Init(-1);
+      self.items.Add(blankTile);
     }
 
     self.Scroll(0);
