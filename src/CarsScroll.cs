@@ -51,10 +51,10 @@ public class CarsScroll : MonoBehaviour
   public void Refresh(string id)
   {
     // Several items can share one id; each one is refreshed.
-    foreach (CarsScrollItem i in items)
+    foreach (CarsScrollItem item in items)
     {
-      if (i.carId == id)
-        i.Refresh();
+      if (item.carId == id)
+        item.Refresh();
     }
   }
 }

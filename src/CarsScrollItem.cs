@@ -32,14 +32,13 @@ public class CarsScrollItem : MonoBehaviour, IPointerClickHandler
     }
     set
     {
-      // Despite its name, empty is true when a car id is set; items without a car can never be
-      // selected.
-      bool empty = !string.IsNullOrEmpty(carId);
-      selected = !empty ? false : value;
+      // Items without a car can never be selected.
+      bool hasCar = !string.IsNullOrEmpty(carId);
+      selected = !hasCar ? false : value;
 
       backSelected.SetActive(selected);
-      backNone.SetActive(!selected && !empty);
-      backIdle.SetActive(!selected && empty);
+      backNone.SetActive(!selected && !hasCar);
+      backIdle.SetActive(!selected && hasCar);
 
       if (selected)
       {
