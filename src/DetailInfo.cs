@@ -219,19 +219,19 @@ public class DetailInfo
         }
     }
 
-    public void FinishResearchConfirm(bool flag) 
+    public void FinishResearchConfirm(bool confirmed) 
     {   
-        if(flag)
+        if(confirmed)
         {
             Gui.Loading(true);
 
-            var wWWForm = new JsonData();
-            wWWForm["car"] = Hangar.SelectedCarID;
-            wWWForm["key"] = key;
+            var request = new JsonData();
+            request["car"] = Hangar.SelectedCarID;
+            request["key"] = key;
 
             // Research, finish, buy, upgrade and sell all share BuyCallback, which rebuilds state
             // from the server's count and level.
-            PHP.Request(PHPAction.FinishResearch, wWWForm, BuyCallback);
+            PHP.Request(PHPAction.FinishResearch, request, BuyCallback);
         }
     }
 
@@ -258,17 +258,17 @@ public class DetailInfo
         }
     }
 
-    public void ResearchConfirm(bool flag) 
+    public void ResearchConfirm(bool confirmed) 
     {
-        if(flag)
+        if(confirmed)
         {
             Gui.Loading(true);
 
-            var wWWForm = new JsonData();
-            wWWForm["car"] = Hangar.SelectedCarID;
-            wWWForm["key"] = key;
+            var request = new JsonData();
+            request["car"] = Hangar.SelectedCarID;
+            request["key"] = key;
 
-            PHP.Request(PHPAction.ResearchDetail, wWWForm, BuyCallback);
+            PHP.Request(PHPAction.ResearchDetail, request, BuyCallback);
         }
     }
 
@@ -295,17 +295,17 @@ public class DetailInfo
         }       
     }
 
-    public void BuyConfirm(bool flag) 
+    public void BuyConfirm(bool confirmed) 
     {
-        if(flag) 
+        if(confirmed) 
         {
             Gui.Loading(true);
 
-            var wWWForm = new JsonData();
-            wWWForm["car"] = Hangar.SelectedCarID;
-            wWWForm["key"] = key;
+            var request = new JsonData();
+            request["car"] = Hangar.SelectedCarID;
+            request["key"] = key;
 
-            PHP.Request(PHPAction.BuyDetail, wWWForm, BuyCallback);
+            PHP.Request(PHPAction.BuyDetail, request, BuyCallback);
         }
     }
 
@@ -329,17 +329,17 @@ public class DetailInfo
         }
     }
 
-    public void UpgradeConfirm(bool flag) 
+    public void UpgradeConfirm(bool confirmed) 
     {   
-        if(flag) 
+        if(confirmed) 
         {
             Gui.Loading(true);
 
-            var wWWForm = new JsonData();
-            wWWForm["car"] = Hangar.SelectedCarID;
-            wWWForm["key"] = key;
+            var request = new JsonData();
+            request["car"] = Hangar.SelectedCarID;
+            request["key"] = key;
 
-            PHP.Request(PHPAction.UpgradeDetail, wWWForm, BuyCallback);
+            PHP.Request(PHPAction.UpgradeDetail, request, BuyCallback);
         }
     }
 
@@ -369,19 +369,19 @@ public class DetailInfo
         }
     }
 
-    public void SellConfirm(bool flag) 
+    public void SellConfirm(bool confirmed) 
     {
         // The request is sent only while more than the free count "c" is held.
-        if(flag && count > (int)data["c"] && data != null) 
+        if(confirmed && count > (int)data["c"] && data != null) 
         {
             Gui.Loading(true);
 
-            var wWWForm = new JsonData();
-            wWWForm["car"] = Hangar.SelectedCarID;
-            wWWForm["key"] = key;
-            wWWForm["count"] = sell_count;
+            var request = new JsonData();
+            request["car"] = Hangar.SelectedCarID;
+            request["key"] = key;
+            request["count"] = sell_count;
 
-            PHP.Request(PHPAction.SellDetail, wWWForm, BuyCallback);
+            PHP.Request(PHPAction.SellDetail, request, BuyCallback);
         }
     }
 
@@ -401,12 +401,12 @@ public class DetailInfo
         var realCount = count;
         if(type != DetailType.None) 
         {
-            var dpCount = 0;
+            var othersCount = 0;
             foreach(var detail in Hangar.currentDetails.Values) 
             {
                 if(detail.type == this.type && detail != this) 
                 {
-                    dpCount += detail.count;
+                    othersCount += detail.count;
                 }
             }
 
@@ -415,16 +415,16 @@ public class DetailInfo
                 case DetailType.Body:
                 case DetailType.Driver:
                 case DetailType.Weapon:
-                    if(dpCount < 1) 
+                    if(othersCount < 1) 
                     {
                         realCount = count - Mathf.Max(1, freeCount);
                     }
                     break;
                 case DetailType.Suspension:
                 case DetailType.Wheel:
-                    if(dpCount < 2) 
+                    if(othersCount < 2) 
                     {
-                        realCount = count - Mathf.Max(2 - dpCount, freeCount);
+                        realCount = count - Mathf.Max(2 - othersCount, freeCount);
                     }
                     break;
             }
