@@ -58,9 +58,9 @@ public class FlagChanger : MonoBehaviour, IAwakeable
 		}
 	}
 	
-	private void OnFlagConfirmed(bool flag)
+	private void OnFlagConfirmed(bool confirmed)
 	{
-		if (flag)
+		if (confirmed)
 		{
 			Gui.Loading(true, "loading");
 			JsonData data = new JsonData();

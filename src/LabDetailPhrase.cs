@@ -108,9 +108,9 @@ public class LabDetailPhrase : MonoBehaviour
 		}
 	}
 	
-	public void BuyConfirm(bool flag)
+	public void BuyConfirm(bool confirmed)
 	{
-		if (flag)
+		if (confirmed)
 		{
 			Gui.Loading(true, "loading");
 			

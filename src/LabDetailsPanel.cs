@@ -304,12 +304,12 @@ public class LabDetailsPanel : MonoBehaviour, IAwakeable
 
                     if (Hangar.editedCar["settings"]["phrases"].ContainsKey(item.key))
                     {
-                        var p = Hangar.editedCar["settings"]["phrases"][item.key];
+                        var savedPhrases = Hangar.editedCar["settings"]["phrases"][item.key];
                         // At most GameSettings.MaxDriverPhrases saved lines are kept, and keys no
                         // longer in Laboratory.labPhrases are dropped.
-                        for (int i = 0; i < p.Count && i < GameSettings.MaxDriverPhrases; i++)
+                        for (int i = 0; i < savedPhrases.Count && i < GameSettings.MaxDriverPhrases; i++)
                         {
-                            string ph = p[i].ToString();
+                            string ph = savedPhrases[i].ToString();
                             if (Laboratory.labPhrases.ContainsKey(ph))
                             {
                                 phrases.Add(ph);

@@ -24,19 +24,19 @@ public class LabDetailsPhraseCategory : MonoBehaviour
         {
             if (ph.emotion == emotion && Laboratory.labPhrases.ContainsKey(ph.key))
             {
-                LabDetailPhrase go = CWUtils.Instantiate(phrasePrefab, grid, true);
-                go.Init(ph, this);
+                LabDetailPhrase phraseItem = CWUtils.Instantiate(phrasePrefab, grid, true);
+                phraseItem.Init(ph, this);
 
                 opened = true;
 
-                if (go.toggle.isOn)
+                if (phraseItem.toggle.isOn)
                 {
                     buttonSelected = true;
                 }
 
                 if (!firstSelectedPhrase)
                 {
-                    firstSelectedPhrase = go;
+                    firstSelectedPhrase = phraseItem;
                 }
             }
         }
