@@ -124,10 +124,10 @@ public class Hangar : MonoBehaviour, IAwakeable
                     else
                     {
                         // Parts this car has never recorded. If a part costs no g, no s and no
-                        // craft cost, it is granted with its default count "c". Otherwise it
+                        // crystal cost, it is granted with its default count "c". Otherwise it
                         // starts at count 0.
-                        int craftCost = Laboratory.labData[key].ContainsKey("cr") ? (int)Laboratory.labData[key]["cr"] : 0;
-                        if ((int)Laboratory.labData[key]["g"] == 0 && (int)Laboratory.labData[key]["s"] == 0 && craftCost == 0)
+                        int crystalCost = Laboratory.labData[key].ContainsKey("cr") ? (int)Laboratory.labData[key]["cr"] : 0;
+                        if ((int)Laboratory.labData[key]["g"] == 0 && (int)Laboratory.labData[key]["s"] == 0 && crystalCost == 0)
                         {
                             int count = (int)Laboratory.labData[key]["c"];
                             currentDetails.Add(key, new DetailInfo(key));
@@ -314,16 +314,16 @@ public class Hangar : MonoBehaviour, IAwakeable
             }
             // Detach the listener while setting the text, so loading a title does not count as a
             // user edit.
-            InputField.OnChangeEvent oce = self.editingVehicleTitle.onValueChanged;
+            InputField.OnChangeEvent titleListener = self.editingVehicleTitle.onValueChanged;
             self.editingVehicleTitle.onValueChanged = null;
             self.editingVehicleTitle.text = editedCar["title"].ToString();
-            self.editingVehicleTitle.onValueChanged = oce;
+            self.editingVehicleTitle.onValueChanged = titleListener;
             self.editingVehicle.Construct(editedCar["car"], false);
 
-            Hashtable prop = new Hashtable();
-            prop["car"] = SelectedCarID;
+            Hashtable properties = new Hashtable();
+            properties["car"] = SelectedCarID;
             // Publish the selected car to other players through Photon custom properties.
-            PhotonNetwork.player.SetCustomProperties(prop);
+            PhotonNetwork.player.SetCustomProperties(properties);
 
             // Re-store the edited car under the new id, because carEdited can still be true here.
             if (carEdited)
