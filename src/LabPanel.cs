@@ -201,13 +201,13 @@ public class LabPanel : MonoBehaviour, IPagination
 		// Affordable parts sort after unaffordable ones; ties fall back to ascending rating.
 		if (type == Type.Shop)
 		{
-			bool res1 = d1.HasMoneyForBuy();
-			bool res2 = d2.HasMoneyForBuy();
-			if (res1 && !res2)
+			bool canAfford1 = d1.HasMoneyForBuy();
+			bool canAfford2 = d2.HasMoneyForBuy();
+			if (canAfford1 && !canAfford2)
 			{
 				return 1;
 			}
-			else if (!res1 && res2)
+			else if (!canAfford1 && canAfford2)
 			{
 				return -1;
 			}
@@ -215,13 +215,13 @@ public class LabPanel : MonoBehaviour, IPagination
 		
 		if (type == Type.Research)
 		{
-			bool res1 = d1.HasMoneyForResearch();
-			bool res2 = d2.HasMoneyForResearch();
-			if (res1 && !res2)
+			bool canAfford1 = d1.HasMoneyForResearch();
+			bool canAfford2 = d2.HasMoneyForResearch();
+			if (canAfford1 && !canAfford2)
 			{
 				return 1;
 			}
-			else if (!res1 && res2)
+			else if (!canAfford1 && canAfford2)
 			{
 				return -1;
 			}

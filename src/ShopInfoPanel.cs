@@ -81,11 +81,11 @@ public class ShopInfoPanel : MonoBehaviour
             // empty entry, clears the body and hides the header.
             try
             {
-                JsonData d = JsonMapper.ToObject(detail.description);
-                if (d.ContainsKey(Localization.CurrentLang) && !string.IsNullOrEmpty(d[Localization.CurrentLang].ToString()))
+                JsonData descriptions = JsonMapper.ToObject(detail.description);
+                if (descriptions.ContainsKey(Localization.CurrentLang) && !string.IsNullOrEmpty(descriptions[Localization.CurrentLang].ToString()))
                 {
                     descpritionHeader.gameObject.SetActive(true);
-                    description.text = d[Localization.CurrentLang].ToString();
+                    description.text = descriptions[Localization.CurrentLang].ToString();
                 }
                 else
                 {
@@ -101,11 +101,11 @@ public class ShopInfoPanel : MonoBehaviour
 
             try
             {
-                JsonData t = JsonMapper.ToObject(detail.title);
-                if (t.ContainsKey(Localization.CurrentLang) && !string.IsNullOrEmpty(t[Localization.CurrentLang].ToString()))
+                JsonData titles = JsonMapper.ToObject(detail.title);
+                if (titles.ContainsKey(Localization.CurrentLang) && !string.IsNullOrEmpty(titles[Localization.CurrentLang].ToString()))
                 {
                     title.gameObject.SetActive(true);
-                    title.text = t[Localization.CurrentLang].ToString();
+                    title.text = titles[Localization.CurrentLang].ToString();
                 }
                 else
                 {
