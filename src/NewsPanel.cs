@@ -55,12 +55,12 @@ public class NewsPanel : MonoBehaviour, IAwakeable
         }
     }
 
-    private void OnNewsLoaded(NewsHolder ns)
+    private void OnNewsLoaded(NewsHolder news)
     {
         if (loading)
             loading.SetActive(false);
 
-        bundle = ns;
+        bundle = news;
         Init();
     }
 

@@ -9,12 +9,12 @@ public class NewsPanelObject : MonoBehaviour
     /// Stores the entry's list index, not its id. A click passes the index back to the callback,
     /// which is NewsPanel.Show.
     /// </summary>
-    public void Init(int index, NewsHolder.NewsObject no, System.Action<int> callback)
+    public void Init(int index, NewsHolder.NewsObject news, System.Action<int> callback)
     {
         this.callback = callback;
         this.index = index;
-        icon.sprite = no.icon;
-        title.text = no.GetTitle(Localization.CurrentLang);
+        icon.sprite = news.icon;
+        title.text = news.GetTitle(Localization.CurrentLang);
     }
 
     private System.Action<int> callback;

@@ -61,7 +61,7 @@ public class PreviewVehicle : VehicleBase
         }
         else
         {
-            string labItemKey = Laboratory.GetLabItemKey(((JsonData)data["b"]).ToString());
+            string labItemKey = Laboratory.GetLabItemKey(data["b"].ToString());
             if (string.IsNullOrEmpty(labItemKey))
             {
                 bad = true;
@@ -82,7 +82,7 @@ public class PreviewVehicle : VehicleBase
                     }
 
                     // Load from asset bundle
-                    BundlesManager.Load<BodyBase>(((JsonData)data["b"]).ToString(), ConstructBody);
+                    BundlesManager.Load<BodyBase>(data["b"].ToString(), ConstructBody);
                 }
                 else
                 {
@@ -261,23 +261,23 @@ public class PreviewVehicle : VehicleBase
 
     public virtual JsonData Serialize()
     {
-        JsonData dt = new JsonData();
+        JsonData car = new JsonData();
         // "0" stands for an empty body slot; a car with no body still gets one placeholder entry
         // under "h".
-        dt["b"] = body ? ((JsonData)data["b"]).ToString() : "0";
-        dt["h"] = new JsonData();
+        car["b"] = body ? data["b"].ToString() : "0";
+        car["h"] = new JsonData();
         if (body)
         {
             foreach (BodySlot bodySlot in body.slots)
             {
-                bodySlot.Serialize(dt["h"]);
+                bodySlot.Serialize(car["h"]);
             }
         }
         else
         {
-            dt["h"]["1"] = "0";
+            car["h"]["1"] = "0";
         }
-        return dt;
+        return car;
     }
     public virtual bool IsFinished()
     {
