@@ -404,7 +404,7 @@ public class DetailInfo
             var othersCount = 0;
             foreach(var detail in Hangar.currentDetails.Values) 
             {
-                if(detail.type == this.type && detail != this) 
+                if(detail.type == type && detail != this) 
                 {
                     othersCount += detail.count;
                 }

@@ -137,9 +137,9 @@ public class NewsPanel : MonoBehaviour, IAwakeable
     private void SaveIds()
     {
         string str = string.Empty;
-        foreach (var s in ids)
+        foreach (var id in ids)
         {
-            str += s + ",";
+            str += id + ",";
         }
 
         PlayerPrefs.SetString("read_news", str);
