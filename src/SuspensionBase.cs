@@ -34,10 +34,10 @@ public class SuspensionBase : Additional
         {
             // Left and right slots are mirrored by scale or, failing that, by reflecting the
             // damper angle around 180.
-            transform.localScale = new Vector3((int)slot.position == 0 ? 1 : -1, 1f, 1f);
+            transform.localScale = new Vector3(slot.position == PositionType.Forward ? 1 : -1, 1f, 1f);
         } else if (damper)
         {
-            damper.localRotation = Quaternion.Euler(0f, 0f, (int)slot.position == 0 ? angle : 180f - angle);
+            damper.localRotation = Quaternion.Euler(0f, 0f, slot.position == PositionType.Forward ? angle : 180f - angle);
         }
         
         base.Construct(vehicle, slot);
@@ -47,7 +47,7 @@ public class SuspensionBase : Additional
     {
         if (inverseByScale)
         {
-            transform.localScale = new Vector3((int)slot.position == 0 ? 1 : -1, 1f, 1f);
+            transform.localScale = new Vector3(slot.position == PositionType.Forward ? 1 : -1, 1f, 1f);
         }
         base.SetDirection(direction);
     }
@@ -87,7 +87,7 @@ public class SuspensionBase : Additional
                     js.frequency = frequency;
                     // Suspension axis at plus or minus 125 degrees, chosen by facing XOR slot side
                     // so front and back wheels spring symmetrically.
-                    js.angle = (int)((vehicle.direction == VehicleOrientation.Right ^ slot.position == PositionType.Forward) ? 125 : -125);
+                    js.angle = (vehicle.direction == VehicleOrientation.Right ^ slot.position == PositionType.Forward) ? 125 : -125;
                     wheel.joint.suspension = js;
 
                     if (vehicle.vPlayer)

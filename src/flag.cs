@@ -61,12 +61,12 @@ public class Flag : Additional
 
     public void LoadFlag()
     {
-        if ((bool)vehicle.vPlayer)
+        if (vehicle.vPlayer)
         {
             // An empty player code falls back to GameSettings.DefaultFlag.
             spriteRenderer.sprite = GetTexture(!string.IsNullOrEmpty(vehicle.vPlayer.flagCode) ? vehicle.vPlayer.flagCode : GameSettings.DefaultFlag);
         }
-        else if ((bool)vehicle.vPreview)
+        else if (vehicle.vPreview)
         {
             if (vehicle.vPreview.mainPreviewCar)
             {
@@ -92,8 +92,7 @@ public class Flag : Additional
         }
         localizeds = new List<string>();
         codes = new Dictionary<string, int>();
-        var array = this.textures;
-        foreach (var texture in array)
+        foreach (var texture in this.textures)
         {
             var localized = "f_" + texture.name;
             // Duplicate texture names would throw on the dictionary add.
@@ -111,8 +110,7 @@ public class Flag : Additional
         {
             flag = GameSettings.DefaultFlag;
         }
-        var array = this.textures;
-        foreach (var texture in array)
+        foreach (var texture in this.textures)
         {
             if (texture.name == flag)
             {
