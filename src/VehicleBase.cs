@@ -52,21 +52,21 @@ public class VehicleBase : Photon.MonoBehaviour
         this.data = data;
         if (preload) {
             if (!string.IsNullOrEmpty(data["b"].ToString())) {
-                List<string> list = new List<string>();
+                List<string> preloadIds = new List<string>();
                 // A body id of "0" is left out of the preload list but does not stop the hanging
                 // parts from being loaded.
                 if (data["b"].ToString() != "0")
-                    list.Add(data["b"].ToString());
+                    preloadIds.Add(data["b"].ToString());
                 // "h" is read only when it is a JSON object; any other type adds nothing to the
                 // list.
                 if (data["h"].GetJsonType() == JsonType.Object) {
                     foreach (string key in data["h"].Keys) {
                         if (!string.IsNullOrEmpty((string)data["h"][key]) && data["h"][key].ToString() != "0") {
-                            list.Add(data["h"][key].ToString());
+                            preloadIds.Add(data["h"][key].ToString());
                         }
                     }
                 }
-                Core.Coroutine(BundlesManager.Preload(list, Construct));
+                Core.Coroutine(BundlesManager.Preload(preloadIds, Construct));
             } else
                 Construct();
         } else {
@@ -110,7 +110,7 @@ public class VehicleBase : Photon.MonoBehaviour
             return level;
 
         // Without a constructed body the level is forced to 0 even if the data lists parts.
-        if (!(bool)body) {
+        if (!body) {
             level = 0;
             return level;
         }
@@ -159,7 +159,7 @@ public class VehicleBase : Photon.MonoBehaviour
         // Mirroring is done by flipping the X scale: orientation 0 keeps scale 1, any other value
         // gives -1. Objects scaled by the canvas keep their scale and only the body is told.
         if (!GetComponent<ScaleByCanvas>())
-            transform.localScale = new Vector3((int)dir == 0 ? 1 : -1, 1, 1);
+            transform.localScale = new Vector3(dir == VehicleOrientation.Left ? 1 : -1, 1, 1);
 
         if (body)
             body.SetDirection(dir);
