@@ -63,7 +63,7 @@ public class AcidGun : Weapon
         {
             switch (eventcode)
             {
-                case 0:
+                case (byte)NetworkEvents.Attack:
                     AttackRPC(true);
                     break;
                 default:
@@ -80,14 +80,14 @@ public class AcidGun : Weapon
         if (needReplicate)
         {
             // Event code 0 means attack; peers replay it through OnEvent with replicated set.
-            PhotonNetwork.RaiseEvent(0
+            PhotonNetwork.RaiseEvent((byte)NetworkEvents.Attack
                 , new object[] { slot.key }
                 , true
                 , null);
         }
         AttackRPC(false);
     }
-    protected override void AttackRPC(bool replicated = false, object[] obj = null)
+    protected override void AttackRPC(bool replicated = false, object[] content = null)
     {
         if (shotSound)
             SoundManager.Play(shotSound, 1, false);
@@ -118,16 +118,16 @@ public class AcidGun : Weapon
         if (!CanUpdate())
             return;
 
-        foreach (var i in velocityParticles)
+        foreach (var particles in velocityParticles)
         {
-            if (i)
+            if (particles)
             {
-                var vol = i.velocityOverLifetime;
+                var vol = particles.velocityOverLifetime;
                 // Particle velocity points from the pivot to the nozzle, scaled to 5, so the spray
                 // follows the barrel angle.
-                var vol2 = (mainEffect.transform.position - rotatable.position).normalized * 5;
-                vol.yMultiplier = vol2.y;
-                vol.xMultiplier = vol2.x;
+                var velocity = (mainEffect.transform.position - rotatable.position).normalized * 5;
+                vol.yMultiplier = velocity.y;
+                vol.xMultiplier = velocity.x;
             }
 
         }
@@ -136,9 +136,7 @@ public class AcidGun : Weapon
             // Distance is offset by 4 and clamped, then mapped to 0..1 for the barrel slider. For
             // example, with min 2 and max 12, a gap of 3 gives 7 and a slider value of 0.5.
             var distance = Mathf.Clamp(MatchController.DistanceBetweenCars + 4, minDistance, maxDistance);
-            float sliderValue = (distance - minDistance) / (maxDistance - minDistance);
-
-            SetSliderValue(sliderValue);
+            SetSliderValue((distance - minDistance) / (maxDistance - minDistance));
             // The bot fires only once reload has fully finished.
             if( GetReloadingTime() == 0)
                 Action();
@@ -167,11 +165,11 @@ public class AcidGun : Weapon
         var isNotHasDebuff = true;
         // A part holds at most one debuff from this gun; touching it again only restarts its
         // timer.
-        foreach (var i in part.debuffs)
+        foreach (var debuff in part.debuffs)
         {
-            if (i.owner == this)
+            if (debuff.owner == this)
             {
-                i.Refresh(debufDuration);
+                debuff.Refresh(debufDuration);
                 isNotHasDebuff = false;
                 break;
             }

@@ -413,10 +413,10 @@ public class Additional : MonoBehaviour, IClickable {
 			
 			switch (eventcode){
 			// Event codes 6 and 4 must match those raised in SendSliderValue and MakeFlyDamage.
-			case 6://slider value
+			case (byte)NetworkEvents.SliderValue:
 				SetSliderValue((float)data[1]);
 				break;
-			case 4://fly damage
+			case (byte)NetworkEvents.FlyDamage:
 				// The casts follow the order of the object array built in MakeFlyDamage; the
 				// damage type travels as a byte.
 				MakeFlyDamageRPC((Vector3)data[1], (float)data[2], (bool)data[3], (bool)data[4], (DamageType)((byte)data[5]));
@@ -500,7 +500,7 @@ public class Additional : MonoBehaviour, IClickable {
 	}
 	
 	private void SendSliderValue() {
-		PhotonNetwork.RaiseEvent(6, new object[2]{slot ? slot.key : null, sliderValue}, true, null);
+		PhotonNetwork.RaiseEvent((byte)NetworkEvents.SliderValue, new object[2]{slot ? slot.key : null, sliderValue}, true, null);
 	}
 	
 	public virtual string GetKey() {
@@ -582,7 +582,7 @@ public class Additional : MonoBehaviour, IClickable {
 		if(needReplicate) {
 			// The damage number is sent to others and also shown here, since the sender does not
 			// receive its own event.
-			PhotonNetwork.RaiseEvent((int)4, new object[6] {
+			PhotonNetwork.RaiseEvent((byte)NetworkEvents.FlyDamage, new object[6] {
 				slot ? slot.key : null,
 				position,
 				damage,

@@ -131,7 +131,7 @@ public class Iskra : Weapon
         {
             switch (eventcode)
             {
-                case 0:
+                case (byte)NetworkEvents.Attack:
                     AttackRPC(true);
                     break;
                 case 1:
@@ -162,14 +162,14 @@ public class Iskra : Weapon
 
         if (needReplicate)
         {
-            PhotonNetwork.RaiseEvent(0
+            PhotonNetwork.RaiseEvent((byte)NetworkEvents.Attack
                 , new object[] { slot.key }
                 , true
                 , null);
         }
         AttackRPC(false);
     }
-    protected override void AttackRPC(bool replicated = false, object[] obj = null)
+    protected override void AttackRPC(bool replicated = false, object[] content = null)
     {
         if (modeShotSound)
             SoundManager.Play(modeShotSound, 1, false);
@@ -259,9 +259,7 @@ public class Iskra : Weapon
         if (autoAim)
         {
             var distance = Mathf.Clamp(MatchController.DistanceBetweenCars + 4, minDistance, maxDistance);
-            float sliderValue = (distance - minDistance) / (maxDistance - minDistance);
-
-            SetSliderValue(sliderValue);
+            SetSliderValue((distance - minDistance) / (maxDistance - minDistance));
             if (GetReloadingTime() == 0)
                 Action();
         }

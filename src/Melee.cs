@@ -76,7 +76,7 @@ public class Melee : Weapon {
 	#endregion
 	
 	#region ATTACK
-	protected override void AttackRPC(bool replicated = false, object[] obj = null) {
+	protected override void AttackRPC(bool replicated = false, object[] content = null) {
 		// Miss is rolled once per swing; a missed swing still collects hits in checkedHits but
 		// deals no damage.
 		missed = CWUtils.Chance(currentAttributes[VehicleAttribute.MissChance], 1, 100);

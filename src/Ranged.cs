@@ -112,11 +112,11 @@ public class Ranged : Weapon {
 	}
 
 	protected override void OnEvent(byte eventcode, object content, int senderid) {
-		object[] obj = (object[])content;
+		object[] data = (object[])content;
 		// Events are matched to this weapon by slot key in the first item.
-		if ((string)obj[0] == slot.key) {
+		if ((string)data[0] == slot.key) {
 			switch (eventcode) {
-				case 5: OnProjectileAttachRPC((int)obj[1], (string)obj[2], (string)obj[3], (Vector3)obj[4], (Quaternion)obj[5]); break;
+				case (byte)NetworkEvents.AttachProjectile: OnProjectileAttachRPC((int)data[1], (string)data[2], (string)data[3], (Vector3)data[4], (Quaternion)data[5]); break;
 				default: base.OnEvent(eventcode, content, senderid); break;
 			}
 		}
@@ -143,8 +143,8 @@ public class Ranged : Weapon {
 		return objects;
 	}
 
-	protected override void AttackRPC(bool replicated = false, object[] obj = null) {
-		if (obj == null) return;
+	protected override void AttackRPC(bool replicated = false, object[] content = null) {
+		if (content == null) return;
 		float attackTime = AttackTime();
 		float finalAttackTime = attackTime;
 		float speed = 1f;
@@ -168,9 +168,9 @@ public class Ranged : Weapon {
 					Vector3 rot = Vector3.zero;
 					// Data starts after the item the base content puts first; dummy 1 reads items
 					// 4, 5 and 6.
-					pos.x = (float)obj[i * 3 + 1];
-					pos.y = (float)obj[i * 3 + 2];
-					rot.z = (float)obj[i * 3 + 3];
+					pos.x = (float)content[i * 3 + 1];
+					pos.y = (float)content[i * 3 + 2];
+					rot.z = (float)content[i * 3 + 3];
 					LaunchProjectile(i, pos, rot, replicated);
 				} else {
 					StartCoroutine(DelayedLaunchProjectile(finalAttackTime * launchDelay, i, adetail, replicated));
@@ -211,7 +211,7 @@ public class Ranged : Weapon {
 			objects.Add(name);
 			objects.Add(position);
 			objects.Add(rotation);
-			PhotonNetwork.RaiseEvent(5, objects.ToArray(), true, null);
+			PhotonNetwork.RaiseEvent((byte)NetworkEvents.AttachProjectile, objects.ToArray(), true, null);
 		}
 	}
 
@@ -296,8 +296,7 @@ public class Ranged : Weapon {
 			// Auto-aim adds 4 to the distance, then maps it to the slider; min 0 and max 10 with
 			// distance 3 give 0.7.
 			float distance = Mathf.Clamp(MatchController.DistanceBetweenCars + 4f, minDistance, maxDistance);
-			float lerpTime = (distance - minDistance) / (maxDistance - minDistance);
-			SetSliderValue(lerpTime);
+			SetSliderValue((distance - minDistance) / (maxDistance - minDistance));
 
 			if (GetReloadingTime() == 0f) {
 				Action();

@@ -65,24 +65,24 @@ public class Weapon: Additional {
     }
 
     protected override void OnEvent(byte eventcode, object content, int senderid) {
-        object[] c = (object[])content;
+        object[] data = (object[])content;
         // Every payload carries slot.key at index 0. Events for other slots are dropped here.
-        if ((string)c[0] != slot.key) {
+        if ((string)data[0] != slot.key) {
             return;
         }
 
         switch (eventcode) {
             // Codes follow NetworkEvents ordinals: Attack 0, OnHit 2, OnMiss 3. Anything else,
             // including Rotate 1, goes to the base.
-            case 0:
-                AttackRPC(true, c);
+            case (byte)NetworkEvents.Attack:
+                AttackRPC(true, data);
                 break;
-            case 2:
+            case (byte)NetworkEvents.OnHit:
                 // Layout is key, x, y, damage, isCrit, hasArmor, playSound. A six-element payload
                 // plays the sound. Received hits always have z 0.
-                OnHitRep(new Vector3((float)c[1], (float)c[2]), (float)c[3], (bool)c[4], (bool)c[5], c.Length > 6 ? (bool)c[6] : true);
+                OnHitRep(new Vector3((float)data[1], (float)data[2]), (float)data[3], (bool)data[4], (bool)data[5], data.Length > 6 ? (bool)data[6] : true);
                 break;
-            case 3:
+            case (byte)NetworkEvents.OnMiss:
                 OnMissRep();
                 break;
             default:
@@ -109,7 +109,7 @@ public class Weapon: Additional {
     }
 
     /// <summary>
-    /// Overrides must leave slot.key at index 0, because OnEvent reads it from c[0].
+    /// Overrides must leave slot.key at index 0, because OnEvent reads it from data[0].
     /// </summary>
     protected virtual System.Collections.Generic.List<object> GetAttackEventContent(System.Collections.Generic.List<object> objects= null) {
         if (objects == null) {
@@ -120,7 +120,7 @@ public class Weapon: Additional {
         return objects;
     }
 
-    protected virtual void AttackRPC(bool replicated = false, object[] obj = null) {
+    protected virtual void AttackRPC(bool replicated = false, object[] content = null) {
 
     }
 
