@@ -694,15 +694,15 @@ public class Additional : MonoBehaviour, IClickable {
 		foreach(var c in colls) {
 			c.isTrigger = false;
 		}
-		Rigidbody2D rgb = GetComponent<Rigidbody2D>();
-		if(rgb) {
+		Rigidbody2D rigidbody = GetComponent<Rigidbody2D>();
+		if(rigidbody) {
 			// An existing rigidbody's mass is added to the vehicle's.
-			vehicle.rigidbody2D.mass += rgb.mass;
+			vehicle.rigidbody2D.mass += rigidbody.mass;
 		} else {
-			rgb = gameObject.AddComponent<Rigidbody2D>();
+			rigidbody = gameObject.AddComponent<Rigidbody2D>();
 		}
-		rgb.isKinematic = false;
-		rgb.angularVelocity = 40;
+		rigidbody.isKinematic = false;
+		rigidbody.angularVelocity = 40;
 	}
 
 	void Deactivate() {
@@ -748,13 +748,13 @@ public class Additional : MonoBehaviour, IClickable {
 	public virtual void UpdateChildrenTransform() {
 		if(updateChildrenPosition || updateChildrenRotation) {
 
-			foreach(BodySlot additional in slots) {
-				if(additional.additional) {
+			foreach(BodySlot childSlot in slots) {
+				if(childSlot.additional) {
 					if(updateChildrenPosition) {
-						additional.additional.UpdatePositionFromSlot(additional.transform.position);
+						childSlot.additional.UpdatePositionFromSlot(childSlot.transform.position);
 					}
 					if(updateChildrenRotation) {
-						additional.additional.UpdateRotationFromSlot(additional.transform.rotation.eulerAngles.z);
+						childSlot.additional.UpdateRotationFromSlot(childSlot.transform.rotation.eulerAngles.z);
 					}
 				}
 			}
