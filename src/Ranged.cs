@@ -49,9 +49,9 @@ public class Ranged : Weapon {
             if (_dummy) 
                 return _dummy; 
 
-		    foreach (BodySlot adetail in slots) {
-			    if (adetail.type == SlotType.Dummy) {
-				    _dummy = adetail;
+		    foreach (BodySlot childSlot in slots) {
+			    if (childSlot.type == SlotType.Dummy) {
+				    _dummy = childSlot;
                     break;
 			    }
 		    }
@@ -131,11 +131,11 @@ public class Ranged : Weapon {
 		// With no launch delay the owner sends each dummy's x, y and z-angle so every client fires
 		// from the same pose.
 		if (launchDelay == 0) {
-			foreach (BodySlot adetail in slots) {
-				if (adetail.type == SlotType.Dummy) {
-					objects.Add(adetail.transform.position.x);
-					objects.Add(adetail.transform.position.y);
-					objects.Add(adetail.transform.rotation.eulerAngles.z);
+			foreach (BodySlot childSlot in slots) {
+				if (childSlot.type == SlotType.Dummy) {
+					objects.Add(childSlot.transform.position.x);
+					objects.Add(childSlot.transform.position.y);
+					objects.Add(childSlot.transform.rotation.eulerAngles.z);
 				}
 			}
 		}
@@ -161,8 +161,8 @@ public class Ranged : Weapon {
 		}
 
 		int i = 0;
-		foreach (BodySlot adetail in slots) {
-			if (adetail.type == SlotType.Dummy) {
+		foreach (BodySlot childSlot in slots) {
+			if (childSlot.type == SlotType.Dummy) {
 				if (launchDelay == 0f) {
 					Vector3 pos = Vector3.zero;
 					Vector3 rot = Vector3.zero;
@@ -173,7 +173,7 @@ public class Ranged : Weapon {
 					rot.z = (float)content[i * 3 + 3];
 					LaunchProjectile(i, pos, rot, replicated);
 				} else {
-					StartCoroutine(DelayedLaunchProjectile(finalAttackTime * launchDelay, i, adetail, replicated));
+					StartCoroutine(DelayedLaunchProjectile(finalAttackTime * launchDelay, i, childSlot, replicated));
 				}
 				i++;
 			}
@@ -248,9 +248,9 @@ public class Ranged : Weapon {
 		// dummy.
 		if (preparedProjectiles.Count == 0 && projectiles.Count > 0) {
 			int i = 0;
-			foreach (BodySlot adetail in slots) {
-				if (adetail.type == SlotType.Dummy) {
-					preparedProjectiles.Add(CWUtils.Instantiate<Projectile>(projectiles[i % projectiles.Count], adetail.transform, true, true, true));
+			foreach (BodySlot childSlot in slots) {
+				if (childSlot.type == SlotType.Dummy) {
+					preparedProjectiles.Add(CWUtils.Instantiate<Projectile>(projectiles[i % projectiles.Count], childSlot.transform, true, true, true));
 					preparedProjectiles[i].Init(this);
 					i++;
 				}
