@@ -52,7 +52,7 @@ public class Copter : ExtraBase
         object[] data = (object[])content;
         if ((string)data[0] == slot.key)
         {
-            if (eventcode == 0)
+            if (eventcode == RPC_USE)
             {
                 if (animator)
                 {
@@ -99,7 +99,7 @@ public class Copter : ExtraBase
 
         if (needReplicate)
         {
-            PhotonNetwork.RaiseEvent(0, new object[] { slot.key }, true, null);
+            PhotonNetwork.RaiseEvent(RPC_USE, new object[] { slot.key }, true, null);
         }
 
         if (sound)

@@ -144,9 +144,8 @@ public class Jumper : ExtraBase
         // the event.
         if (this.vehicle.vPlayer && !MatchController.offlineMode)
         {
-            var RPC_CODE = RPC_USE;
             var content = new List<object>() { this.slot.key };
-            PhotonNetwork.RaiseEvent(RPC_CODE, content.ToArray(), true, null);
+            PhotonNetwork.RaiseEvent(RPC_USE, content.ToArray(), true, null);
         }
     }
 
