@@ -30,8 +30,7 @@ public class carControllerStick : MonoBehaviour,
     void Update() {
         if(pressed || down) {
             Touch touch;
-            bool found = GetTouchByFinger(this.originPointerId, out touch);
-            if(found) {
+            if(GetTouchByFinger(this.originPointerId, out touch)) {
                 float diff = touch.position.x - pos.x;
                 // Example: width 200, finger 50 right of the pivot gives 0.5, so the slider gets
                 // -0.5. The Slider clamps to its own range.
