@@ -105,7 +105,7 @@ public class PlayerVehicle : VehicleBase
     {
         if (player != null)
         {
-            return (player.IsLocal ? ((JsonData)Core.user["name"]).ToString() : player.NickName) + " " + level + " " + Localization.Get("lvl", Localization.CaseVariant.Normal);
+            return (player.IsLocal ? Core.user["name"].ToString() : player.NickName) + " " + level + " " + Localization.Get("lvl", Localization.CaseVariant.Normal);
         }
 		else if (MatchController.matchWithBot)
         {
@@ -144,7 +144,7 @@ public class PlayerVehicle : VehicleBase
         transform.RemoveChildren();
 
         // Load from asset bundle
-        BundlesManager.Load<BodyBase>(((JsonData)data["b"]).ToString(), ConstructBody);
+        BundlesManager.Load<BodyBase>(data["b"].ToString(), ConstructBody);
     }
 
     protected override void ConstructBody(BodyBase bodyObject)
@@ -232,20 +232,20 @@ public class PlayerVehicle : VehicleBase
     /// Photon views are transferred only in online human matches; the tag lets the player be mapped
     /// back to this vehicle.
     /// </summary>
-    public void SetOwner(PhotonPlayer np)
+    public void SetOwner(PhotonPlayer owner)
     {
-        player = np;
+        player = owner;
 
         // transfer PhotonViews
         if (!MatchController.offlineMode && !MatchController.matchWithBot)
         {
             foreach (PhotonView pView in GetComponentsInChildren<PhotonView>())
             {
-                pView.TransferOwnership(np);
+                pView.TransferOwnership(owner);
             }
         }
 
-        np.TagObject = this;
+        owner.TagObject = this;
     }
 
     /// <summary>
