@@ -326,14 +326,14 @@ public class MatchController : Photon.PunBehaviour
     }
 
     [PunRPC]
-    private void InstantiateVehicle(string car, string flag, PhotonPlayer np)
+    private void InstantiateVehicle(string car, string flag, PhotonPlayer player)
     {
         JsonData decodedData = JsonMapper.ToObject(car);
         // The slot is chosen by master-client status, so every client fills the same slot with the
         // same player.
-        PlayerVehicle instance = np.IsMasterClient ? vehicles[0] : vehicles[1];
+        PlayerVehicle instance = player.IsMasterClient ? vehicles[0] : vehicles[1];
         instance.flagCode = flag;
-        instance.SetOwner(np);
+        instance.SetOwner(player);
         instance.Construct(decodedData, false);
     }
 
@@ -609,11 +609,11 @@ public class MatchController : Photon.PunBehaviour
     public static MiniHealthBar MakeHealthBar(Additional additional, Transform parent = null)
     {
         MiniHealthBar prefab = self.miniBarPrefab;
-        Transform tf;
-        if (parent) tf = parent;
-        else if (additional.vehicle == self.vehicles[0]) tf = self.miniBarsMaster;
-        else tf = self.miniBarsClient;
-        var bar = CWUtils.Instantiate(prefab, tf, true, true, false);
+        Transform container;
+        if (parent) container = parent;
+        else if (additional.vehicle == self.vehicles[0]) container = self.miniBarsMaster;
+        else container = self.miniBarsClient;
+        var bar = CWUtils.Instantiate(prefab, container, true, true, false);
         bar.Init(additional);
         return bar;
     }
@@ -703,9 +703,9 @@ public class MatchController : Photon.PunBehaviour
     }
 
     [PunRPC]
-    public void Talk(string phrase, PhotonPlayer np)
+    public void Talk(string phrase, PhotonPlayer player)
     {
-        var vehicle = (offlineMode || np.IsMasterClient) ? vehicles[0] : vehicles[1];
+        var vehicle = (offlineMode || player.IsMasterClient) ? vehicles[0] : vehicles[1];
         vehicle.driver.Talk(phrase);
     }
 }
