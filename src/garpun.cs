@@ -261,8 +261,8 @@ public class Garpun : ExtraBase
             // A null or empty slot key means the projectile struck scenery, so no damage is dealt.
             if (!string.IsNullOrEmpty(slotKey))
             {
-                var player = MatchController.GetEnemyCar(this.vehicle.vPlayer);
-                var part = player.FindPart(slotKey);
+                var enemy = MatchController.GetEnemyCar(this.vehicle.vPlayer);
+                var part = enemy.FindPart(slotKey);
                 if (part)
                 {
                     var damage = part.ApplyDamage(GetDamage());
@@ -298,8 +298,8 @@ public class Garpun : ExtraBase
         }
         else
         {
-            var player = MatchController.GetEnemyCar(this.vehicle.vPlayer);
-            var part = player.FindPart(slotKey);
+            var enemy = MatchController.GetEnemyCar(this.vehicle.vPlayer);
+            var part = enemy.FindPart(slotKey);
             if (part)
             {
                 Transform target = part.transform;
@@ -337,15 +337,15 @@ public class Garpun : ExtraBase
     /// </summary>
     public void SetDistanceJoint()
     {
-        var player = MatchController.GetEnemyCar(this.vehicle.vPlayer);
+        var enemy = MatchController.GetEnemyCar(this.vehicle.vPlayer);
         this.attachTime = this.time;
 
-        this.dj2d.connectedBody = player.rigidbody2D;
-        this.dj2d.connectedAnchor = player.transform.InverseTransformPoint(player.ForwardPoint);
-        this.dj2d.distance = Vector3.Distance(this.vehicle.transform.position, player.transform.position);
+        this.dj2d.connectedBody = enemy.rigidbody2D;
+        this.dj2d.connectedAnchor = enemy.transform.InverseTransformPoint(enemy.ForwardPoint);
+        this.dj2d.distance = Vector3.Distance(this.vehicle.transform.position, enemy.transform.position);
 
         this.dj2d.enabled = true;
-        this.vehicle.LimitMaxSpeed(player.motorSpeed);
+        this.vehicle.LimitMaxSpeed(enemy.motorSpeed);
     }
 
     /// <summary>
