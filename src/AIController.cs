@@ -125,8 +125,8 @@ public class AIController : MonoBehaviour
 
         if (data == null)
         {
-            var c = gameObject.AddComponent<AIRandomCar>();
-            c.Init(this, playerVehicle.data);
+            var randomCar = gameObject.AddComponent<AIRandomCar>();
+            randomCar.Init(this, playerVehicle.data);
         }
         else
         {
@@ -149,21 +149,21 @@ public class AIController : MonoBehaviour
     /// </summary>
     int CalcRating(JsonData data)
     {
-        int r = 0;
+        int rating = 0;
         string detail = data["b"].ToString();
         if (Laboratory.labData.ContainsKey(detail))
         {
-            r += (int)Laboratory.labData[detail]["r"];
+            rating += (int)Laboratory.labData[detail]["r"];
         }
         foreach (string key in data["h"].Keys)
         {
             detail = data["h"][key].ToString();
             if (Laboratory.labData.ContainsKey(detail))
             {
-                r += (int)Laboratory.labData[detail]["r"];
+                rating += (int)Laboratory.labData[detail]["r"];
             }
         }
-        return Mathf.Max(1, r - GameSettings.MinLevel);
+        return Mathf.Max(1, rating - GameSettings.MinLevel);
     }
     void CollectWeapon()
     {
@@ -176,9 +176,9 @@ public class AIController : MonoBehaviour
     /// Ranged and Melee parts are collected but not searched further; any other part is searched
     /// for nested slots.
     /// </summary>
-    void CollectWeaponRecursively(Additional add)
+    void CollectWeaponRecursively(Additional part)
     {
-        foreach (BodySlot item in add.slots)
+        foreach (BodySlot item in part.slots)
         {
             if (item.additional)
             {

@@ -75,28 +75,28 @@ public class AIRandomCar : MonoBehaviour
                     var args = detail.Split(',');
                     if (args.Length > 1)
                     {
-                        var details = new StructedDetail(args[0], bodySlotType, bodySlotSize);
+                        var structedDetail = new StructedDetail(args[0], bodySlotType, bodySlotSize);
                         if (bodySlotType == BodySlot.Type.Body)
                         {
-                            details.bodyType = (BodyBase.Type)int.Parse(args[1]);
+                            structedDetail.bodyType = (BodyBase.Type)int.Parse(args[1]);
                         }
                         else if (bodySlotType == BodySlot.Type.Weapon)
                         {
-                            details.isMelee = args[1] == "0";
-                            details.isControllable = args[2] == "1";
+                            structedDetail.isMelee = args[1] == "0";
+                            structedDetail.isControllable = args[2] == "1";
                         }
                         else if (bodySlotType == BodySlot.Type.Suspension || bodySlotType == BodySlot.Type.Wheel)
                         {
-                            details.position = (PositionType)int.Parse(args[1]);
+                            structedDetail.position = (PositionType)int.Parse(args[1]);
                         }
-                        structedDetails[bodySlotType][bodySlotSize].Add(details);
-                        structedDictionary.Add(args[0], details);
+                        structedDetails[bodySlotType][bodySlotSize].Add(structedDetail);
+                        structedDictionary.Add(args[0], structedDetail);
                     }
                     else
                     {
-                        var details = new StructedDetail(detail, bodySlotType, bodySlotSize);
-                        structedDetails[bodySlotType][bodySlotSize].Add(details);
-                        structedDictionary.Add(detail, details);
+                        var structedDetail = new StructedDetail(detail, bodySlotType, bodySlotSize);
+                        structedDetails[bodySlotType][bodySlotSize].Add(structedDetail);
+                        structedDictionary.Add(detail, structedDetail);
                     }
                 }
             }
@@ -109,43 +109,43 @@ public class AIRandomCar : MonoBehaviour
     void FindRatings()
     {
         string detail = playerData["b"].ToString();
-        var struct_ = GetStructed(detail);
-        bodyType = struct_.bodyType;
-        r_body = struct_.rating;
+        var structedDetail = GetStructed(detail);
+        bodyType = structedDetail.bodyType;
+        r_body = structedDetail.rating;
         foreach (string key in playerData["h"].Keys)
         {
             detail = playerData["h"][key].ToString();
             if (detail != "0")
             {
-                struct_ = GetStructed(detail);
-                if (struct_ != null)
+                structedDetail = GetStructed(detail);
+                if (structedDetail != null)
                 {
-                    if (struct_.type == BodySlot.Type.Driver)
+                    if (structedDetail.type == BodySlot.Type.Driver)
                     {
-                        r_driver = Mathf.Max(struct_.rating, r_driver);
+                        r_driver = Mathf.Max(structedDetail.rating, r_driver);
                     }
-                    else if (struct_.type == BodySlot.Type.Exhaust)
+                    else if (structedDetail.type == BodySlot.Type.Exhaust)
                     {
-                        r_exhaust = Mathf.Max(struct_.rating, r_exhaust);
+                        r_exhaust = Mathf.Max(structedDetail.rating, r_exhaust);
                     }
-                    else if (struct_.type == BodySlot.Type.Suspension)
+                    else if (structedDetail.type == BodySlot.Type.Suspension)
                     {
-                        r_susp = Mathf.Max(struct_.rating, r_susp);
+                        r_susp = Mathf.Max(structedDetail.rating, r_susp);
                     }
-                    else if (struct_.type == BodySlot.Type.Wheel)
+                    else if (structedDetail.type == BodySlot.Type.Wheel)
                     {
-                        r_wheel = Mathf.Max(struct_.rating, r_wheel);
+                        r_wheel = Mathf.Max(structedDetail.rating, r_wheel);
                     }
-                    else if (struct_.type == BodySlot.Type.Weapon)
+                    else if (structedDetail.type == BodySlot.Type.Weapon)
                     {
-                        if (struct_.isMelee)
+                        if (structedDetail.isMelee)
                         {
-                            r_melee = Mathf.Max(struct_.rating, r_melee);
+                            r_melee = Mathf.Max(structedDetail.rating, r_melee);
                             ++meleeWeaponsCount;
                         }
                         else
                         {
-                            r_ranged = Mathf.Max(struct_.rating, r_ranged);
+                            r_ranged = Mathf.Max(structedDetail.rating, r_ranged);
                             ++rangedWeaponsCount;
                         }
                     }
@@ -168,11 +168,11 @@ public class AIRandomCar : MonoBehaviour
     /// Only a suspension is loaded in turn, and its slots are keyed "index-" + child index, e.g.
     /// "3-1".
     /// </summary>
-    void FillSlots(Additional add, string prefix = "")
+    void FillSlots(Additional part, string prefix = "")
     {
-        if (this && add)
+        if (this && part)
         {
-            foreach (BodySlot slot in add.slots)
+            foreach (BodySlot slot in part.slots)
             {
                 if (!slot)
                     continue;
@@ -284,7 +284,7 @@ public class AIRandomCar : MonoBehaviour
         PositionType position = PositionType.Universal, bool isMelee = true, int add_rating_difference = 0)
     {
         var dict = structedDetails[type];
-        var list = new List<StructedDetail>();
+        var candidates = new List<StructedDetail>();
         foreach (var item in dict)
         {
             if (size == BodySlot.Size.Universal || item.Key <= size)
@@ -320,17 +320,17 @@ public class AIRandomCar : MonoBehaviour
                                     }
                                     break;
                             }
-                            list.Add(detailItem);
+                            candidates.Add(detailItem);
                         }
                     }
                 }
             }
         }
-        if (list.Count != 0)
+        if (candidates.Count != 0)
         {
-            int r = Random.Range(0, list.Count);
-            list[r].count--;
-            return list[r].key;
+            int index = Random.Range(0, candidates.Count);
+            candidates[index].count--;
+            return candidates[index].key;
         }
         if (rating + add_rating_difference > 0)
         {
