@@ -141,11 +141,11 @@ public class BodyBase : Additional
                 return;
             }
 
-            Additional add = collision.collider.transform.GetComponentInParentRecursively<Additional>();
+            Additional target = collision.collider.transform.GetComponentInParentRecursively<Additional>();
 
             // Only another vehicle's body can be rammed; hits on its other parts or on our own are
             // ignored.
-            if (add && add.vehicle != vehicle && add is BodyBase)
+            if (target && target.vehicle != vehicle && target is BodyBase)
             {
                 float absVel = Mathf.Abs(vehicle.rigidbody2D.velocity.x);
 
@@ -168,14 +168,14 @@ public class BodyBase : Additional
                     if (damage > 0)
                     {
                         // отправляем урон
-                        add.ApplyDamage(damage, collision.collider);
+                        target.ApplyDamage(damage, collision.collider);
 
                         // One-second cooldown after a hit, so a single contact does not deal
                         // damage every frame.
                         canDamage = false;
                         Invoke("SetCanDamage", 1);
 
-                        MakeFlyDamage(collision.contacts[0].point, damage, false, add.GetArmor() > 0, DamageType.Physical);
+                        MakeFlyDamage(collision.contacts[0].point, damage, false, target.GetArmor() > 0, DamageType.Physical);
                     }
                 }
             }

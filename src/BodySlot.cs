@@ -71,14 +71,14 @@ public class BodySlot : MonoBehaviour
         }
     }
 
-    private void Contruct(Additional add)
+    private void Contruct(Additional part)
     {
         if (!this)
         {
             return;
         }
 
-        if (CheckCompatibility(add))
+        if (CheckCompatibility(part))
         {
             bool available = true;
 
@@ -101,7 +101,7 @@ public class BodySlot : MonoBehaviour
 
             if (available)
             {
-                additional = add.Instantiate<Additional>(vehicle.transform, true, true);
+                additional = part.Instantiate<Additional>(vehicle.transform, true, true);
 
                 if (additional)
                 {
