@@ -50,13 +50,13 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
         Refresh();
     }
 
-    public void ChangeChapter(int pages)
+    public void ChangeChapter(int step)
     {
         if (data == null) return;
 
         // Clamped to the chapters that exist, so the chapter index stays valid; each chapter
         // change starts at page 0.
-        chapter = Mathf.Clamp(chapter + pages, 0, data.Count - 1);
+        chapter = Mathf.Clamp(chapter + step, 0, data.Count - 1);
         page = 0;
         Refresh();
     }
@@ -200,9 +200,9 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
                 input.Add(new JsonData());
                 input[i].SetJsonType(JsonType.Array);
 
-                foreach (int star_ in stars[i])
+                foreach (int trialStars in stars[i])
                 {
-                    input[i].Add(star_);
+                    input[i].Add(trialStars);
                 }
             }
 
@@ -225,26 +225,26 @@ public class BotTrialsPanel : MonoBehaviour, IPagination
     {
         try
         {
-            var oldStars = Mathf.Max(0, stars - GetStars(index));
+            var newStars = Mathf.Max(0, stars - GetStars(index));
             if (chapterData[index].ContainsKey("g"))
             {
                 isGold = true;
-                return CWUtils.ToInt(chapterData[index]["g"]) * oldStars;
+                return CWUtils.ToInt(chapterData[index]["g"]) * newStars;
             }
             else if (chapterData[index].ContainsKey("s"))
             {
                 isGold = false;
-                return CWUtils.ToInt(chapterData[index]["s"]) * oldStars;
+                return CWUtils.ToInt(chapterData[index]["s"]) * newStars;
             }
             else if (GameSettings.BotTrialsBounty.ContainsKey("g"))
             {
                 isGold = true;
-                return CWUtils.ToInt(GameSettings.BotTrialsBounty["g"]) * oldStars;
+                return CWUtils.ToInt(GameSettings.BotTrialsBounty["g"]) * newStars;
             }
             else if (GameSettings.BotTrialsBounty.ContainsKey("s"))
             {
                 isGold = false;
-                return CWUtils.ToInt(GameSettings.BotTrialsBounty["s"]) * oldStars;
+                return CWUtils.ToInt(GameSettings.BotTrialsBounty["s"]) * newStars;
             }
         }
         catch { }
