@@ -35,11 +35,11 @@ public class AdminVehicle : VehicleBase
     [ContextMenu("Serialize")]
     public string Serialize()
     {
-        var o = new LitJson.JsonData();
-        o["b"] = bodyObject.transform.name;
-        o["h"] = heirarchy.ToJson();
-        Debug.Log(o.ToJson(false));
-        return o.ToJson(false);
+        var json = new LitJson.JsonData();
+        json["b"] = bodyObject.transform.name;
+        json["h"] = heirarchy.ToJson();
+        Debug.Log(json.ToJson(false));
+        return json.ToJson(false);
     }
 
     protected override void Construct()

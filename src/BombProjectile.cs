@@ -63,20 +63,20 @@ public class BombProjectile : Projectile
         {
             var hits = Physics2D.CircleCastAll(transform.position, bombRadius, Vector2.zero);
 
-            var list = new List<Additional>();
+            var damagedParts = new List<Additional>();
             foreach (var hit in hits)
             {
                 var other = hit.collider.GetComponentInParentRecursively<Additional>();
 
                 // Each part is damaged once even if several of its colliders are within the
                 // radius.
-                if (!other || other.immortal || other.vehicle == weapon.vehicle || list.Contains(other))
+                if (!other || other.immortal || other.vehicle == weapon.vehicle || damagedParts.Contains(other))
                     continue;
 
                 // назначить урон
                 var dmg = other.ApplyDamage(bombDamage, hit.collider);
                 weapon.OnHit(other.transform.position, dmg, false, other.GetArmor() > 0, false);
-                list.Add(other);
+                damagedParts.Add(other);
             }
         }
         Destroy(gameObject);

@@ -58,7 +58,7 @@ public class Driver : CharacterBase
             // the defaults, keeping one laugh.
             if (vehicle.vPlayer.player != null && vehicle.vPlayer.player.IsLocal)
             {
-                List<Phrase> list =new List<Phrase>();
+                List<Phrase> chosenPhrases =new List<Phrase>();
                 string key = Laboratory.GetLabItemKey(slot.GetName());
                 // Если установлены индивидуальные фразы
                 if (Hangar.currentCar["settings"].ContainsKey("phrases") && Hangar.currentCar["settings"]["phrases"].ContainsKey(key))
@@ -77,7 +77,7 @@ public class Driver : CharacterBase
                                 // added afterwards.
                                 if (phrase.emotion != Emotion.Laugh)
                                 {
-                                    list.Add(phrase);
+                                    chosenPhrases.Add(phrase);
                                 }
                             }
                         }
@@ -87,7 +87,7 @@ public class Driver : CharacterBase
                     {
                         if (p.emotion == Emotion.Laugh)
                         {
-                            list.Add(p);
+                            chosenPhrases.Add(p);
                             break;
                         }
                     }
@@ -101,7 +101,7 @@ public class Driver : CharacterBase
                         {
                             if (p.emotion == emotion && Hangar.IsOwnedPhrase(p.key))
                             {
-                                list.Add(p);
+                                chosenPhrases.Add(p);
                                 break;
                             }
                         }
@@ -119,7 +119,7 @@ public class Driver : CharacterBase
                 }
 
                 // Регистрирую фразы драйвера в мач контроллер, чтобы была возможность говорить
-                MatchController.RegisterPhrases(list, this);
+                MatchController.RegisterPhrases(chosenPhrases, this);
             }
 
             // Colliders are removed so the driver never takes part in collisions.
