@@ -86,8 +86,7 @@ public class BodySlot : MonoBehaviour
             // one up.
             if (vehicle.vPreview && vehicle.vPreview.mainPreviewCar)
             {
-                string partName = GetName();
-                string key = Laboratory.GetLabItemKey(partName);
+                string key = Laboratory.GetLabItemKey(GetName());
 
                 if (!string.IsNullOrEmpty(key) && Hangar.currentDetails[key].currentCount > 0)
                 {

@@ -580,9 +580,7 @@ public class MatchController : Photon.PunBehaviour
 
     private void OnTrialsResult(JsonData responce)
     {
-        bool success = PHP.IsSuccess(responce, true);
-
-        if (success)
+        if (PHP.IsSuccess(responce, true))
             BotTrialsPanel.SetStars(trialsIndex, trialStars);
     }
 
