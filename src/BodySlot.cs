@@ -71,14 +71,14 @@ public class BodySlot : MonoBehaviour
         }
     }
 
-    private void Contruct(Additional add)
+    private void Contruct(Additional part)
     {
         if (!this)
         {
             return;
         }
 
-        if (CheckCompatibility(add))
+        if (CheckCompatibility(part))
         {
             bool available = true;
 
@@ -86,8 +86,7 @@ public class BodySlot : MonoBehaviour
             // one up.
             if (vehicle.vPreview && vehicle.vPreview.mainPreviewCar)
             {
-                string partName = GetName();
-                string key = Laboratory.GetLabItemKey(partName);
+                string key = Laboratory.GetLabItemKey(GetName());
 
                 if (!string.IsNullOrEmpty(key) && Hangar.currentDetails[key].currentCount > 0)
                 {
@@ -101,7 +100,7 @@ public class BodySlot : MonoBehaviour
 
             if (available)
             {
-                additional = add.Instantiate<Additional>(vehicle.transform, true, true);
+                additional = part.Instantiate<Additional>(vehicle.transform, true, true);
 
                 if (additional)
                 {
