@@ -254,8 +254,8 @@ public class Purchaser : MonoBehaviour, IAwakeable, IUpdateable {
         	ConfirmPanel.Show(Localization.Get("ads_while_bid"), AdAfterBid);
     }
 
-    void AdAfterBid(bool flag) {
-    	if (flag && BattlesList.self) {
+    void AdAfterBid(bool confirmed) {
+    	if (confirmed && BattlesList.self) {
 			BattlesList.self.CancelMatch();
 			Core.Coroutine(CheckForAds());
     	}
