@@ -223,6 +223,7 @@ public class WarTests : Play
         Assert.All(bars, b => Assert.Same(b.additional.vehicle == Me ? Match.miniBarsMaster : Match.miniBarsClient, b.transform.parent));
         var target = (Ranged)Enemy.FindPart("4");
         var bar = bars.Single(b => b.additional == target).progressBar;
+        Me.FindPart("4").currentAttributes[VehicleAttribute.MissChance] = 0; // a missed bolt shows no damage
         Shoot(target, 0.5f);
         Assert.Contains("Gui/FlyDamage(Clone): " + Mathf.Round(bar.Max - bar.Value), Screen);
         while (target.isAlive)
